@@ -1,0 +1,5 @@
+/// <summary>
+/// These are the display states of an inventory button.
+/// </summary>
+public enum ButtonType
+{ Mine, Others, Sellable, Buyable, Disabled, Unequipped, Equipped }

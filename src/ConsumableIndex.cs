@@ -1,0 +1,10 @@
+/// <summary>
+/// These are the kinds of consumable item.
+/// </summary>
+public enum ConsumableIndex
+{
+    Food,
+    Drink,
+    Drug,
+    Medical
+}

@@ -1,0 +1,7 @@
+public class ShEffect : ShThrown {
+	/// <summary>
+	/// Empty body; calling it has no effect.
+	/// </summary>
+	public void SplashEffect(){
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Shared exit portal, with all behaviour inherited.
+/// </summary>
+public class ShExit : ShPortal {
+}

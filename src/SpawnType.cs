@@ -1,0 +1,9 @@
+/// <summary>
+/// This is the role a player spawns as.
+/// </summary>
+public enum SpawnType
+{
+    Citizen,
+    Criminal,
+    Police
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Server exit portal, with all behaviour inherited.
+/// </summary>
+public class SvExit : SvPortal {
+}
