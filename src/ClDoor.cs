@@ -108,6 +108,6 @@ public class ClDoor : ClEntity
 
     public void PlantBombAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.PlantBomb, door.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.BombDoor, door.ID);
     }
 }

@@ -81,22 +81,22 @@ public class ClEntity : ClActionable
 
     public void ViewAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.ViewEntity, entity.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.View, entity.ID);
     }
 
     public void RobAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.StealEntityValue, entity.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.Rob, entity.ID);
     }
 
     public void GetEntityValueAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.GetEntityValue, entity.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.GetEntityValue, entity.ID);
     }
 
     public void BuyAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.BuyEntity, entity.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.BuyEntity, entity.ID);
     }
 
     /// <summary>
@@ -109,17 +109,17 @@ public class ClEntity : ClActionable
 
     public void ProcessAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.PointProcess, entity.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.Process, entity.ID);
     }
 
     public void AccessATMAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.AccessATM, entity.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.AccessATM, entity.ID);
     }
 
     public void CollectAction()
     {
-        netMan.SendToServer(Channel.Reliable, MsgType.CollectItem, entity.ID);
+        netMan.SendToServer(Channel.Reliable, SvPacket.Collect, entity.ID);
     }
 
     /// <summary>

@@ -163,17 +163,17 @@ public abstract class ClItem : ClEntity
 
     public void GetItemValueAction()
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.GetItemValue, entity.index);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.GetItemValue, entity.index);
     }
 
     public void ViewGiveCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.InventoryEditEvent, (byte)(InventoryEventType.ViewRemove), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferView, (byte)(DeltaInv.MeToOther), entity.index, amount);
     }
 
     public void TradeGiveCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.TradeEditEvent, (byte)(TradeEventType.Remove), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferTrade, (byte)(DeltaInv.MeToTrade), entity.index, amount);
     }
 
     /// <summary>
@@ -181,26 +181,26 @@ public abstract class ClItem : ClEntity
     /// </summary>
     public void ShopGiveCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.ShopEditEvent, (byte)(InventoryEventType.ViewRemove), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferShop, (byte)(DeltaInv.MeToOther), entity.index, amount);
     }
 
     public void ViewTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.InventoryEditEvent, (byte)(InventoryEventType.ViewTake), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferView, (byte)(DeltaInv.OtherToMe), entity.index, amount);
     }
 
     public void TradeTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.TradeEditEvent, (byte)(TradeEventType.Take), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferTrade, (byte)(DeltaInv.TradeToMe), entity.index, amount);
     }
 
     public void SearchTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.SearchEditEvent, (byte)(SearchEventType.Take), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferSearch, (byte)(DeltaInv.StealFromOther), entity.index, amount);
     }
 
     public void ShopTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.ShopEditEvent, (byte)(InventoryEventType.ViewTake), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferShop, (byte)(DeltaInv.OtherToMe), entity.index, amount);
     }
 }

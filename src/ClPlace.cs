@@ -11,7 +11,7 @@ public class ClPlace : ClPortal {
 		return (netMan.myPlayer.currentPlace != entity);
 	}
 	public void EnterPlaceAction(){
-		netMan.SendToServer(Channel.Reliable, (byte)NetworkProtocol.RequestEnterLocal, new object[]{place.ID});
+		netMan.SendToServer(Channel.Reliable, (byte)SvPacket.EnterPlace, new object[]{place.ID});
 	}
 	public override void ClEntityData (NetworkReader reader){
 		base.ClEntityData (reader);

@@ -41,11 +41,11 @@ public class ClPlayerButton : ClButton
     /// </summary>
     public void KickPlayerAction()
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.KickPlayer, playerInfo.player.ID);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.KickPlayer, playerInfo.player.ID);
     }
 
     public void BanPlayerAction()
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, MsgType.BanPlayer, playerInfo.player.ID);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.BanPlayer, playerInfo.player.ID);
     }
 }

@@ -36,7 +36,7 @@ public class SvDoor : SvEntity
             ExplosionDamage(8, 120, null);
         }
         door.SetDoor(setting);
-        SendToLocalPlayers(Channel.Reliable, MsgType.SetDoor, door.ID, setting);
+        SendToLocalPlayers(Channel.Reliable, ClPacket.SetDoor, door.ID, setting);
     }
 
     protected override void OnEnable()

@@ -59,12 +59,12 @@ public class SvNetMan : NetMan
 
 		if(missionPlayers.Count >= 2)
 		{
-			SendToMissionPlayers(Channel.Reliable, (byte)NetworkOpcode.Fade, gameMan.currentMission.index);
+			SendToMissionPlayers(Channel.Reliable, (byte)ClPacket.StartMission, gameMan.currentMission.index);
 			gameMan.SetMission(gameMan.currentMission.index);
 		}
 		else
 		{
-			SendToMissionPlayers(Channel.Unsequenced, (byte)NetworkOpcode.Chat, "Not enough players");
+			SendToMissionPlayers(Channel.Unsequenced, (byte)ClPacket.GameMessage, "Not enough players");
 			missionPlayers.Clear();
 			gameMan.currentMission = null;
 		}
@@ -122,69 +122,69 @@ public class SvNetMan : NetMan
 
 	protected override void UpdateHandlers()
 	{
-		handler.Add((byte)NetworkOpcode.Wearable, SetWearable);
-		handler.Add((byte)NetworkOpcode.Fire, Fire);
-		handler.Add((byte)NetworkOpcode.TransferView, TransferView);
-		handler.Add((byte)NetworkOpcode.TransferSearch, TransferSearch);
-		handler.Add((byte)NetworkOpcode.TransferShop, TransferShop);
-		handler.Add((byte)NetworkOpcode.TransferTrade, TransferTrade);
-		handler.Add((byte)NetworkOpcode.View, View);
-		handler.Add((byte)NetworkOpcode.Rob, Rob);
-		handler.Add((byte)NetworkOpcode.Collect, Collect);
-		handler.Add((byte)NetworkOpcode.StopInventory, StopInventory);
-		handler.Add((byte)NetworkOpcode.Drop, Drop);
-		handler.Add((byte)NetworkOpcode.TradeRequest, TradeRequest);
-		handler.Add((byte)NetworkOpcode.FinalizeTrade, FinalizeTrade);
-		handler.Add((byte)NetworkOpcode.ConfirmTrade, ConfirmTrade);
-		handler.Add((byte)NetworkOpcode.GetItemValue, GetItemValue);
-		handler.Add((byte)NetworkOpcode.CheckHit, CheckHit);
-		handler.Add((byte)NetworkOpcode.Reload, Reload);
-		handler.Add((byte)NetworkOpcode.ExitVehicle, ExitVehicle);
-		handler.Add((byte)NetworkOpcode.Drive, Drive);
-		handler.Add((byte)NetworkOpcode.Passenger, Passenger);
-		handler.Add((byte)NetworkOpcode.SetVehicle, SetVehicle);
-		handler.Add((byte)NetworkOpcode.BuyEntity, BuyEntity);
-		handler.Add((byte)NetworkOpcode.GetEntityValue, GetEntityValue);
-		handler.Add((byte)NetworkOpcode.StealVehicle, StealVehicle);
-		handler.Add((byte)NetworkOpcode.HandsUp, HandsUp);
-		handler.Add((byte)NetworkOpcode.ShowCrimes, ShowCrimes);
-		handler.Add((byte)NetworkOpcode.Search, Search);
-		handler.Add((byte)NetworkOpcode.Shop, Shop);
-		handler.Add((byte)NetworkOpcode.GetJob, GetJob);
-		handler.Add((byte)NetworkOpcode.QuitJob, QuitJob);
-		handler.Add((byte)NetworkOpcode.Restrain, Restrain);
-		handler.Add((byte)NetworkOpcode.Unrestrain, Unrestrain);
-		handler.Add((byte)NetworkOpcode.Free, Free);
-		handler.Add((byte)NetworkOpcode.Ticket, Ticket);
-		handler.Add((byte)NetworkOpcode.BombDoor, BombDoor);
-		handler.Add((byte)NetworkOpcode.UpdateInput, UpdateInput);
-		handler.Add((byte)NetworkOpcode.UpdateMovable, UpdateMovable);
-		handler.Add((byte)NetworkOpcode.UpdateRotation, UpdateRotation);
-		handler.Add((byte)NetworkOpcode.Jump, Jump);
-		handler.Add((byte)NetworkOpcode.PlaceInCar, PlaceInCar);
-		handler.Add((byte)NetworkOpcode.RemoveFromCar, RemoveFromCar);
-		handler.Add((byte)NetworkOpcode.PlaceInJail, PlaceInJail);
-		handler.Add((byte)NetworkOpcode.AccessATM, AccessATM);
-		handler.Add((byte)NetworkOpcode.Deposit, Deposit);
-		handler.Add((byte)NetworkOpcode.Withdraw, Withdraw);
-		handler.Add((byte)NetworkOpcode.LocalMessage, LocalMessage);
-		handler.Add((byte)NetworkOpcode.GlobalMessage, GlobalMessage);
-		handler.Add((byte)NetworkOpcode.Repair, Repair);
-		handler.Add((byte)NetworkOpcode.Process, Process);
-		handler.Add((byte)NetworkOpcode.Siren, SetSiren);
-		handler.Add((byte)NetworkOpcode.TrySetEquipable, TrySetEquipable);
-		handler.Add((byte)NetworkOpcode.KickPlayer, KickPlayer);
-		handler.Add((byte)NetworkOpcode.BanPlayer, BanPlayer);
-		handler.Add((byte)NetworkOpcode.Consume, Consume);
-		handler.Add((byte)NetworkOpcode.DrugTest, DrugTest);
-		handler.Add((byte)NetworkOpcode.Suicide, Suicide);
-		handler.Add((byte)NetworkOpcode.Stance, Stance);
-		handler.Add((byte)NetworkOpcode.EnterPlace, EnterPlace);
-		handler.Add((byte)NetworkOpcode.ExitPlace, ExitPlace);
-		handler.Add((byte)NetworkOpcode.VoiceChat, VoiceChat);
-		handler.Add((byte)NetworkOpcode.Timescale, Timescale);
-		handler.Add((byte)NetworkOpcode.StartVote, StartVote);
-		handler.Add((byte)NetworkOpcode.VoteYes, VoteYes);
+		handler.Add((byte)SvPacket.SetWearable, SetWearable);
+		handler.Add((byte)SvPacket.Fire, Fire);
+		handler.Add((byte)SvPacket.TransferView, TransferView);
+		handler.Add((byte)SvPacket.TransferSearch, TransferSearch);
+		handler.Add((byte)SvPacket.TransferShop, TransferShop);
+		handler.Add((byte)SvPacket.TransferTrade, TransferTrade);
+		handler.Add((byte)SvPacket.View, View);
+		handler.Add((byte)SvPacket.Rob, Rob);
+		handler.Add((byte)SvPacket.Collect, Collect);
+		handler.Add((byte)SvPacket.StopInventory, StopInventory);
+		handler.Add((byte)SvPacket.Drop, Drop);
+		handler.Add((byte)SvPacket.TradeRequest, TradeRequest);
+		handler.Add((byte)SvPacket.FinalizeTrade, FinalizeTrade);
+		handler.Add((byte)SvPacket.ConfirmTrade, ConfirmTrade);
+		handler.Add((byte)SvPacket.GetItemValue, GetItemValue);
+		handler.Add((byte)SvPacket.CheckHit, CheckHit);
+		handler.Add((byte)SvPacket.Reload, Reload);
+		handler.Add((byte)SvPacket.ExitVehicle, ExitVehicle);
+		handler.Add((byte)SvPacket.Drive, Drive);
+		handler.Add((byte)SvPacket.Passenger, Passenger);
+		handler.Add((byte)SvPacket.SetVehicle, SetVehicle);
+		handler.Add((byte)SvPacket.BuyEntity, BuyEntity);
+		handler.Add((byte)SvPacket.GetEntityValue, GetEntityValue);
+		handler.Add((byte)SvPacket.StealVehicle, StealVehicle);
+		handler.Add((byte)SvPacket.HandsUp, HandsUp);
+		handler.Add((byte)SvPacket.ShowCrimes, ShowCrimes);
+		handler.Add((byte)SvPacket.Search, Search);
+		handler.Add((byte)SvPacket.Shop, Shop);
+		handler.Add((byte)SvPacket.GetJob, GetJob);
+		handler.Add((byte)SvPacket.QuitJob, QuitJob);
+		handler.Add((byte)SvPacket.Restrain, Restrain);
+		handler.Add((byte)SvPacket.Unrestrain, Unrestrain);
+		handler.Add((byte)SvPacket.Free, Free);
+		handler.Add((byte)SvPacket.Ticket, Ticket);
+		handler.Add((byte)SvPacket.BombDoor, BombDoor);
+		handler.Add((byte)SvPacket.UpdateInput, UpdateInput);
+		handler.Add((byte)SvPacket.UpdateMovable, UpdateMovable);
+		handler.Add((byte)SvPacket.UpdateRotation, UpdateRotation);
+		handler.Add((byte)SvPacket.Jump, Jump);
+		handler.Add((byte)SvPacket.PlaceInCar, PlaceInCar);
+		handler.Add((byte)SvPacket.RemoveFromCar, RemoveFromCar);
+		handler.Add((byte)SvPacket.PlaceInJail, PlaceInJail);
+		handler.Add((byte)SvPacket.AccessATM, AccessATM);
+		handler.Add((byte)SvPacket.Deposit, Deposit);
+		handler.Add((byte)SvPacket.Withdraw, Withdraw);
+		handler.Add((byte)SvPacket.LocalMessage, LocalMessage);
+		handler.Add((byte)SvPacket.GlobalMessage, GlobalMessage);
+		handler.Add((byte)SvPacket.Repair, Repair);
+		handler.Add((byte)SvPacket.Process, Process);
+		handler.Add((byte)SvPacket.SetSiren, SetSiren);
+		handler.Add((byte)SvPacket.TrySetEquipable, TrySetEquipable);
+		handler.Add((byte)SvPacket.KickPlayer, KickPlayer);
+		handler.Add((byte)SvPacket.BanPlayer, BanPlayer);
+		handler.Add((byte)SvPacket.Consume, Consume);
+		handler.Add((byte)SvPacket.DrugTest, DrugTest);
+		handler.Add((byte)SvPacket.Suicide, Suicide);
+		handler.Add((byte)SvPacket.Stance, Stance);
+		handler.Add((byte)SvPacket.EnterPlace, EnterPlace);
+		handler.Add((byte)SvPacket.ExitPlace, ExitPlace);
+		handler.Add((byte)SvPacket.VoiceChat, VoiceChat);
+		handler.Add((byte)SvPacket.Timescale, Timescale);
+		handler.Add((byte)SvPacket.StartVote, StartVote);
+		handler.Add((byte)SvPacket.VoteYes, VoteYes);
 	}
 
 	private void UpdateInput(NetworkReader reader, SvPlayer svSender)
@@ -821,7 +821,7 @@ public class SvNetMan : NetMan
 
 	private void FailPassword(int connection)
 	{
-		SendToConnection(connection, Channel.Reliable, (byte)NetworkOpcode.Fail);
+		SendToConnection(connection, Channel.Reliable, (byte)ClPacket.FailPassword);
 	}
 
 	private bool CheckVersion(int connection)
@@ -879,7 +879,7 @@ public class SvNetMan : NetMan
 						// login/register
 						else
 						{
-							if(packet == (byte)NetworkOpcode.Register)
+							if(packet == (byte)SvPacket.Register)
 							{
 								if(CheckVersion(rConnection))
 								{
@@ -890,7 +890,7 @@ public class SvNetMan : NetMan
 									FailPassword(rConnection);
 								}
 							}
-							else if(packet == (byte)NetworkOpcode.Login)
+							else if(packet == (byte)SvPacket.Login)
 							{
 								if(CheckVersion(rConnection))
 								{
@@ -934,7 +934,7 @@ public class SvNetMan : NetMan
 			if(connections.Count != playerCount)
 			{
 				playerCount = connections.Count;
-				SendToMaster((byte)MasterNet.Operation.UpdatePlayerCount, (byte)playerCount);
+				SendToMaster((byte)MasterPacket.PlayerCount, (byte)playerCount);
 			}
 		}
 	}
@@ -962,7 +962,7 @@ public class SvNetMan : NetMan
 				{
 					case NetworkEventType.ConnectEvent:
 						Debug.Log("Connected and sending Server Info");
-						SendToMaster((byte)MasterNet.Operation.ProvideServerInfo, gameMan.version, serverName, maxPlayers);
+						SendToMaster((byte)MasterPacket.Info, gameMan.version, serverName, maxPlayers);
 						break;
 
 					case NetworkEventType.DisconnectEvent:
