@@ -447,7 +447,7 @@ public class ShPlayer : ShMovable {
         if (gameMan.isClient) {
             // The client only sends the request; the server removes the item and applies the
             // effects, so nothing changes locally here.
-            clPlayer.netMan.SendToServer(Channel.Reliable, (byte)NetworkCodes.sConsume, index);
+            clPlayer.netMan.SendToServer(Channel.Reliable, (byte)SvPacket.Consume, index);
         }else{
             playerInventory.TransferItem((byte)DeltaInv.RemoveFromMe, index, 1, true);
 
@@ -469,7 +469,7 @@ public class ShPlayer : ShMovable {
     public void StartEffect(byte effectIndex){
         if (gameMan.isServer) { // detect when server sees player of effect
             // The server tells the owning client to play the effect too, then runs its own timer.
-            svPlayer.SendToSelf(Channel.Reliable, (byte)NetworkCodes.cStartEffect, effectIndex);
+            svPlayer.SendToSelf(Channel.Reliable, (byte)ClPacket.Effect, effectIndex);
         }
         currentEffect = effectIndex;
         StartCoroutine(RunEffect());
@@ -537,7 +537,7 @@ public class ShPlayer : ShMovable {
             if (svPlayer.IsServerside()) {
                 svPlayer.SetState(0);
             }
-            svPlayer.SendToSelf(Channel.Reliable, (byte)NetworkCodes.cDeath, svPlayer.respawnDelay);
+            svPlayer.SendToSelf(Channel.Reliable, (byte)ClPacket.Timer, svPlayer.respawnDelay);
 
             // The server drops a random briefcase at the body holding part of the shown items.
             ShEntity briefcase = gameMan.svNetMan.AddNewEntity(gameMan.GetRandomBriefcase(), GetParent(), GetPosition(), mainT.rotation, false, false);

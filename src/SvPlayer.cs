@@ -149,7 +149,7 @@ public class SvPlayer : SvMovable
             if (floored != lastStats[index])
             {
                 lastStats[index] = floored;
-                SendToSelf(Channel.Reliable, Rfc.StatUpdate, new object[]{index, floored});
+                SendToSelf(Channel.Reliable, ClPacket.Stat, new object[]{index, floored});
             }
         }
     }
@@ -413,7 +413,7 @@ public class SvPlayer : SvMovable
     {
         player.EnterVehicle(vehicle, seat);
         player.SetStance(2);
-        SendToLocalAndSelf(Channel.Reliable, Rfc.EnterVehicle, new object[]{player.ID, vehicle.ID, seat});
+        SendToLocalAndSelf(Channel.Reliable, ClPacket.EnterVehicle, new object[]{player.ID, vehicle.ID, seat});
     }
 
     public bool TargetInRange ()
@@ -507,7 +507,7 @@ public class SvPlayer : SvMovable
     {
         SendTime();
 
-        SendToSelf(Channel.Fragmented, Rfc.ActivateParameters, new object[]{netMan.serverInfo});
+        SendToSelf(Channel.Fragmented, ClPacket.ServerInfo, new object[]{netMan.serverInfo});
 
         holdPackets = true;
 
@@ -525,7 +525,7 @@ public class SvPlayer : SvMovable
                 if (!e.missionEntity)
                 {
                     netMan.SendToConnection(GetConnection(), Channel.Reliable,
-                        Rfc.InitializeEntity, e.svEntity.InitializeParameters(ref args, false));
+                        ClPacket.AddEntity, e.svEntity.InitializeParameters(ref args, false));
                 }
             }
         }
@@ -533,7 +533,7 @@ public class SvPlayer : SvMovable
         {
             object[] args = null;
             netMan.SendToConnection(GetConnection(), Channel.Reliable,
-                Rfc.InitializeEntity, InitializeParameters(ref args, true));
+                ClPacket.AddEntity, InitializeParameters(ref args, true));
         }
 
         ReleasePackets();
@@ -709,7 +709,7 @@ public class SvPlayer : SvMovable
 
     public void SendTime ()
     {
-        SendToSelf(Channel.Reliable, Rfc.SetTime, new object[]
+        SendToSelf(Channel.Reliable, ClPacket.UpdateTime, new object[]
         {
             Time.timeScale, World.time,
             UnityEngine.Networking.NetworkTransport.GetNetworkTimestamp()
@@ -745,7 +745,7 @@ public class SvPlayer : SvMovable
         if (!player.curEquipable || player.curEquipable.index != equipableIndex)
         {
             player.SetEquipable(equipableIndex);
-            SendToLocalAndSelf(Channel.Reliable, Rfc.SetEquipable, new object[]{player.ID, equipableIndex});
+            SendToLocalAndSelf(Channel.Reliable, ClPacket.SetEquipable, new object[]{player.ID, equipableIndex});
         }
     }
 
@@ -770,14 +770,14 @@ public class SvPlayer : SvMovable
     public void SvSetWearable (short wearableIndex)
     {
         player.SetWearable(wearableIndex);
-        SendToLocalAndSelf(Channel.Reliable, Rfc.SetWearable, new object[]{player.ID, wearableIndex});
+        SendToLocalAndSelf(Channel.Reliable, ClPacket.SetWearable, new object[]{player.ID, wearableIndex});
     }
 
     public void SvFire ()
     {
         if (!player.IsDead() && player.Fire())
         {
-            SendToLocalPlayers(Channel.Unreliable, Rfc.PlayerFire, new object[]{player.ID});
+            SendToLocalPlayers(Channel.Unreliable, ClPacket.Fire, new object[]{player.ID});
         }
     }
 
@@ -802,7 +802,7 @@ public class SvPlayer : SvMovable
         ShMerchantInventory merchant = player.otherEntity.inventory as ShMerchantInventory;
         if (!merchant || !merchant.MerchantBuys(itemIndex))
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"I dont want that!"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"I dont want that!"});
             return;
         }
 
@@ -839,7 +839,7 @@ public class SvPlayer : SvMovable
         }
         else
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Unable"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Unable"});
         }
     }
 
@@ -868,11 +868,11 @@ public class SvPlayer : SvMovable
             amountNeeded = Mathf.Min(amountNeeded, player2.playerInventory.MyMoneyCount());
             if (amountNeeded > 0)
             {
-                player2.playerInventory.TransferMoney(DeltaItem.GiveTrade, amountNeeded, true);
+                player2.playerInventory.TransferMoney(DeltaInv.MeToTrade, amountNeeded, true);
             }
             else if (amountNeeded < 0)
             {
-                player2.playerInventory.TransferMoney(DeltaItem.TakeTrade, -amountNeeded, true);
+                player2.playerInventory.TransferMoney(DeltaInv.TradeToMe, -amountNeeded, true);
             }
         }
     }
@@ -883,12 +883,12 @@ public class SvPlayer : SvMovable
         if (collected == null) return;
         if (collected.inventory && collected.inventory.myItems.Count > 0)
         {
-            player.svPlayer.SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Must be empty to collect"});
+            player.svPlayer.SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Must be empty to collect"});
         }
         else
         {
-            player.playerInventory.TransferItem(DeltaItem.Give, collected.index, 1, true);
-            if (collected.svEntity.respawnable) CommitCrime(CrimeType.Steal);
+            player.playerInventory.TransferItem(DeltaInv.AddToMe, collected.index, 1, true);
+            if (collected.svEntity.respawnable) CommitCrime(CrimeIndex.GrandLarceny);
             collected.Destroy();
         }
     }
@@ -900,7 +900,7 @@ public class SvPlayer : SvMovable
         {
             if (IsTrading())
             {
-                player2.svPlayer.SendToSelf(Channel.Reliable, Rfc.FinishTrade, new object[]{false});
+                player2.svPlayer.SendToSelf(Channel.Reliable, ClPacket.FinishTrade, new object[]{false});
                 player2.FinishTrade(false);
                 player.FinishTrade(false);
             }
@@ -909,7 +909,7 @@ public class SvPlayer : SvMovable
                 player2.playerInventory.RemoveViewer(player);
                 if (player2.playerInventory.viewers.Count == 0)
                 {
-                    player2.svPlayer.SendToSelf(Channel.Reliable, Rfc.StopInventory, new object[0]);
+                    player2.svPlayer.SendToSelf(Channel.Reliable, ClPacket.DestroyMenu, new object[0]);
                 }
                 player.playerInventory.tradeItems.Clear();
                 player2.playerInventory.tradeItems.Clear();
@@ -932,7 +932,7 @@ public class SvPlayer : SvMovable
             {
                 if (viewer.isPolice)
                 {
-                    CommitCrime(CrimeType.Obstruct);
+                    CommitCrime(CrimeIndex.Obstruction);
                     break;
                 }
             }
@@ -958,7 +958,7 @@ public class SvPlayer : SvMovable
         player.otherEntity = briefcaseEntity;
         briefcaseEntity.inventory.viewers.Add(player);
 
-        SendToSelf(Channel.Fragmented, Rfc.OtherInventory,
+        SendToSelf(Channel.Fragmented, ClPacket.View,
             new object[]{briefcaseEntity.ID, briefcaseEntity.inventory.SerializeMyItems()});
     }
 
@@ -981,17 +981,17 @@ public class SvPlayer : SvMovable
             if (otherPlayer.svPlayer.targetPlayer) return;
             if (otherPlayer.otherEntity)
             {
-                SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Player is occupied"});
+                SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Player is occupied"});
             }
             else
             {
-                SendToSelf(Channel.Unsequenced, Rfc.Notice,
+                SendToSelf(Channel.Unsequenced, ClPacket.GameMessage,
                     new object[]{otherPlayer.svPlayer.buyerType.buyMessage});
                 if (otherPlayer.svPlayer.buyerType.type != null)
                 {
                     SetOtherEntity(otherPlayer);
                     otherPlayer.svPlayer.SetState(0);
-                    SendToSelf(Channel.Reliable, Rfc.TradeStart, new object[]{otherPlayer.ID});
+                    SendToSelf(Channel.Reliable, ClPacket.ShowTradeInventory, new object[]{otherPlayer.ID});
                 }
             }
         }
@@ -1000,12 +1000,12 @@ public class SvPlayer : SvMovable
             if (otherPlayer.svPlayer.tradePlayer == player)
             {
                 SetOtherEntity(otherPlayer);
-                SendToSelf(Channel.Reliable, Rfc.TradeStart, new object[]{otherPlayer.ID});
-                otherPlayer.svPlayer.SendToSelf(Channel.Reliable, Rfc.TradeStart, new object[]{player.ID});
+                SendToSelf(Channel.Reliable, ClPacket.ShowTradeInventory, new object[]{otherPlayer.ID});
+                otherPlayer.svPlayer.SendToSelf(Channel.Reliable, ClPacket.ShowTradeInventory, new object[]{player.ID});
             }
             else
             {
-                SendToEntity(otherPlayer, Channel.Unsequenced, Rfc.Notice, new object[]{player.username + " wants to trade"});
+                SendToEntity(otherPlayer, Channel.Unsequenced, ClPacket.GameMessage, new object[]{player.username + " wants to trade"});
             }
         }
     }
@@ -1017,7 +1017,7 @@ public class SvPlayer : SvMovable
 
         if (otherPlayer.svPlayer.IsServerside())
         {
-            SendToSelf(Channel.Reliable, Rfc.FinishTrade, new object[]{true});
+            SendToSelf(Channel.Reliable, ClPacket.FinishTrade, new object[]{true});
             otherPlayer.svPlayer.ResetAI();
             otherPlayer.FinishTrade(true);
             player.FinishTrade(true);
@@ -1025,8 +1025,8 @@ public class SvPlayer : SvMovable
         else
         {
             player.lockedTrade = true;
-            SendToSelf(Channel.Reliable, Rfc.LockTrade, new object[]{});
-            SendToEntity(otherPlayer, Channel.Reliable, Rfc.ConfirmTrade, new object[]{});
+            SendToSelf(Channel.Reliable, ClPacket.SelfFinalized, new object[]{});
+            SendToEntity(otherPlayer, Channel.Reliable, ClPacket.OtherFinalized, new object[]{});
         }
     }
 
@@ -1038,15 +1038,15 @@ public class SvPlayer : SvMovable
         if (otherPlayer.svPlayer.tradeConfirmed)
         {
             otherPlayer.svPlayer.tradeConfirmed = false;
-            SendToSelf(Channel.Reliable, Rfc.FinishTrade, new object[]{true});
-            otherPlayer.svPlayer.SendToSelf(Channel.Reliable, Rfc.FinishTrade, new object[]{true});
+            SendToSelf(Channel.Reliable, ClPacket.FinishTrade, new object[]{true});
+            otherPlayer.svPlayer.SendToSelf(Channel.Reliable, ClPacket.FinishTrade, new object[]{true});
             player.FinishTrade(true);
             otherPlayer.FinishTrade(true);
         }
         else
         {
             tradeConfirmed = true;
-            otherPlayer.svPlayer.SendToSelf(Channel.Reliable, Rfc.UnlockTrade, new object[]{});
+            otherPlayer.svPlayer.SendToSelf(Channel.Reliable, ClPacket.OtherConfirmed, new object[]{});
         }
     }
 
@@ -1055,7 +1055,7 @@ public class SvPlayer : SvMovable
         ShPlayer otherPlayer = player.otherEntity as ShPlayer;
         if (!otherPlayer || otherPlayer.IsDead()) return;
 
-        SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"$" + otherPlayer.playerInventory.GetMyItemValue(itemIndex, false)});
+        SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"$" + otherPlayer.playerInventory.GetMyItemValue(itemIndex, false)});
     }
 
     void PerformHit (Quaternion direction, ShHitscan currentHitscan, byte burst)
@@ -1139,9 +1139,9 @@ public class SvPlayer : SvMovable
         if (v && v.IsDead() && player.playerInventory.MyItemCount(player.gameMan.toolkit.index) > 0)
         {
             v.RestoreStats();
-            v.svVehicle.SendToLocalPlayers(Channel.Reliable, Rfc.Repair, new object[]{v.ID});
+            v.svVehicle.SendToLocalPlayers(Channel.Reliable, ClPacket.Repair, new object[]{v.ID});
 
-            player.playerInventory.TransferItem(DeltaItem.Take, player.gameMan.toolkit.index, 1, true);
+            player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, player.gameMan.toolkit.index, 1, true);
         }
     }
 
@@ -1158,14 +1158,14 @@ public class SvPlayer : SvMovable
         {
             if (attacker && attacker != player && player.offenses.Count == 0)
             {
-                attacker.svPlayer.CommitCrime(CrimeType.Murder);
+                attacker.svPlayer.CommitCrime(CrimeIndex.Murder);
             }
             return;
         }
 
         if (player.stance.setable && UnityEngine.Random.value < player.gameMan.damageTypes[(int)type].fallChance)
         {
-            SvForceStance(Stance.Ragdoll);
+            SvForceStance(StanceIndex.Ragdoll);
             StartCoroutine(RecoverDelay());
         }
 
@@ -1179,11 +1179,11 @@ public class SvPlayer : SvMovable
         {
             if (attacker.curEquipable as ShGun)
             {
-                attacker.svPlayer.CommitCrime(CrimeType.Shoot);
+                attacker.svPlayer.CommitCrime(CrimeIndex.ArmedAssault);
             }
             else
             {
-                attacker.svPlayer.CommitCrime(CrimeType.Assault);
+                attacker.svPlayer.CommitCrime(CrimeIndex.Assault);
             }
         }
     }
@@ -1192,13 +1192,13 @@ public class SvPlayer : SvMovable
     {
         yield return new WaitForSeconds(1);
         {
-            if (player.IsDead() || player.StanceByte() != (byte)Stance.Ragdoll) yield break;
-            SvForceStance(Stance.Fetal);
+            if (player.IsDead() || player.StanceByte() != (byte)StanceIndex.Ragdoll) yield break;
+            SvForceStance(StanceIndex.Recovering);
         }
         yield return new WaitForSeconds(2);
         {
-            if (player.IsDead() || player.StanceByte() != (byte)Stance.Fetal) yield break;
-            SvForceStance(Stance.Stand);
+            if (player.IsDead() || player.StanceByte() != (byte)StanceIndex.Recovering) yield break;
+            SvForceStance(StanceIndex.Stand);
         }
     }
 
@@ -1222,7 +1222,7 @@ public class SvPlayer : SvMovable
             if (crime.serious)
             {
                 player.isPolice = false;
-                SendToLocalAndSelf(Channel.Reliable, Rfc.DirtyCop, new object[]{player.ID});
+                SendToLocalAndSelf(Channel.Reliable, ClPacket.LoseJob, new object[]{player.ID});
             }
             else
             {
@@ -1276,13 +1276,13 @@ public class SvPlayer : SvMovable
     public void SvAddCrime (byte crimeIndex)
     {
         player.AddCrime(crimeIndex);
-        SendToSelf(Channel.Reliable, Rfc.AddCrime, new object[]{crimeIndex});
+        SendToSelf(Channel.Reliable, ClPacket.AddCrime, new object[]{crimeIndex});
     }
 
     public void SvAddCrime (byte crimeIndex, float timeLeft)
     {
         player.AddCrime(crimeIndex, timeLeft);
-        SendToSelf(Channel.Reliable, Rfc.AddCrime, new object[]{crimeIndex});
+        SendToSelf(Channel.Reliable, ClPacket.AddCrime, new object[]{crimeIndex});
     }
 
     public void SvReload ()
@@ -1291,7 +1291,7 @@ public class SvPlayer : SvMovable
         if (gun && gun.CanReload())
         {
             gun.ReloadStart();
-            SendToLocalPlayers(Channel.Reliable, Rfc.Reload, new object[]{player.ID});
+            SendToLocalPlayers(Channel.Reliable, ClPacket.Reload, new object[]{player.ID});
         }
     }
 
@@ -1301,8 +1301,8 @@ public class SvPlayer : SvMovable
         {
             ShVehicle exiting = player.curVehicle;
             player.ExitVehicle();
-            player.SetStance(Stance.Stand);
-            SendToLocalAndSelf(Channel.Reliable, Rfc.ExitVehicle, new object[]{player.ID});
+            player.SetStance(StanceIndex.Stand);
+            SendToLocalAndSelf(Channel.Reliable, ClPacket.ExitVehicle, new object[]{player.ID});
 
             if (IsServerside())
             {
@@ -1310,7 +1310,7 @@ public class SvPlayer : SvMovable
             }
             else
             {
-                SendToSelf(Channel.Reliable, Rfc.PlantVehicle,
+                SendToSelf(Channel.Reliable, ClPacket.UpdateHard,
                     new object[]{exiting.ID, exiting.GetPosition(), exiting.GetRotation()});
             }
         }
@@ -1342,7 +1342,7 @@ public class SvPlayer : SvMovable
         if (!player.curVehicle && player.Grounded())
         {
             player.Jump();
-            SendToLocalPlayers(Channel.Reliable, Rfc.Jump, new object[]{player.ID});
+            SendToLocalPlayers(Channel.Reliable, ClPacket.Jump, new object[]{player.ID});
         }
     }
 
@@ -1351,14 +1351,14 @@ public class SvPlayer : SvMovable
         if (player.stance.setable && player.stances[stance].setable)
         {
             player.SetStance(stance);
-            SendToLocalPlayers(Channel.Reliable, Rfc.PlayerStance, new object[]{player.ID, player.StanceByte()});
+            SendToLocalPlayers(Channel.Reliable, ClPacket.Stance, new object[]{player.ID, player.StanceByte()});
         }
     }
 
     public void SvForceStance (byte stance)
     {
         player.SetStance(stance);
-        SendToLocalAndSelf(Channel.Reliable, Rfc.PlayerStance, new object[]{player.ID, player.StanceByte()});
+        SendToLocalAndSelf(Channel.Reliable, ClPacket.Stance, new object[]{player.ID, player.StanceByte()});
     }
 
     public void SvUpdateInput (sbyte forward, sbyte sideways, byte mode)
@@ -1380,7 +1380,7 @@ public class SvPlayer : SvMovable
                         !v.GetDriver() &&
                         Vector3.Distance(v.GetPosition(), player.GetPosition()) < NetMan.vehicleActionRange)
         {
-            SvEnterVehicle(v, VehicleSeat.Driver);
+            SvEnterVehicle(v, Seat.Driver);
         }
     }
 
@@ -1401,7 +1401,7 @@ public class SvPlayer : SvMovable
         if (v.owner == player)
         {
             v.state = state;
-            v.svVehicle.SendToLocalPlayers(Channel.Reliable, Rfc.VehicleState,
+            v.svVehicle.SendToLocalPlayers(Channel.Reliable, ClPacket.VehicleState,
                 new object[]{vehicleID, v.state});
         }
     }
@@ -1410,10 +1410,10 @@ public class SvPlayer : SvMovable
     {
         if (player.playerInventory.MyMoneyCount() >= v.value)
         {
-            player.playerInventory.TransferMoney(DeltaItem.Take, v.value, true);
+            player.playerInventory.TransferMoney(DeltaInv.RemoveFromMe, v.value, true);
             return true;
         }
-        SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Not enough funds"});
+        SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Not enough funds"});
         return false;
     }
 
@@ -1421,7 +1421,7 @@ public class SvPlayer : SvMovable
     {
         ShPlace place = netMan.FindByID<ShPlace>(placeID);
         player.currentPlace = place;
-        SendToSelf(Channel.Reliable, Rfc.SetPlace, new object[]{placeID});
+        SendToSelf(Channel.Reliable, ClPacket.EnterPlace, new object[]{placeID});
         player.GetPositionT().SetParent(place.interior.transform, true);
     }
 
@@ -1434,12 +1434,12 @@ public class SvPlayer : SvMovable
             {
                 if (player.inventory.HasItem(door.svPortal.key.index))
                 {
-                    player.inventory.TransferItem(DeltaItem.Take, door.svPortal.key.index, 1, true);
+                    player.inventory.TransferItem(DeltaInv.RemoveFromMe, door.svPortal.key.index, 1, true);
                     return true;
                 }
                 else
                 {
-                    SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Need Prison Key from Guard"});
+                    SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Need Prison Key from Guard"});
                     return false;
                 }
             }
@@ -1463,7 +1463,7 @@ public class SvPlayer : SvMovable
         {
             ShExit exit = netMan.FindByID<ShExit>(exitID);
             PlaceHard(exit.svPortal.other.spawnPoint);
-            SendToSelf(Channel.Reliable, Rfc.ExitPlace, new object[]{});
+            SendToSelf(Channel.Reliable, ClPacket.ExitPlace, new object[]{});
             NullPlace();
         }
     }
@@ -1488,7 +1488,7 @@ public class SvPlayer : SvMovable
     public void SvGetEntityValue (short entityID)
     {
         ShEntity e = netMan.FindByID(entityID);
-        SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"$" + e.value});
+        SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"$" + e.value});
     }
 
     // Steal vehicle
@@ -1501,12 +1501,12 @@ public class SvPlayer : SvMovable
                         Vector3.Distance(v.GetPosition(), player.GetPosition()) < NetMan.vehicleActionRange &&
                         player.playerInventory.MyItemCount(player.gameMan.lockpick.index) > 0)
         {
-            player.playerInventory.TransferItem(DeltaItem.Take, player.gameMan.lockpick.index, 1, true);
+            player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, player.gameMan.lockpick.index, 1, true);
             v.state = 0;
-            v.svVehicle.SendToLocalPlayers(Channel.Reliable, Rfc.VehicleState,
+            v.svVehicle.SendToLocalPlayers(Channel.Reliable, ClPacket.VehicleState,
                 new object[]{vehicleID, v.state});
-            SvEnterVehicle(v, VehicleSeat.Driver);
-            CommitCrime(CrimeType.Theft);
+            SvEnterVehicle(v, Seat.Driver);
+            CommitCrime(CrimeIndex.GrandTheftAuto);
         }
     }
 
@@ -1516,11 +1516,11 @@ public class SvPlayer : SvMovable
         ShPlayer victim = netMan.FindByID<ShPlayer>(victimID);
         if (!victim || victim.IsDead()) return;
 
-        CommitCrime(CrimeType.Hands_Up);
+        CommitCrime(CrimeIndex.Intimidation);
 
         if (victim.isPolice)
         {
-            CommitCrime(CrimeType.Obstruct);
+            CommitCrime(CrimeIndex.Obstruction);
         }
         else if (victim.svPlayer.IsServerside())
         {
@@ -1538,7 +1538,7 @@ public class SvPlayer : SvMovable
         }
         else
         {
-            victim.svPlayer.SendToSelf(Channel.Reliable, Rfc.HandsUp, new object[]{});
+            victim.svPlayer.SendToSelf(Channel.Reliable, ClPacket.HandsUp, new object[]{});
         }
     }
 
@@ -1548,14 +1548,14 @@ public class SvPlayer : SvMovable
         ShPlayer criminal = netMan.FindByID<ShPlayer>(criminalID);
         if (!criminal || criminal.IsDead()) return;
 
-        SendToEntity(player, Channel.Fragmented, Rfc.Crimes, new object[]{criminal.ID, criminal.SerializeOffenses()});
+        SendToEntity(player, Channel.Fragmented, ClPacket.ShowCrimes, new object[]{criminal.ID, criminal.SerializeOffenses()});
     }
 
     // Player takes other player's stuff
     public void SvRob (short otherID)
     {
         SvView(otherID);
-        CommitCrime(CrimeType.Robbery);
+        CommitCrime(CrimeIndex.Robbery);
     }
 
     // Player views some other inventory (no accountability)
@@ -1568,13 +1568,13 @@ public class SvPlayer : SvMovable
             {
                 other.inventory.viewers.Add(player);
                 player.otherEntity = other;
-                SendToSelf(Channel.Fragmented, Rfc.OtherInventory, new object[]{otherID, other.inventory.SerializeMyItems()});
+                SendToSelf(Channel.Fragmented, ClPacket.View, new object[]{otherID, other.inventory.SerializeMyItems()});
             }
         }
         else
         {
             player.otherEntity = null;
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Inventory Locked"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Inventory Locked"});
         }
     }
 
@@ -1591,12 +1591,12 @@ public class SvPlayer : SvMovable
         searchee.playerInventory.viewers.Add(player);
         player.otherEntity = searchee;
 
-        SendToSelf(Channel.Fragmented, Rfc.SearchInventory,
+        SendToSelf(Channel.Fragmented, ClPacket.Searching,
             new object[]{player.otherEntity.ID, player.otherEntity.inventory.SerializeMyItems()});
 
         if (!searchee.svPlayer.IsServerside() && searchee.inventory.viewers.Count == 1)
         {
-            searchee.svPlayer.SendToSelf(Channel.Reliable, Rfc.Searched, new object[]{});
+            searchee.svPlayer.SendToSelf(Channel.Reliable, ClPacket.ShowSearchedInventory, new object[]{});
         }
 
         if (player.isPolice)
@@ -1605,8 +1605,8 @@ public class SvPlayer : SvMovable
             {
                 if (item.item.illegal)
                 {
-                    searchee.svPlayer.CommitCrime(CrimeType.Prohibited);
-                    SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Illegal Contraband Found - Confiscate and Arrest"});
+                    searchee.svPlayer.CommitCrime(CrimeIndex.IllegalContraband);
+                    SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Illegal Contraband Found - Confiscate and Arrest"});
                     break;
                 }
             }
@@ -1625,7 +1625,7 @@ public class SvPlayer : SvMovable
         player.otherEntity = merchant;
         shop.viewers.Add(player);
 
-        SendToSelf(Channel.Fragmented, Rfc.ShopInventory,
+        SendToSelf(Channel.Fragmented, ClPacket.Shopping,
             new object[]{merchant.ID, shop.SerializeShop()});
     }
 
@@ -1651,13 +1651,13 @@ public class SvPlayer : SvMovable
                 }
                 if (player.playerInventory.MyMoneyCount() < cost)
                 {
-                    SendToSelf(Channel.Unsequenced, Rfc.Notice,
+                    SendToSelf(Channel.Unsequenced, ClPacket.GameMessage,
                         new object[]{"You need $" + cost + " for equipment"});
                     return;
                 }
                 else
                 {
-                    player.playerInventory.TransferMoney(DeltaItem.Take, cost, true);
+                    player.playerInventory.TransferMoney(DeltaInv.RemoveFromMe, cost, true);
                 }
             }
 
@@ -1665,7 +1665,7 @@ public class SvPlayer : SvMovable
             {
                 if (item.count > 0)
                 {
-                    player.playerInventory.TransferItem(DeltaItem.Give, item.item.index, item.count, true);
+                    player.playerInventory.TransferItem(DeltaInv.AddToMe, item.item.index, item.count, true);
                 }
                 if (item.item as ShWearable)
                 {
@@ -1675,7 +1675,7 @@ public class SvPlayer : SvMovable
         }
 
         player.isPolice = true;
-        SendToLocalAndSelf(Channel.Reliable, Rfc.SetJob, new object[]{player.ID});
+        SendToLocalAndSelf(Channel.Reliable, ClPacket.GetJob, new object[]{player.ID});
     }
 
     // Get a job at the PD
@@ -1687,7 +1687,7 @@ public class SvPlayer : SvMovable
 
         if (player.offenses.Count > 0)
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"We don't accept criminals!"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"We don't accept criminals!"});
             return;
         }
 
@@ -1702,7 +1702,7 @@ public class SvPlayer : SvMovable
         if (distance > NetMan.vehicleActionRange || !player.isPolice) return;
 
         player.isPolice = false;
-        SendToLocalAndSelf(Channel.Reliable, Rfc.DirtyCop, new object[]{player.ID});
+        SendToLocalAndSelf(Channel.Reliable, ClPacket.LoseJob, new object[]{player.ID});
     }
 
     // Player becomes arrested
@@ -1716,7 +1716,7 @@ public class SvPlayer : SvMovable
         }
         else
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"You've been arrested"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"You've been arrested"});
         }
     }
 
@@ -1726,7 +1726,7 @@ public class SvPlayer : SvMovable
         ShPlayer arrested = netMan.FindByID<ShPlayer>(arrestedID);
         if (!arrested || arrested.IsDead()) return;
 
-        player.playerInventory.TransferItem(DeltaItem.Give, player.gameMan.handcuffs.index, 1, true);
+        player.playerInventory.TransferItem(DeltaInv.AddToMe, player.gameMan.handcuffs.index, 1, true);
         arrested.svPlayer.Unhandcuff();
     }
 
@@ -1740,7 +1740,7 @@ public class SvPlayer : SvMovable
         }
         else
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"You've been freed"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"You've been freed"});
         }
     }
 
@@ -1753,7 +1753,7 @@ public class SvPlayer : SvMovable
         arrested.svPlayer.SvSetEquipable(player.gameMan.restrained.index);
         if (!arrested.svPlayer.IsServerside())
         {
-            arrested.svPlayer.SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"You've been restrained"});
+            arrested.svPlayer.SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"You've been restrained"});
         }
     }
 
@@ -1766,7 +1766,7 @@ public class SvPlayer : SvMovable
         arrested.svPlayer.SvSetEquipable(player.gameMan.arrested.index);
         if (!arrested.svPlayer.IsServerside())
         {
-            arrested.svPlayer.SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"You've been unrestrained"});
+            arrested.svPlayer.SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"You've been unrestrained"});
         }
     }
 
@@ -1781,23 +1781,23 @@ public class SvPlayer : SvMovable
         int bail = criminal.GetFineAmount();
         if (bail == 0)
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"No crimes"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"No crimes"});
             return;
         }
 
         if (criminal.playerInventory.MyMoneyCount() < bail)
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Not enough Funds"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Not enough Funds"});
             return;
         }
         
-        criminal.playerInventory.TransferMoney(DeltaItem.Take, bail, true);
-        player.playerInventory.TransferMoney(DeltaItem.Give, bail, true);
+        criminal.playerInventory.TransferMoney(DeltaInv.RemoveFromMe, bail, true);
+        player.playerInventory.TransferMoney(DeltaInv.AddToMe, bail, true);
 
-        SendToSelf(Channel.Reliable, Rfc.StopInventory, new object[0]);
+        SendToSelf(Channel.Reliable, ClPacket.DestroyMenu, new object[0]);
 
         criminal.ClearCrimes();
-        criminal.svPlayer.SendToSelf(Channel.Reliable, Rfc.ClearCrimes, new object[]{criminal.ID});
+        criminal.svPlayer.SendToSelf(Channel.Reliable, ClPacket.ClearCrimes, new object[]{criminal.ID});
     }
 
     // Police places arrested player in their police car
@@ -1842,18 +1842,18 @@ public class SvPlayer : SvMovable
         {
             if (!player.playerInventory.HasItem(wearable.index))
             {
-                player.playerInventory.TransferItem(DeltaItem.Give, wearable.index, 1, true);
+                player.playerInventory.TransferItem(DeltaInv.AddToMe, wearable.index, 1, true);
             }
             SvSetWearable(wearable.index);
         }
         Transform jailSpawn = player.gameMan.jail.svJail.jailSpawn;
         player.Reset(jailSpawn.position, jailSpawn.rotation);
-        SendToLocalAndSelf(Channel.Reliable, Rfc.PlacePlayer, new object[]{player.ID, jailSpawn.position, jailSpawn.rotation});
+        SendToLocalAndSelf(Channel.Reliable, ClPacket.UpdateHard, new object[]{player.ID, jailSpawn.position, jailSpawn.rotation});
 
         StartCoroutine(JailTimer(jailTotal));
         player.ShSendToJail();
         
-        SendToSelf(Channel.Reliable, Rfc.SendToJail, new object[]{jailTotal});
+        SendToSelf(Channel.Reliable, ClPacket.Jail, new object[]{jailTotal});
         return fineTotal;
     }
 
@@ -1887,12 +1887,12 @@ public class SvPlayer : SvMovable
                 int bonus = criminal.svPlayer.SvSendToJail();
                 if (bonus > 0)
                 {
-                    player.playerInventory.TransferMoney(DeltaItem.Give, Mathf.CeilToInt(0.5f*bonus), true);
+                    player.playerInventory.TransferMoney(DeltaInv.AddToMe, Mathf.CeilToInt(0.5f*bonus), true);
                     return;
                 }
             }
 
-            SendToSelf(Channel.Unsequenced, Rfc.Notice,
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage,
                 new object[]{"Confirm criminal is handcuffed and near jail"});
         }
     }
@@ -1902,7 +1902,7 @@ public class SvPlayer : SvMovable
     {
         ShEntity atm = netMan.FindByID(ATMID);
         if (Vector3.Distance(player.GetPosition(), atm.GetPosition()) > NetMan.vehicleActionRange) return;
-        SendToSelf(Channel.Reliable, Rfc.AccessATM, new object[]{bankBalance});
+        SendToSelf(Channel.Reliable, ClPacket.ShowATMMenu, new object[]{bankBalance});
     }
 
     public IEnumerator JailTimer (float jailTime)
@@ -1952,35 +1952,35 @@ public class SvPlayer : SvMovable
     public void SvBombDoor (short doorID)
     {
         ShDoor svDoor = netMan.FindByID<ShDoor>(doorID);
-        if (svDoor.doorState != DoorState.Closed ||
+        if (svDoor.doorState != DoorState.Locked ||
             player.playerInventory.MyItemCount(player.gameMan.bomb.index) == 0) return;
 
-        player.playerInventory.TransferItem(DeltaItem.Take, player.gameMan.bomb.index, 1, true);
-        SendToSelf(Channel.Reliable, Rfc.DoorBomb, new object[]{svDoor.serverDoor.bombTimer});
-        CommitCrime(CrimeType.Trespass);
+        player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, player.gameMan.bomb.index, 1, true);
+        SendToSelf(Channel.Reliable, ClPacket.Timer, new object[]{svDoor.serverDoor.bombTimer});
+        CommitCrime(CrimeIndex.Demolition);
         svDoor.serverDoor.SvSetDoor(DoorState.Open);
     }
 
     public void SvDeposit (int amount)
     {
         if (amount <= 0 || player.playerInventory.MyMoneyCount() < amount) return;
-        player.playerInventory.TransferMoney(DeltaItem.Take, amount, true);
+        player.playerInventory.TransferMoney(DeltaInv.RemoveFromMe, amount, true);
         bankBalance += amount;
-        SendToSelf(Channel.Reliable, Rfc.SetBalance, new object[]{bankBalance});
+        SendToSelf(Channel.Reliable, ClPacket.UpdateBalance, new object[]{bankBalance});
     }
 
     public void SvWithdraw (int amount)
     {
         if (amount <= 0 || bankBalance < amount) return;
-        player.playerInventory.TransferMoney(DeltaItem.Give, amount, true);
+        player.playerInventory.TransferMoney(DeltaInv.AddToMe, amount, true);
         bankBalance -= amount;
-        SendToSelf(Channel.Reliable, Rfc.SetBalance, new object[]{bankBalance});
+        SendToSelf(Channel.Reliable, ClPacket.UpdateBalance, new object[]{bankBalance});
     }
 
     // Voice chat data
     public void SvVoiceChat (byte[] data)
     {
-        SendToLocalPlayers(Channel.Unreliable, Rfc.VoiceChat, new object[]{player.ID, data});
+        SendToLocalPlayers(Channel.Unreliable, ClPacket.VoiceChat, new object[]{player.ID, data});
     }
 
     public void SvTimescale (float timescale)
@@ -1989,7 +1989,7 @@ public class SvPlayer : SvMovable
         {
             timescale = Mathf.Clamp(timescale, 0, 2);
             player.gameMan.SetTimescale(timescale);
-            SendToAll(Channel.Reliable, Rfc.Timescale, new object[]{timescale});
+            SendToAll(Channel.Reliable, ClPacket.Timescale, new object[]{timescale});
         }
     }
 
@@ -1998,7 +1998,7 @@ public class SvPlayer : SvMovable
         if (player.gameMan.currentMission == null)
         {
             player.gameMan.currentMission = player.gameMan.missions[missionIndox];
-            SendToAll(Channel.Reliable, Rfc.VotingStarted, new object[]{missionIndox});
+            SendToAll(Channel.Reliable, ClPacket.StartVote, new object[]{missionIndox});
             StartCoroutine(netMan.StartVote());
         }
     }
@@ -2008,20 +2008,20 @@ public class SvPlayer : SvMovable
         if (netMan.voting && !netMan.missionPlayers.Contains(player))
         {
             netMan.missionPlayers.Add(player);
-            SendToAll(Channel.Reliable, Rfc.Voted, new object[]{(short)netMan.missionPlayers.Count});
+            SendToAll(Channel.Reliable, ClPacket.VoteUpdate, new object[]{(short)netMan.missionPlayers.Count});
         }
     }
 
     public void SvGlobalChatMessage (string message)
     {
         Debug.Log(player.username + ": " + message);
-        SendToAllOthers(Channel.Unsequenced, Rfc.GlobalChatMessage, new object[]{player.ID, message});
+        SendToAllOthers(Channel.Unsequenced, ClPacket.GlobalChatMessage, new object[]{player.ID, message});
     }
 
     public void SvLocalChatMessage (string message)
     {
         Debug.Log(player.username + ": " + message);
-        SendToLocalPlayers(Channel.Unsequenced, Rfc.LocalChatMessage, new object[]{player.ID, message});
+        SendToLocalPlayers(Channel.Unsequenced, ClPacket.LocalChatMessage, new object[]{player.ID, message});
     }
 
     public void SvProcess (short processingID)
@@ -2039,7 +2039,7 @@ public class SvPlayer : SvMovable
         if (emergency && emergency.siren != setting && emergency.GetDriver() == player)
         {
             emergency.siren = setting;
-            emergency.svVehicle.SendToLocalPlayers(Channel.Reliable, Rfc.SetSiren,
+            emergency.svVehicle.SendToLocalPlayers(Channel.Reliable, ClPacket.SetSiren,
                 new object[]{emergency.ID, setting});
 
             if (setting)
@@ -2052,7 +2052,7 @@ public class SvPlayer : SvMovable
     public void SvSetAdmin ()
     {
         player.admin = true;
-        SendToSelf(Channel.Reliable, Rfc.SetAdmin, new object[]{});
+        SendToSelf(Channel.Reliable, ClPacket.SetAdmin, new object[]{});
     }
 
     public void SvKickPlayer (short kickeeID)
@@ -2062,7 +2062,7 @@ public class SvPlayer : SvMovable
             ShPlayer kickee = netMan.FindByID<ShPlayer>(kickeeID);
             if (!kickee || kickee.svPlayer.IsServerside())
             {
-                SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Cannot kick NPC"});
+                SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Cannot kick NPC"});
             }
             else
             {
@@ -2078,7 +2078,7 @@ public class SvPlayer : SvMovable
             ShPlayer kickee = netMan.FindByID<ShPlayer>(kickeeID);
             if (!kickee || kickee.svPlayer.IsServerside())
             {
-                SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Cannot ban this player"});
+                SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Cannot ban this player"});
                 return;
             }
             else
@@ -2104,18 +2104,18 @@ public class SvPlayer : SvMovable
         {
             if (testee.recentVehicle)
             {
-                testee.svPlayer.CommitCrime(CrimeType.Drive_Under_Influence);
-                SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Test Positive: DUI Charged"});
+                testee.svPlayer.CommitCrime(CrimeIndex.DUI);
+                SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Test Positive: DUI Charged"});
             }
             else
             {
-                testee.svPlayer.CommitCrime(CrimeType.Intoxicated);
-                SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Test Positive: Intoxicated"});
+                testee.svPlayer.CommitCrime(CrimeIndex.Intoxication);
+                SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Test Positive: Intoxicated"});
             }
         }
         else
         {
-            SendToSelf(Channel.Unsequenced, Rfc.Notice, new object[]{"Test Negative"});
+            SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Test Negative"});
         }
     }
 
@@ -2124,7 +2124,7 @@ public class SvPlayer : SvMovable
         if (!player.IsDead())
         {
             player.ShDie();
-            SendToLocalAndSelf(Channel.Reliable, Rfc.PlayerDied, new object[]{player.ID, player.health});
+            SendToLocalAndSelf(Channel.Reliable, ClPacket.UpdateHealth, new object[]{player.ID, player.health});
         }
     }
 
@@ -2239,14 +2239,14 @@ public class SvPlayer : SvMovable
         {
             jailTimeLeft = playerData.jailTimeLeft;
             StartCoroutine(JailTimer(jailTimeLeft));
-            SendToSelf(Channel.Reliable, Rfc.SendToJail, new object[]{jailTimeLeft});
+            SendToSelf(Channel.Reliable, ClPacket.Jail, new object[]{jailTimeLeft});
         }
 
         player.inventory.DeserializeMyItems(playerData.myItems);
         SendToSelf(Channel.Fragmented, 56, new object[]{player.inventory.SerializeMyItems()});
 
         player.DeserializeWearables(playerData.wearables);
-        SendToSelf(Channel.Fragmented, Rfc.SetWearables, new object[]{player.SerializeWearables()});
+        SendToSelf(Channel.Fragmented, ClPacket.SerializedWearables, new object[]{player.SerializeWearables()});
 
         player.DeserializeOffenses(playerData.offenses);
         SendToSelf(Channel.Fragmented, 58, new object[]{player.SerializeOffenses()});
