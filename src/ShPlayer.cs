@@ -150,7 +150,7 @@ public class ShPlayer : ShMovable {
     /// consumable.statBoost.
     /// </summary>
     [NonSerialized]
-    public float[] stats = {maxStat, maxStat, maxStat, maxStat};
+    public float[] stats = new float[4];
 
     public override void Initialize(){
         // Stance index must equal its array position, because SetStance looks up stances by the
