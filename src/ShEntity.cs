@@ -30,6 +30,7 @@ public class ShEntity : MonoBehaviour {
 	[System.NonSerialized]
 	public EntityMan entityMan;
 	public int value;
+	public bool illegal;
 	public Texture2D texture;
 	#endregion
 
