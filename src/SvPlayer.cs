@@ -582,6 +582,11 @@ public class SvPlayer : SvMovable
             SetRandomUsername();
         }
         base.Initialize();
+        foreach (ShWearable wearable in player.gameMan.nullWearable)
+        {
+            player.SetWearable(wearable.index);
+        }
+        SetInitialWearables();
 
         if (!IsServerside())
         {
