@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state ArrestedState.
+/// </summary>
+public class ArrestedState : State
+{
+}

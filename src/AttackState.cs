@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state AttackState.
+/// </summary>
+public class AttackState : State
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state ChaseAttack.
+/// </summary>
+public class ChaseAttack : State
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state ChaseRob.
+/// </summary>
+public class ChaseRob : State
+{
+}

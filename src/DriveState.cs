@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state DriveState.
+/// </summary>
+public class DriveState : State
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state FleeState.
+/// </summary>
+public class FleeState : State
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state FreezeState.
+/// </summary>
+public class FreezeState : State
+{
+}

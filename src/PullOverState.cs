@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state PullOverState.
+/// </summary>
+public class PullOverState : State
+{
+}

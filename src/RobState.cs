@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state RobState.
+/// </summary>
+public class RobState : State
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state StopState.
+/// </summary>
+public class StopState : State
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Server half of an item; all behaviour is inherited.
+/// </summary>
+public class SvItem : SvEntity
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Server half of a usable; all behaviour is inherited.
+/// </summary>
+public class SvUsable : SvEquipable
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state UnstuckState.
+/// </summary>
+public class UnstuckState : State
+{
+}

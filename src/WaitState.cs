@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state WaitState.
+/// </summary>
+public class WaitState : State
+{
+}

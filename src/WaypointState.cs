@@ -1,0 +1,6 @@
+/// <summary>
+/// NPC behaviour state WaypointState.
+/// </summary>
+public class WaypointState : State
+{
+}
