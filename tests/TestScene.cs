@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Builds the example's scene for a test, with the server files copied to a folder of its own.
+/// </summary>
+public static class TestScene
+{
+    public static GameMan Build(bool server, int port = 0, int masterPort = 0)
+    {
+        Engine.Reset();
+        Debug.ClearErrors();
+        string folder = Path.Combine(Path.GetTempPath(), "citygame-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        foreach (string file in new[] { "ServerSettings.txt", "Admins.txt", "Bans.txt", "ServerInfo.txt" })
+        {
+            File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(folder, file));
+        }
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(folder, "data"));
+        HostSettings settings = new HostSettings();
+        settings.server = server;
+        settings.port = port;
+        settings.masterPort = masterPort;
+        settings.filesFolder = folder;
+        return Scene.Build(settings);
+    }
+
+    /// <summary>
+    /// A scene copy of a prefab, given its game and ID as the server's AddExistingEntity would.
+    /// </summary>
+    public static T Spawn<T>(GameMan gameMan, T prefab, short id) where T : ShEntity
+    {
+        T entity = UnityEngine.Object.Instantiate(prefab);
+        entity.gameMan = gameMan;
+        entity.entityMan = gameMan.entityMan;
+        entity.ID = id;
+        return entity;
+    }
+}
