@@ -6,11 +6,12 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Builds the example's scene for a test, with the server files copied to a folder of its own.
+/// Builds the example's scene for a test, with the server files copied to a folder of its own,
+/// and runs its first frame, which starts its side.
 /// </summary>
 public static class TestScene
 {
-    public static GameMan Build(bool server, int port = 0, int masterPort = 0)
+    public static GameMan Build(bool server, int port = 0, int masterPort = 0, System.Action<GameMan> configure = null)
     {
         Engine.Reset();
         Debug.ClearErrors();
@@ -26,7 +27,10 @@ public static class TestScene
         settings.port = port;
         settings.masterPort = masterPort;
         settings.filesFolder = folder;
-        return Scene.Build(settings);
+        GameMan gameMan = Scene.Build(settings);
+        if (configure != null) configure(gameMan);
+        Engine.Step(0.02f);
+        return gameMan;
     }
 
     /// <summary>
