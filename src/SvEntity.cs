@@ -150,10 +150,13 @@ public class SvEntity : MonoBehaviour
         return netMan.GetSector(entity.GetParent(), entity.GetPosition());
     }
 
+    /// <summary>
+    /// Joins the entity's sector on the frame after it is enabled, once its spawn is complete.
+    /// </summary>
     protected virtual IEnumerator CheckLocalSectors()
     {
+        yield return null;
         NewSector(GetEntitySector());
-        yield break;
     }
 
     private Sector RegisteredSector(Transform spaceT, int x, int z)
