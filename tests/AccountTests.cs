@@ -5,35 +5,15 @@ using Xunit;
 
 public class AccountTests
 {
-    static GameMan StartServer(out ProtocolClient client)
-    {
-        int port = ProtocolClient.FreePort();
-        GameMan gameMan = TestScene.Build(true, port, ProtocolClient.FreePort());
-        client = new ProtocolClient(port);
-        ProtocolClient c = client;
-        Assert.True(client.Until(() => c.connected));
-        return gameMan;
-    }
-
-    static ShPlayer FindPlayer(GameMan gameMan, string username)
-    {
-        foreach (ShEntity e in gameMan.svNetMan.entities)
-        {
-            ShPlayer p = e as ShPlayer;
-            if (p && p.username == username) return p;
-        }
-        return null;
-    }
-
     [Fact]
     public void RegisterCreatesSavesAndSendsThePlayer()
     {
         ProtocolClient client;
-        GameMan gameMan = StartServer(out client);
+        GameMan gameMan = TestScene.StartServer(out client);
         client.Send(SvPacket.Register, gameMan.version, (byte)0, "Alice", "secret", new byte[] { 1, 0 });
-        Assert.True(client.Until(() => client.Packets(ClPacket.AddEntity).Exists(r => { r.ReadInt16(); r.ReadInt16(); r.ReadVector3(); r.ReadQuaternion(); r.ReadBoolean(); return r.ReadBoolean(); })));
+        Assert.True(client.Until(() => client.Packets(ClPacket.AddEntity).Exists(TestScene.IsMe)));
 
-        ShPlayer player = FindPlayer(gameMan, "Alice");
+        ShPlayer player = TestScene.FindPlayer(gameMan, "Alice");
         Assert.NotNull(player);
         Assert.True(File.Exists(gameMan.svNetMan.GetSavePath("Alice")));
         Assert.Equal(Scene.ShirtIndex + 1, player.curWearables[(int)WearableType.Body].index);
@@ -41,31 +21,25 @@ public class AccountTests
         Assert.Equal("", string.Join("\n", Debug.errors));
     }
 
-    static bool IsMe(NetworkReader r)
-    {
-        r.ReadInt16(); r.ReadInt16(); r.ReadVector3(); r.ReadQuaternion(); r.ReadBoolean();
-        return r.ReadBoolean();
-    }
-
     [Fact]
     public void LoginRestoresTheSavedPlayer()
     {
         ProtocolClient client;
-        GameMan gameMan = StartServer(out client);
+        GameMan gameMan = TestScene.StartServer(out client);
         client.Send(SvPacket.Register, gameMan.version, (byte)0, "Alice", "secret", new byte[] { 0, 1 });
-        Assert.True(client.Until(() => FindPlayer(gameMan, "Alice") != null));
-        ShPlayer player = FindPlayer(gameMan, "Alice");
+        Assert.True(client.Until(() => TestScene.FindPlayer(gameMan, "Alice") != null));
+        ShPlayer player = TestScene.FindPlayer(gameMan, "Alice");
         player.playerInventory.TransferMoney(DeltaInv.AddToMe, 250, true);
         player.svPlayer.bankBalance = 40;
         player.SetPosition(new Vector3(3f, 0f, 7f));
         client.Disconnect();
-        Assert.True(client.Until(() => FindPlayer(gameMan, "Alice") == null));
+        Assert.True(client.Until(() => TestScene.FindPlayer(gameMan, "Alice") == null));
 
         ProtocolClient again = new ProtocolClient(gameMan.serverPort);
         Assert.True(again.Until(() => again.connected));
         again.Send(SvPacket.Login, gameMan.version, "Alice", "secret");
-        Assert.True(again.Until(() => again.Packets(ClPacket.AddEntity).Exists(IsMe)));
-        player = FindPlayer(gameMan, "Alice");
+        Assert.True(again.Until(() => again.Packets(ClPacket.AddEntity).Exists(TestScene.IsMe)));
+        player = TestScene.FindPlayer(gameMan, "Alice");
         Assert.Equal(250, player.playerInventory.MyMoneyCount());
         Assert.Equal(40, player.svPlayer.bankBalance);
         Assert.Equal(7f, player.GetPosition().z, 3);
@@ -78,7 +52,7 @@ public class AccountTests
     public void BadCredentialsAreRefused()
     {
         ProtocolClient client;
-        GameMan gameMan = StartServer(out client);
+        GameMan gameMan = TestScene.StartServer(out client);
         int fails = 0;
         System.Action<byte, object[]> refused = (code, fields) =>
         {
@@ -92,18 +66,18 @@ public class AccountTests
         refused(SvPacket.Login, new object[] { gameMan.version, "Nobody", "secret" });
 
         client.Send(SvPacket.Register, gameMan.version, (byte)0, "Bob", "secret", new byte[] { 0, 0 });
-        Assert.True(client.Until(() => FindPlayer(gameMan, "Bob") != null));
+        Assert.True(client.Until(() => TestScene.FindPlayer(gameMan, "Bob") != null));
         ProtocolClient other = new ProtocolClient(gameMan.serverPort);
         Assert.True(other.Until(() => other.connected));
         client = other;
         fails = 0;
         refused(SvPacket.Register, new object[] { gameMan.version, (byte)0, "Bob", "other", new byte[] { 0, 0 } });
         refused(SvPacket.Login, new object[] { gameMan.version, "Bob", "secret" });
-        FindPlayer(gameMan, "Bob").Destroy();
+        TestScene.FindPlayer(gameMan, "Bob").Destroy();
         refused(SvPacket.Login, new object[] { gameMan.version, "Bob", "wrong" });
 
         other.Send(SvPacket.Register, gameMan.version, (byte)9, "Carl", "secret", new byte[] { 0, 0 });
         Assert.True(other.Until(() => other.disconnected));
-        Assert.Null(FindPlayer(gameMan, "Carl"));
+        Assert.Null(TestScene.FindPlayer(gameMan, "Carl"));
     }
 }

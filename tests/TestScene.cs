@@ -44,4 +44,46 @@ public static class TestScene
         entity.ID = id;
         return entity;
     }
+
+    public static GameMan StartServer(out ProtocolClient client)
+    {
+        int port = ProtocolClient.FreePort();
+        GameMan gameMan = Build(true, port, ProtocolClient.FreePort());
+        client = new ProtocolClient(port);
+        ProtocolClient c = client;
+        Assert.True(client.Until(() => c.connected));
+        return gameMan;
+    }
+
+    public static ShPlayer FindPlayer(GameMan gameMan, string username)
+    {
+        foreach (ShEntity e in gameMan.svNetMan.entities)
+        {
+            ShPlayer p = e as ShPlayer;
+            if (p && p.username == username) return p;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// True for the AddEntity packet that hands a client its own player.
+    /// </summary>
+    public static bool IsMe(UnityEngine.Networking.NetworkReader r)
+    {
+        r.ReadInt16(); r.ReadInt16(); r.ReadVector3(); r.ReadQuaternion(); r.ReadBoolean();
+        return r.ReadBoolean();
+    }
+
+    /// <summary>
+    /// A new protocol client registered as a player with the given name.
+    /// </summary>
+    public static ShPlayer Join(GameMan gameMan, string username, out ProtocolClient client)
+    {
+        client = new ProtocolClient(gameMan.serverPort);
+        ProtocolClient c = client;
+        Assert.True(client.Until(() => c.connected));
+        client.Send(SvPacket.Register, gameMan.version, (byte)0, username, "secret", new byte[] { 0, 0 });
+        Assert.True(client.Until(() => c.Packets(ClPacket.AddEntity).Exists(IsMe)));
+        return FindPlayer(gameMan, username);
+    }
 }
