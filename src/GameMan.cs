@@ -82,6 +82,10 @@ public class GameMan : MonoBehaviour
         isClient = !isServer;
     }
 
+    /// <summary>
+    /// The server registers the world entities its spaces hold; a client removes its copies, as the
+    /// server sends them.
+    /// </summary>
     void Start()
     {
         if (isServer)
@@ -91,6 +95,20 @@ public class GameMan : MonoBehaviour
         else
         {
             clNetMan.StartClientNetwork();
+        }
+        foreach (Transform space in spaces)
+        {
+            foreach (ShEntity entity in space.GetComponentsInChildren<ShEntity>())
+            {
+                if (isServer)
+                {
+                    svNetMan.AddExistingEntity(entity);
+                }
+                else
+                {
+                    Destroy(entity.gameObject);
+                }
+            }
         }
     }
 
