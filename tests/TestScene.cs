@@ -70,7 +70,9 @@ public static class TestScene
     /// </summary>
     public static bool IsMe(UnityEngine.Networking.NetworkReader r)
     {
-        r.ReadInt16(); r.ReadInt16(); r.ReadVector3(); r.ReadQuaternion(); r.ReadBoolean();
+        r.ReadInt16();
+        if (r.ReadInt16() != Scene.SkinIndex) return false;
+        r.ReadVector3(); r.ReadQuaternion(); r.ReadBoolean();
         return r.ReadBoolean();
     }
 
