@@ -962,7 +962,7 @@ public class SvNetMan : NetMan
 				{
 					case NetworkEventType.ConnectEvent:
 						Debug.Log("Connected and sending Server Info");
-						SendToMaster((byte)MasterPacket.Info, gameMan.version, serverName, maxPlayers);
+						SendToMaster((byte)MasterPacket.Info, gameMan.version, serverName, maxPlayers, gameMan.serverPort);
 						break;
 
 					case NetworkEventType.DisconnectEvent:

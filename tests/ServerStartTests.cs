@@ -31,6 +31,7 @@ public class ServerStartTests
                     Assert.Equal(gameMan.version, reader.ReadString());
                     name = reader.ReadString();
                     max = reader.ReadByte();
+                    Assert.Equal(port, reader.ReadInt32());
                 }
                 else
                 {

@@ -6,13 +6,12 @@ using System.Threading;
 using UnityEngine.Networking;
 
 // Protocol (one message per datagram, over the NetworkTransport stand-in):
-//   game server -> master: MasterPacket.Info, version (string), server name (string), max players (byte)
+//   game server -> master: MasterPacket.Info, version (string), server name (string), max players (byte),
+//                          game port (int)
 //   game server -> master: MasterPacket.PlayerCount, players (byte)
 //   game client -> master: MasterPacket.Info (nothing after the code byte)
 //   master -> game client: MasterPacket.Info, count (short), then count times:
 //                          address (string), port (int), name (string), players (byte), max players (byte)
-// The port listed is the one the server's master connection comes from; clients join a listed address
-// on their own game port setting.
 // A server's entry is dropped when its connection to the master closes or goes silent.
 public static class Program
 {
@@ -213,6 +212,7 @@ public static class Program
 		{
 			return;
 		}
+		port = reader.ReadInt32();
 		ServerEntry entry = Find(connection);
 		bool known = entry != null;
 		if(!known)
