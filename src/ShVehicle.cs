@@ -22,9 +22,6 @@ public class ShVehicle : ShMovable
     public float acceleration = 8f;
     public float turnSpeed = 60f;
 
-    [NonSerialized]
-    public bool parkingBrake = true;
-
     public override void Initialize()
     {
         riders = new ShPlayer[seats.Length];
@@ -56,9 +53,11 @@ public class ShVehicle : ShMovable
         state = VehicleState.Unlocked;
     }
 
+    /// <summary>
+    /// Set when the driver leaves: the car stops where it is.
+    /// </summary>
     public void ParkingBrake(bool setting)
     {
-        parkingBrake = setting;
         if (setting)
         {
             positionRB.velocity = Vector3.zero;
@@ -72,13 +71,13 @@ public class ShVehicle : ShMovable
     }
 
     /// <summary>
-    /// The driver's forward input pushes the car toward its speed limit, sideways input steers
-    /// while it rolls.
+    /// The driver's forward input brings the car toward its speed limit along its heading,
+    /// sideways input steers while it rolls.
     /// </summary>
     protected override void Move()
     {
         ShPlayer driver = GetDriver();
-        if (!driver || parkingBrake || !(gameMan.isServer || driver.IsClientMain()))
+        if (!driver || !(gameMan.isServer || driver.IsClientMain()))
         {
             return;
         }
@@ -86,9 +85,10 @@ public class ShVehicle : ShMovable
         {
             SetPlayerInput();
         }
-        float speed = Vector3.Dot(positionRB.velocity, mainT.forward);
-        float target = input.y * GetSpeedLimit(mode);
-        positionRB.AddForce(mainT.forward * (target - speed) * acceleration * Time.deltaTime, ForceMode.VelocityChange);
+        Vector3 velocity = positionRB.velocity;
+        float speed = Vector3.Dot(velocity, mainT.forward);
+        speed += (input.y * GetSpeedLimit(mode) - speed) * acceleration * Time.deltaTime;
+        positionRB.velocity = mainT.forward * speed + Vector3.up * velocity.y;
         if (Mathf.Abs(speed) > 0.5f)
         {
             mainT.Rotate(new Vector3(0f, input.x * turnSpeed * Time.deltaTime * Mathf.Sign(speed), 0f));

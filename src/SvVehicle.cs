@@ -28,10 +28,4 @@ public class SvVehicle : SvMovable
         args[7] = vehicle.state;
         base.ActivateParameters(ref args);
     }
-
-    public override void Respawn()
-    {
-        vehicle.RemoveOwnership();
-        base.Respawn();
-    }
 }

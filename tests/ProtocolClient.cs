@@ -12,6 +12,7 @@ using UnityEngine.Networking;
 public class ProtocolClient
 {
     static HostTopology topology;
+    static List<ProtocolClient> all = new List<ProtocolClient>();
 
     public int host;
     public int connection;
@@ -31,6 +32,7 @@ public class ProtocolClient
         host = NetworkTransport.AddHost(topology, 0);
         byte error;
         connection = NetworkTransport.Connect(host, "127.0.0.1", port, 0, out error);
+        all.Add(this);
     }
 
     /// <summary>
@@ -88,8 +90,8 @@ public class ProtocolClient
     }
 
     /// <summary>
-    /// Steps frames of 0.05 s, letting the sockets work, until the condition holds or 10 s of
-    /// wall time pass.
+    /// Steps frames of 0.05 s, letting the sockets work and every client read, until the condition
+    /// holds or 10 s of wall time pass.
     /// </summary>
     public bool Until(Func<bool> condition)
     {
@@ -97,7 +99,7 @@ public class ProtocolClient
         while (DateTime.Now < end)
         {
             Engine.Step(0.05f);
-            Poll();
+            foreach (ProtocolClient client in all) client.Poll();
             if (condition()) return true;
             System.Threading.Thread.Sleep(2);
         }
