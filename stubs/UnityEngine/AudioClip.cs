@@ -1,7 +1,6 @@
 // Stand-in for Unity: AudioClip, a named sound (no samples).
-namespace UnityEngine
+namespace UnityEngine;
+
+public class AudioClip : Object
 {
-    public class AudioClip : Object
-    {
-    }
 }

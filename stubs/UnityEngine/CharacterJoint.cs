@@ -1,7 +1,6 @@
 // Stand-in for Unity: CharacterJoint, a ragdoll joint; the stand-in's physics does not simulate joints.
-namespace UnityEngine
+namespace UnityEngine;
+
+public class CharacterJoint : Component
 {
-    public class CharacterJoint : Component
-    {
-    }
 }

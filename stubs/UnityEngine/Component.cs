@@ -1,71 +1,55 @@
 // Stand-in for Unity's Component: a part of a GameObject, forwarding name, tag and component lookups to it.
-using System;
+namespace UnityEngine;
 
-namespace UnityEngine
+public class Component : Object
 {
-    public class Component : Object
-    {
-        internal GameObject gameObjectInternal;
+	public GameObject gameObject { get; internal set; }
+	public Transform transform { get { return gameObject.transform; } }
 
-        public GameObject gameObject { get { return gameObjectInternal; } }
+	internal override string GetName()
+	{
+		return (object)gameObject != null ? gameObject.name : base.GetName();
+	}
 
-        public Transform transform { get { return gameObjectInternal.transform; } }
+	internal override void SetName(string value)
+	{
+		if ((object)gameObject != null) gameObject.name = value;
+		else base.SetName(value);
+	}
 
-        internal override string GetName()
-        {
-            return (object)gameObjectInternal != null ? gameObjectInternal.name : base.GetName();
-        }
+	public string tag
+	{
+		get { return gameObject.tag; }
+		set { gameObject.tag = value; }
+	}
 
-        internal override void SetName(string value)
-        {
-            if ((object)gameObjectInternal != null) gameObjectInternal.name = value;
-            else base.SetName(value);
-        }
+	public bool CompareTag(string tag)
+	{
+		return gameObject.tag == tag;
+	}
 
-        public string tag
-        {
-            get { return gameObjectInternal.tag; }
-            set { gameObjectInternal.tag = value; }
-        }
+	public T GetComponent<T>()
+	{
+		return gameObject.GetComponent<T>();
+	}
 
-        public bool CompareTag(string tag)
-        {
-            return gameObjectInternal.tag == tag;
-        }
+	public T[] GetComponents<T>()
+	{
+		return gameObject.GetComponents<T>();
+	}
 
-        public T GetComponent<T>()
-        {
-            return gameObjectInternal.GetComponent<T>();
-        }
+	public T GetComponentInChildren<T>(bool includeInactive = false)
+	{
+		return gameObject.GetComponentInChildren<T>(includeInactive);
+	}
 
-        public Component GetComponent(Type type)
-        {
-            return gameObjectInternal.GetComponent(type);
-        }
+	public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+	{
+		return gameObject.GetComponentsInChildren<T>(includeInactive);
+	}
 
-        public T[] GetComponents<T>()
-        {
-            return gameObjectInternal.GetComponents<T>();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return gameObjectInternal.GetComponents(type);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            return gameObjectInternal.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            return gameObjectInternal.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public T GetComponentInParent<T>(bool includeInactive = false)
-        {
-            return gameObjectInternal.GetComponentInParent<T>(includeInactive);
-        }
-    }
+	public T GetComponentInParent<T>(bool includeInactive = false)
+	{
+		return gameObject.GetComponentInParent<T>(includeInactive);
+	}
 }

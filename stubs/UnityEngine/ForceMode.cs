@@ -1,11 +1,10 @@
 // Stand-in for Unity: ForceMode, how Rigidbody.AddForce applies its vector.
-namespace UnityEngine
+namespace UnityEngine;
+
+public enum ForceMode
 {
-    public enum ForceMode
-    {
-        Force = 0,
-        Acceleration = 5,
-        Impulse = 1,
-        VelocityChange = 2
-    }
+	Force = 0,
+	Acceleration = 5,
+	Impulse = 1,
+	VelocityChange = 2
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity: MeshRenderer, a Renderer for a MeshFilter's mesh.
-namespace UnityEngine
+namespace UnityEngine;
+
+public class MeshRenderer : Renderer
 {
-    public class MeshRenderer : Renderer
-    {
-    }
 }

@@ -1,9 +1,8 @@
 // Stand-in for Unity: UnityEngine.Network, only the send rate setting that the game reads.
-namespace UnityEngine
+namespace UnityEngine;
+
+public static class Network
 {
-	public static class Network
-	{
-		// times per second that state updates are sent
-		public static float sendRate = 15f;
-	}
+	// times per second that state updates are sent
+	public static float sendRate = 15f;
 }

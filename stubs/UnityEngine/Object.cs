@@ -1,214 +1,147 @@
 // Stand-in for Unity's Object: the base of engine objects, with destroyed-is-null equality, Destroy, Instantiate and Find.
-using System;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public class Object
 {
-    public class Object
-    {
-        private static int lastInstanceID;
+	private static int lastInstanceID;
 
-        private int instanceID;
-        private string objectName;
-        internal bool isDestroyed;
-        // Set while OnDisable / OnDestroy run for a Destroy, so nothing restarts it.
-        internal bool destroying;
+	private int instanceID;
+	private string objectName;
+	internal bool isDestroyed;
+	// Set while OnDisable / OnDestroy run for a Destroy, so nothing restarts it.
+	internal bool destroying;
 
-        public Object()
-        {
-            instanceID = Interlocked.Increment(ref lastInstanceID);
-        }
+	public Object()
+	{
+		instanceID = Interlocked.Increment(ref lastInstanceID);
+	}
 
-        public string name
-        {
-            get { return GetName(); }
-            set { SetName(value); }
-        }
+	public string name
+	{
+		get { return GetName(); }
+		set { SetName(value); }
+	}
 
-        internal virtual string GetName()
-        {
-            return objectName;
-        }
+	internal virtual string GetName()
+	{
+		return objectName;
+	}
 
-        internal virtual void SetName(string value)
-        {
-            objectName = value;
-        }
+	internal virtual void SetName(string value)
+	{
+		objectName = value;
+	}
 
-        public int GetInstanceID()
-        {
-            return instanceID;
-        }
+	public int GetInstanceID()
+	{
+		return instanceID;
+	}
 
-        // True for a real object that has not been destroyed.
-        internal static bool IsAlive(Object o)
-        {
-            return (object)o != null && !o.isDestroyed;
-        }
+	// True for a real object that has not been destroyed.
+	public static implicit operator bool(Object exists)
+	{
+		return (object)exists != null && !exists.isDestroyed;
+	}
 
-        public static implicit operator bool(Object exists)
-        {
-            return IsAlive(exists);
-        }
+	// A destroyed object equals null, as in Unity.
+	public static bool operator ==(Object x, Object y)
+	{
+		if ((object)x == null) return (object)y == null || y.isDestroyed;
+		if ((object)y == null) return x.isDestroyed;
+		return ReferenceEquals(x, y);
+	}
 
-        // A destroyed object equals null, as in Unity.
-        public static bool operator ==(Object x, Object y)
-        {
-            bool xNull = (object)x == null;
-            bool yNull = (object)y == null;
-            if (xNull && yNull) return true;
-            if (yNull) return x.isDestroyed;
-            if (xNull) return y.isDestroyed;
-            return ReferenceEquals(x, y);
-        }
+	public static bool operator !=(Object x, Object y)
+	{
+		return !(x == y);
+	}
 
-        public static bool operator !=(Object x, Object y)
-        {
-            return !(x == y);
-        }
+	public override bool Equals(object other)
+	{
+		if (other != null && !(other is Object)) return false;
+		return this == (Object)other;
+	}
 
-        public override bool Equals(object other)
-        {
-            if (other != null && !(other is Object)) return false;
-            return this == (Object)other;
-        }
+	public override int GetHashCode()
+	{
+		return instanceID;
+	}
 
-        public override int GetHashCode()
-        {
-            return instanceID;
-        }
+	public override string ToString()
+	{
+		return name + " (" + GetType().FullName + ")";
+	}
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
-        }
+	internal Object CloneShallow()
+	{
+		Object copy = (Object)MemberwiseClone();
+		copy.instanceID = Interlocked.Increment(ref lastInstanceID);
+		copy.isDestroyed = false;
+		return copy;
+	}
 
-        // A shallow copy with its own instance id, for Instantiate of objects that are not GameObjects or components.
-        internal Object CloneShallow()
-        {
-            Object copy = (Object)MemberwiseClone();
-            copy.instanceID = Interlocked.Increment(ref lastInstanceID);
-            copy.isDestroyed = false;
-            return copy;
-        }
+	// Destroyed at the end of the frame, or once t seconds of game time have passed.
+	public static void Destroy(Object obj, float t = 0f)
+	{
+		Engine.QueueDestroy(obj, t);
+	}
 
-        // Destroyed at the end of the frame, or once t seconds of game time have passed.
-        public static void Destroy(Object obj, float t)
-        {
-            Engine.QueueDestroy(obj, t);
-        }
+	public static void DestroyImmediate(Object obj)
+	{
+		Engine.DestroyNow(obj);
+	}
 
-        public static void Destroy(Object obj)
-        {
-            Engine.QueueDestroy(obj, 0f);
-        }
+	public static void DontDestroyOnLoad(Object target)
+	{
+	}
 
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.DestroyNow(obj, false);
-        }
+	public static T Instantiate<T>(T original) where T : Object
+	{
+		return (T)ObjectCloner.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
+	}
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            Engine.DestroyNow(obj, allowDestroyingAssets);
-        }
+	public static T Instantiate<T>(T original, Transform parent) where T : Object
+	{
+		return (T)ObjectCloner.Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
+	}
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
+	public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+	{
+		return (T)ObjectCloner.Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
+	}
 
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCloner.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
-        }
+	public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+	{
+		return (T)ObjectCloner.Clone(original, null, true, true, position, rotation);
+	}
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
-        }
+	public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+	{
+		return (T)ObjectCloner.Clone(original, parent, true, true, position, rotation);
+	}
 
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-        }
+	// Components (or GameObjects) of active scene objects, in creation order; never prefabs.
+	public static T[] FindObjectsOfType<T>() where T : Object
+	{
+		List<T> found = new List<T>();
+		foreach (GameObject go in Engine.gameObjects)
+		{
+			if (go.isDestroyed || !go.activeInHierarchy || !go.isInScene) continue;
+			if (go is T) found.Add((T)(Object)go);
+			foreach (Component c in go.components)
+			{
+				if (c is T && !c.isDestroyed) found.Add((T)(Object)c);
+			}
+		}
+		return found.ToArray();
+	}
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return ObjectCloner.Clone(original, null, true, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, true, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, null, true, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, parent, true, true, position, rotation);
-        }
-
-        // Components (or GameObjects) of active scene objects, in creation order; never prefabs.
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            List<T> found = new List<T>();
-            foreach (GameObject go in Engine.gameObjects)
-            {
-                if (go.isDestroyed || !go.activeInHierarchy || !go.isInScene) continue;
-                if (go is T) found.Add((T)(Object)go);
-                foreach (Component c in go.components)
-                {
-                    if (c is T && !c.isDestroyed) found.Add((T)(Object)c);
-                }
-            }
-            return found.ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] found = FindObjectsOfType<T>();
-            return found.Length > 0 ? found[0] : null;
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            List<Object> found = new List<Object>();
-            foreach (GameObject go in Engine.gameObjects)
-            {
-                if (go.isDestroyed || !go.activeInHierarchy || !go.isInScene) continue;
-                if (type.IsInstanceOfType(go)) found.Add(go);
-                foreach (Component c in go.components)
-                {
-                    if (type.IsInstanceOfType(c) && !c.isDestroyed) found.Add(c);
-                }
-            }
-            return found.ToArray();
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            Object[] found = FindObjectsOfType(type);
-            return found.Length > 0 ? found[0] : null;
-        }
-    }
+	public static T FindObjectOfType<T>() where T : Object
+	{
+		T[] found = FindObjectsOfType<T>();
+		return found.Length > 0 ? found[0] : null;
+	}
 }

@@ -1,20 +1,17 @@
 // Stand-in for Unity: ParticleSystem, its playing state (no particles; child systems are not played along).
-namespace UnityEngine
+namespace UnityEngine;
+
+public class ParticleSystem : Component
 {
-    public class ParticleSystem : Component
-    {
-        [System.NonSerialized] private bool m_Playing;
+	public bool isPlaying { get; private set; }
 
-        public bool isPlaying { get { return m_Playing; } }
+	public void Play()
+	{
+		isPlaying = true;
+	}
 
-        public void Play()
-        {
-            m_Playing = true;
-        }
-
-        public void Stop()
-        {
-            m_Playing = false;
-        }
-    }
+	public void Stop()
+	{
+		isPlaying = false;
+	}
 }

@@ -1,15 +1,14 @@
 // Stand-in for Unity: Resolution, a display mode's size and refresh rate.
-namespace UnityEngine
-{
-    public struct Resolution
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
+namespace UnityEngine;
 
-        public override string ToString()
-        {
-            return width + " x " + height + " @ " + refreshRate + "Hz";
-        }
-    }
+public struct Resolution
+{
+	public int width { get; set; }
+	public int height { get; set; }
+	public int refreshRate { get; set; }
+
+	public override string ToString()
+	{
+		return width + " x " + height + " @ " + refreshRate + "Hz";
+	}
 }

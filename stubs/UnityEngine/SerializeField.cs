@@ -1,10 +1,9 @@
 // Stand-in for Unity's SerializeField: marks a non-public field that Instantiate copies.
 using System;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+[AttributeUsage(AttributeTargets.Field)]
+public sealed class SerializeField : Attribute
 {
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute
-    {
-    }
 }

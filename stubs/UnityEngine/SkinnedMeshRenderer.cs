@@ -1,12 +1,8 @@
 // Stand-in for Unity: SkinnedMeshRenderer, a Renderer with a bone root and a mesh.
-namespace UnityEngine
-{
-    public class SkinnedMeshRenderer : Renderer
-    {
-        [SerializeField] private Transform m_RootBone;
-        [SerializeField] private Mesh m_Mesh;
+namespace UnityEngine;
 
-        public Transform rootBone { get { return m_RootBone; } set { m_RootBone = value; } }
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-    }
+public class SkinnedMeshRenderer : Renderer
+{
+	[field: SerializeField] public Transform rootBone { get; set; }
+	[field: SerializeField] public Mesh sharedMesh { get; set; }
 }

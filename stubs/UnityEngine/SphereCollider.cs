@@ -1,17 +1,13 @@
 // Stand-in for Unity: SphereCollider, a sphere shape in the collider's local space.
-namespace UnityEngine
+namespace UnityEngine;
+
+public class SphereCollider : Collider
 {
-    public class SphereCollider : Collider
-    {
-        [SerializeField] private Vector3 m_Center;
-        [SerializeField] private float m_Radius = 0.5f;
+	[field: SerializeField] public Vector3 center { get; set; }
+	[field: SerializeField] public float radius { get; set; } = 0.5f;
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public float radius { get { return m_Radius; } set { m_Radius = value; } }
-
-        internal override bool IntersectRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
-        {
-            return RaySphere(origin, direction, transform.TransformPoint(m_Center), Mathf.Abs(m_Radius) * UniformScale(), out distance, out normal);
-        }
-    }
+	internal override bool IntersectRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+	{
+		return RaySphere(origin, direction, transform.TransformPoint(center), Mathf.Abs(radius) * UniformScale(), out distance, out normal);
+	}
 }

@@ -1,12 +1,8 @@
 // Stand-in for Unity: Texture, an image's size.
-namespace UnityEngine
-{
-    public class Texture : Object
-    {
-        internal int m_Width;
-        internal int m_Height;
+namespace UnityEngine;
 
-        public int width { get { return m_Width; } }
-        public int height { get { return m_Height; } }
-    }
+public class Texture : Object
+{
+	public int width { get; protected set; }
+	public int height { get; protected set; }
 }

@@ -2,291 +2,233 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public class Transform : Component, IEnumerable
 {
-    public class Transform : Component, IEnumerable
-    {
-        private Vector3 m_LocalPosition = Vector3.zero;
-        private Quaternion m_LocalRotation = Quaternion.identity;
-        private Vector3 m_LocalScale = Vector3.one;
-        private Transform m_Parent;
-        internal readonly List<Transform> children = new List<Transform>();
+	private Quaternion m_LocalRotation = Quaternion.identity;
+	private Transform m_Parent;
+	internal readonly List<Transform> children = new List<Transform>();
 
-        internal Transform()
-        {
-        }
+	internal Transform()
+	{
+	}
 
-        internal Transform parentInternal { get { return m_Parent; } }
+	public Vector3 localPosition { get; set; }
 
-        internal Transform rootInternal
-        {
-            get
-            {
-                Transform t = this;
-                while ((object)t.m_Parent != null) t = t.m_Parent;
-                return t;
-            }
-        }
+	public Quaternion localRotation
+	{
+		get { return m_LocalRotation; }
+		set { m_LocalRotation = Quaternion.Normalize(value); }
+	}
 
-        public Vector3 localPosition
-        {
-            get { return m_LocalPosition; }
-            set { m_LocalPosition = value; }
-        }
+	public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Quaternion localRotation
-        {
-            get { return m_LocalRotation; }
-            set { m_LocalRotation = Quaternion.Normalize(value); }
-        }
+	public Vector3 position
+	{
+		get { return (object)m_Parent == null ? localPosition : m_Parent.TransformPoint(localPosition); }
+		set { localPosition = (object)m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
+	}
 
-        public Vector3 localScale
-        {
-            get { return m_LocalScale; }
-            set { m_LocalScale = value; }
-        }
+	public Quaternion rotation
+	{
+		get { return (object)m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
+		set { localRotation = (object)m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
+	}
 
-        public Vector3 position
-        {
-            get { return (object)m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
-            set { m_LocalPosition = (object)m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
-        }
+	// Exact for uniform scales.
+	public Vector3 lossyScale
+	{
+		get { return (object)m_Parent == null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale); }
+	}
 
-        public Quaternion rotation
-        {
-            get { return (object)m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
-            set { localRotation = (object)m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
-        }
+	public Vector3 eulerAngles
+	{
+		get { return rotation.eulerAngles; }
+		set { rotation = Quaternion.Euler(value); }
+	}
 
-        // Exact for uniform scales; with non-uniform scales and rotations it is the usual approximation.
-        public Vector3 lossyScale
-        {
-            get { return (object)m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
-        }
+	public Vector3 localEulerAngles
+	{
+		get { return m_LocalRotation.eulerAngles; }
+		set { localRotation = Quaternion.Euler(value); }
+	}
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
+	public Vector3 forward
+	{
+		get { return rotation * Vector3.forward; }
+	}
 
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
+	public Vector3 right
+	{
+		get { return rotation * Vector3.right; }
+	}
 
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
-            set { rotation = Quaternion.LookRotation(value); }
-        }
+	public Vector3 up
+	{
+		get { return rotation * Vector3.up; }
+	}
 
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
+	public Transform parent
+	{
+		get { return m_Parent; }
+		set { SetParent(value, true); }
+	}
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
+	public Transform root
+	{
+		get
+		{
+			Transform t = this;
+			while ((object)t.m_Parent != null) t = t.m_Parent;
+			return t;
+		}
+	}
 
-        public Transform parent
-        {
-            get { return m_Parent; }
-            set { SetParent(value, true); }
-        }
+	public int childCount
+	{
+		get { return children.Count; }
+	}
 
-        public Transform root
-        {
-            get { return rootInternal; }
-        }
+	public Transform GetChild(int index)
+	{
+		return children[index];
+	}
 
-        public int childCount
-        {
-            get { return children.Count; }
-        }
+	public void SetParent(Transform parent)
+	{
+		SetParent(parent, true);
+	}
 
-        public Transform GetChild(int index)
-        {
-            if (index < 0 || index >= children.Count) throw new System.ArgumentOutOfRangeException("index", "Transform child out of bounds");
-            return children[index];
-        }
+	// With worldPositionStays the world position, rotation and scale are kept; else the local values are.
+	public void SetParent(Transform parent, bool worldPositionStays)
+	{
+		if (!SetParentRaw(parent, worldPositionStays)) return;
+		Lifecycle.RefreshHierarchy(gameObject);
+	}
 
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
-        }
+	// Reparents without lifecycle messages; false if nothing changed or the move is not allowed.
+	internal bool SetParentRaw(Transform parent, bool worldPositionStays)
+	{
+		if (ReferenceEquals(parent, m_Parent)) return false;
+		if ((object)parent != null && parent.IsChildOf(this))
+		{
+			Debug.LogError("Can't make " + name + " a child of its own descendant " + parent.name + ".");
+			return false;
+		}
+		Vector3 worldPosition = position;
+		Quaternion worldRotation = rotation;
+		Vector3 worldScale = lossyScale;
+		if ((object)m_Parent != null) m_Parent.children.Remove(this);
+		m_Parent = parent;
+		if ((object)parent != null) parent.children.Add(this);
+		if (worldPositionStays)
+		{
+			position = worldPosition;
+			rotation = worldRotation;
+			localScale = (object)parent == null ? worldScale : Divide(worldScale, parent.lossyScale);
+		}
+		return true;
+	}
 
-        // With worldPositionStays the world position, rotation and scale are kept; else the local values are.
-        public void SetParent(Transform parent, bool worldPositionStays)
-        {
-            if (!SetParentRaw(parent, worldPositionStays)) return;
-            Lifecycle.RefreshHierarchy(gameObject);
-        }
+	// Removes this transform from its parent's children when it is destroyed.
+	internal void DetachForDestroy()
+	{
+		if ((object)m_Parent != null) m_Parent.children.Remove(this);
+		m_Parent = null;
+	}
 
-        // Reparents without lifecycle messages; false if nothing changed or the move is not allowed.
-        internal bool SetParentRaw(Transform parent, bool worldPositionStays)
-        {
-            if ((object)parent != null && parent.isDestroyed) parent = null;
-            if (ReferenceEquals(parent, m_Parent)) return false;
-            if ((object)parent != null && parent.IsChildOf(this))
-            {
-                Debug.LogError("Can't make " + name + " a child of its own descendant " + parent.name + ".");
-                return false;
-            }
-            Vector3 worldPosition = position;
-            Quaternion worldRotation = rotation;
-            Vector3 worldScale = lossyScale;
-            if ((object)m_Parent != null) m_Parent.children.Remove(this);
-            m_Parent = parent;
-            if ((object)parent != null) parent.children.Add(this);
-            if (worldPositionStays)
-            {
-                position = worldPosition;
-                rotation = worldRotation;
-                m_LocalScale = (object)parent == null ? worldScale : Divide(worldScale, parent.lossyScale);
-            }
-            return true;
-        }
+	public bool IsChildOf(Transform parent)
+	{
+		for (Transform t = this; (object)t != null; t = t.m_Parent)
+		{
+			if (ReferenceEquals(t, parent)) return true;
+		}
+		return false;
+	}
 
-        // Removes this transform from its parent's children when it is destroyed.
-        internal void DetachForDestroy()
-        {
-            if ((object)m_Parent != null) m_Parent.children.Remove(this);
-            m_Parent = null;
-        }
+	public int GetSiblingIndex()
+	{
+		return (object)m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
+	}
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; (object)t != null; t = t.m_Parent)
-            {
-                if (ReferenceEquals(t, parent)) return true;
-            }
-            return false;
-        }
+	public void SetSiblingIndex(int index)
+	{
+		if ((object)m_Parent == null) return;
+		List<Transform> siblings = m_Parent.children;
+		siblings.Remove(this);
+		if (index < 0) index = 0;
+		if (index > siblings.Count) index = siblings.Count;
+		siblings.Insert(index, this);
+	}
 
-        public int GetSiblingIndex()
-        {
-            return (object)m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
-        }
+	public void SetAsFirstSibling()
+	{
+		SetSiblingIndex(0);
+	}
 
-        public void SetSiblingIndex(int index)
-        {
-            if ((object)m_Parent == null) return;
-            List<Transform> siblings = m_Parent.children;
-            siblings.Remove(this);
-            if (index < 0) index = 0;
-            if (index > siblings.Count) index = siblings.Count;
-            siblings.Insert(index, this);
-        }
+	public void SetAsLastSibling()
+	{
+		if ((object)m_Parent != null) SetSiblingIndex(m_Parent.children.Count);
+	}
 
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
+	// The children at the time of the call, in sibling order.
+	public IEnumerator GetEnumerator()
+	{
+		return children.ToArray().GetEnumerator();
+	}
 
-        public void SetAsLastSibling()
-        {
-            if ((object)m_Parent != null) SetSiblingIndex(m_Parent.children.Count);
-        }
+	// A direct child by name, or a path of names separated by '/'.
+	public Transform Find(string n)
+	{
+		Transform current = this;
+		foreach (string part in n.Split('/'))
+		{
+			Transform next = null;
+			foreach (Transform child in current.children)
+			{
+				if (child.name == part)
+				{
+					next = child;
+					break;
+				}
+			}
+			if ((object)next == null) return null;
+			current = next;
+		}
+		return current;
+	}
 
-        // The children at the time of the call, in sibling order.
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToArray().GetEnumerator();
-        }
+	public void Rotate(Vector3 eulers)
+	{
+		localRotation = m_LocalRotation * Quaternion.Euler(eulers);
+	}
 
-        // A direct child by name, or a path of names separated by '/'.
-        public Transform Find(string n)
-        {
-            Transform current = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform child in current.children)
-                {
-                    if (child.name == part)
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-                if ((object)next == null) return null;
-                current = next;
-            }
-            return current;
-        }
+	public void Translate(Vector3 translation)
+	{
+		position += rotation * translation;
+	}
 
-        public void Rotate(Vector3 eulers)
-        {
-            localRotation = m_LocalRotation * Quaternion.Euler(eulers);
-        }
+	public Vector3 TransformPoint(Vector3 point)
+	{
+		Vector3 p = localPosition + m_LocalRotation * Vector3.Scale(localScale, point);
+		return (object)m_Parent == null ? p : m_Parent.TransformPoint(p);
+	}
 
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle));
-        }
+	public Vector3 InverseTransformPoint(Vector3 point)
+	{
+		Vector3 p = (object)m_Parent == null ? point : m_Parent.InverseTransformPoint(point);
+		p = Quaternion.Inverse(m_LocalRotation) * (p - localPosition);
+		return Divide(p, localScale);
+	}
 
-        public void Translate(Vector3 translation)
-        {
-            position += TransformDirection(translation);
-        }
+	public Vector3 InverseTransformDirection(Vector3 direction)
+	{
+		return Quaternion.Inverse(rotation) * direction;
+	}
 
-        public void Translate(float x, float y, float z)
-        {
-            Translate(new Vector3(x, y, z));
-        }
-
-        public Vector3 TransformPoint(Vector3 point)
-        {
-            Vector3 p = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, point);
-            return (object)m_Parent == null ? p : m_Parent.TransformPoint(p);
-        }
-
-        public Vector3 InverseTransformPoint(Vector3 point)
-        {
-            Vector3 p = (object)m_Parent == null ? point : m_Parent.InverseTransformPoint(point);
-            p = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
-            return Divide(p, m_LocalScale);
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp)
-        {
-            LookAt(target.position, worldUp);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 direction = worldPosition - position;
-            if (direction.sqrMagnitude < 1e-12f) return;
-            rotation = Quaternion.LookRotation(direction, worldUp);
-        }
-
-        private static Vector3 Divide(Vector3 a, Vector3 b)
-        {
-            return new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
-        }
-    }
+	private static Vector3 Divide(Vector3 a, Vector3 b)
+	{
+		return new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
+	}
 }

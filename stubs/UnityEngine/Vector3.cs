@@ -2,251 +2,133 @@
 using System;
 using System.Globalization;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public struct Vector3
 {
-    public struct Vector3 : IEquatable<Vector3>
-    {
-        public const float kEpsilon = 0.00001f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
+	private const float kEpsilon = 0.00001f;
 
-        public float x;
-        public float y;
-        public float z;
+	public float x;
+	public float y;
+	public float z;
 
-        public Vector3(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
+	public Vector3(float x, float y, float z)
+	{
+		this.x = x;
+		this.y = y;
+		this.z = z;
+	}
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0f;
-        }
+	public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
+	public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+	public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
+	public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
+	public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
+	public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
+	public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+	public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
+	public float magnitude { get { return (float)Math.Sqrt((double)x * x + (double)y * y + (double)z * z); } }
+	public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 
-        public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
-        public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
-        public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-        public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-        public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
+	public Vector3 normalized
+	{
+		get
+		{
+			float mag = magnitude;
+			return mag > kEpsilon ? this / mag : zero;
+		}
+	}
 
-        public float magnitude { get { return (float)Math.Sqrt((double)x * x + (double)y * y + (double)z * z); } }
-        public float sqrMagnitude { get { return x * x + y * y + z * z; } }
-        public Vector3 normalized { get { return Normalize(this); } }
+	public static float Distance(Vector3 a, Vector3 b)
+	{
+		return (a - b).magnitude;
+	}
 
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
+	public static float Dot(Vector3 lhs, Vector3 rhs)
+	{
+		return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
+	}
 
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
+	public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
+	{
+		return new Vector3(
+			lhs.y * rhs.z - lhs.z * rhs.y,
+			lhs.z * rhs.x - lhs.x * rhs.z,
+			lhs.x * rhs.y - lhs.y * rhs.x);
+	}
 
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-        }
+	public static Vector3 Scale(Vector3 a, Vector3 b)
+	{
+		return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+	}
 
-        public static Vector3 Normalize(Vector3 value)
-        {
-            float mag = value.magnitude;
-            if (mag > kEpsilon) return value / mag;
-            return zero;
-        }
+	public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
+	{
+		t = Mathf.Clamp01(t);
+		return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+	}
 
-        public static float Magnitude(Vector3 vector)
-        {
-            return vector.magnitude;
-        }
+	public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
+	{
+		float sqrMag = Dot(planeNormal, planeNormal);
+		if (sqrMag < Mathf.Epsilon) return vector;
+		return vector - planeNormal * (Dot(vector, planeNormal) / sqrMag);
+	}
 
-        public static float SqrMagnitude(Vector3 vector)
-        {
-            return vector.sqrMagnitude;
-        }
+	public static Vector3 operator +(Vector3 a, Vector3 b)
+	{
+		return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+	}
 
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            return (a - b).magnitude;
-        }
+	public static Vector3 operator -(Vector3 a, Vector3 b)
+	{
+		return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+	}
 
-        public static float Dot(Vector3 lhs, Vector3 rhs)
-        {
-            return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
-        }
+	public static Vector3 operator -(Vector3 a)
+	{
+		return new Vector3(-a.x, -a.y, -a.z);
+	}
 
-        public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
-        {
-            return new Vector3(
-                lhs.y * rhs.z - lhs.z * rhs.y,
-                lhs.z * rhs.x - lhs.x * rhs.z,
-                lhs.x * rhs.y - lhs.y * rhs.x);
-        }
+	public static Vector3 operator *(Vector3 a, float d)
+	{
+		return new Vector3(a.x * d, a.y * d, a.z * d);
+	}
 
-        public static Vector3 Scale(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
+	public static Vector3 operator *(float d, Vector3 a)
+	{
+		return new Vector3(a.x * d, a.y * d, a.z * d);
+	}
 
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
+	public static Vector3 operator /(Vector3 a, float d)
+	{
+		return new Vector3(a.x / d, a.y / d, a.z / d);
+	}
 
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
+	// Equal when closer than 1e-5, as in Unity.
+	public static bool operator ==(Vector3 lhs, Vector3 rhs)
+	{
+		return (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
+	}
 
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 delta = target - current;
-            float sqrDist = delta.sqrMagnitude;
-            if (sqrDist == 0f || (maxDistanceDelta >= 0f && sqrDist <= maxDistanceDelta * maxDistanceDelta))
-            {
-                return target;
-            }
-            float dist = (float)Math.Sqrt(sqrDist);
-            return current + delta / dist * maxDistanceDelta;
-        }
+	public static bool operator !=(Vector3 lhs, Vector3 rhs)
+	{
+		return !(lhs == rhs);
+	}
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            if (sqrMag < Mathf.Epsilon) return zero;
-            return onNormal * (Dot(vector, onNormal) / sqrMag);
-        }
+	public override bool Equals(object other)
+	{
+		return other is Vector3 v && x == v.x && y == v.y && z == v.z;
+	}
 
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqrMag = Dot(planeNormal, planeNormal);
-            if (sqrMag < Mathf.Epsilon) return vector;
-            return vector - planeNormal * (Dot(vector, planeNormal) / sqrMag);
-        }
+	public override int GetHashCode()
+	{
+		return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+	}
 
-        // Unsigned angle in degrees between the two vectors.
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            double denominator = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < kEpsilonNormalSqrt) return 0f;
-            double dot = Math.Clamp(Dot(from, to) / denominator, -1.0, 1.0);
-            return (float)(Math.Acos(dot) * (180.0 / Math.PI));
-        }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqrMag = vector.sqrMagnitude;
-            if (sqrMag > maxLength * maxLength)
-            {
-                float mag = (float)Math.Sqrt(sqrMag);
-                return vector / mag * maxLength;
-            }
-            return vector;
-        }
-
-        public static Vector3 operator +(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-        }
-
-        public static Vector3 operator -(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        }
-
-        public static Vector3 operator -(Vector3 a)
-        {
-            return new Vector3(-a.x, -a.y, -a.z);
-        }
-
-        public static Vector3 operator *(Vector3 a, float d)
-        {
-            return new Vector3(a.x * d, a.y * d, a.z * d);
-        }
-
-        public static Vector3 operator *(float d, Vector3 a)
-        {
-            return new Vector3(a.x * d, a.y * d, a.z * d);
-        }
-
-        public static Vector3 operator /(Vector3 a, float d)
-        {
-            return new Vector3(a.x / d, a.y / d, a.z / d);
-        }
-
-        // Equal when closer than 1e-5, as in Unity.
-        public static bool operator ==(Vector3 lhs, Vector3 rhs)
-        {
-            float dx = lhs.x - rhs.x;
-            float dy = lhs.y - rhs.y;
-            float dz = lhs.z - rhs.z;
-            return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
-        }
-
-        public static bool operator !=(Vector3 lhs, Vector3 rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public bool Equals(Vector3 other)
-        {
-            return x == other.x && y == other.y && z == other.z;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Vector3 && Equals((Vector3)other);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
-        }
-
-        public override string ToString()
-        {
-            return ToString("F1");
-        }
-
-        public string ToString(string format)
-        {
-            CultureInfo c = CultureInfo.InvariantCulture;
-            return "(" + x.ToString(format, c) + ", " + y.ToString(format, c) + ", " + z.ToString(format, c) + ")";
-        }
-    }
+	public override string ToString()
+	{
+		return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
+	}
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's WaitForEndOfFrame: a coroutine resumes at the end of the frame, after LateUpdate.
-namespace UnityEngine
+namespace UnityEngine;
+
+public sealed class WaitForEndOfFrame : YieldInstruction
 {
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's WaitForFixedUpdate: a coroutine resumes after the next FixedUpdate pass.
-namespace UnityEngine
+namespace UnityEngine;
+
+public sealed class WaitForFixedUpdate : YieldInstruction
 {
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
 }

@@ -1,13 +1,12 @@
 // Stand-in for Unity's WaitForSeconds: a coroutine waits this many seconds of scaled game time.
-namespace UnityEngine
-{
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
+namespace UnityEngine;
 
-        public WaitForSeconds(float seconds)
-        {
-            this.seconds = seconds;
-        }
-    }
+public sealed class WaitForSeconds : YieldInstruction
+{
+	internal readonly float seconds;
+
+	public WaitForSeconds(float seconds)
+	{
+		this.seconds = seconds;
+	}
 }

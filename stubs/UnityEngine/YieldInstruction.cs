@@ -1,7 +1,6 @@
 // Stand-in for Unity's YieldInstruction: the base of what a coroutine can yield to wait.
-namespace UnityEngine
+namespace UnityEngine;
+
+public class YieldInstruction
 {
-    public class YieldInstruction
-    {
-    }
 }

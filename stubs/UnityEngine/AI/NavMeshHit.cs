@@ -1,14 +1,9 @@
 // Stand-in for Unity: UnityEngine.AI.NavMeshHit, the result of NavMesh.SamplePosition.
-namespace UnityEngine.AI
-{
-    public struct NavMeshHit
-    {
-        private Vector3 m_Position;
-        private float m_Distance;
-        private bool m_Hit;
+namespace UnityEngine.AI;
 
-        public Vector3 position { get { return m_Position; } set { m_Position = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public bool hit { get { return m_Hit; } set { m_Hit = value; } }
-    }
+public struct NavMeshHit
+{
+	public Vector3 position { get; set; }
+	public float distance { get; set; }
+	public bool hit { get; set; }
 }

@@ -1,8 +1,7 @@
 // Stand-in for Unity: UnityEngine.EventSystems.ISelectHandler, called when a UI element becomes selected.
-namespace UnityEngine.EventSystems
+namespace UnityEngine.EventSystems;
+
+public interface ISelectHandler
 {
-    public interface ISelectHandler
-    {
-        void OnSelect(BaseEventData eventData);
-    }
+	void OnSelect(BaseEventData eventData);
 }

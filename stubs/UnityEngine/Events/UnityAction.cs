@@ -1,5 +1,4 @@
 // Stand-in for Unity: UnityEngine.Events.UnityAction, a parameterless callback.
-namespace UnityEngine.Events
-{
-    public delegate void UnityAction();
-}
+namespace UnityEngine.Events;
+
+public delegate void UnityAction();

@@ -1,12 +1,10 @@
 // Stand-in for Unity: UNET's NetworkEventType, what NetworkTransport.ReceiveFromHost returns.
-namespace UnityEngine.Networking
+namespace UnityEngine.Networking;
+
+public enum NetworkEventType
 {
-	public enum NetworkEventType
-	{
-		DataEvent = 0,
-		ConnectEvent = 1,
-		DisconnectEvent = 2,
-		Nothing = 3,
-		BroadcastEvent = 4
-	}
+	DataEvent = 0,
+	ConnectEvent = 1,
+	DisconnectEvent = 2,
+	Nothing = 3
 }

@@ -1,8 +1,7 @@
 // Stand-in for Unity: UNET's NetworkID (relay network id), always Invalid here as there is no relay.
-namespace UnityEngine.Networking
+namespace UnityEngine.Networking;
+
+public enum NetworkID : ulong
 {
-	public enum NetworkID : ulong
-	{
-		Invalid = ulong.MaxValue
-	}
+	Invalid = ulong.MaxValue
 }

@@ -3,206 +3,140 @@ using System;
 using System.Buffers.Binary;
 using System.Text;
 
-namespace UnityEngine.Networking
+namespace UnityEngine.Networking;
+
+public class NetworkWriter
 {
-	public class NetworkWriter
+	private static readonly UTF8Encoding encoding = new UTF8Encoding(false, true);
+
+	private byte[] m_Buffer;
+	private readonly bool m_Growable;
+	private int m_Position;
+
+	// A writer with its own buffer that grows as needed.
+	public NetworkWriter()
 	{
-		private static readonly UTF8Encoding encoding = new UTF8Encoding(false, true);
+		m_Buffer = new byte[64];
+		m_Growable = true;
+	}
 
-		private byte[] m_Buffer;
-		private bool m_Growable;
-		private int m_Position;
+	// A writer over the caller's buffer, which it never replaces: writing past its end throws.
+	public NetworkWriter(byte[] buffer)
+	{
+		m_Buffer = buffer;
+	}
 
-		// a writer with its own buffer that grows as needed
-		public NetworkWriter()
+	public int Position
+	{
+		get { return m_Position; }
+	}
+
+	public void SeekZero()
+	{
+		m_Position = 0;
+	}
+
+	// The buffer itself (its length may exceed Position).
+	public byte[] AsArray()
+	{
+		return m_Buffer;
+	}
+
+	private Span<byte> Reserve(int count)
+	{
+		if(m_Position + count > m_Buffer.Length)
 		{
-			m_Buffer = new byte[64];
-			m_Growable = true;
-		}
-
-		// a writer over the caller's buffer, which it never replaces: writing past its end throws
-		public NetworkWriter(byte[] buffer)
-		{
-			if(buffer == null)
+			if(!m_Growable)
 			{
-				throw new ArgumentNullException("buffer");
+				throw new IndexOutOfRangeException("NetworkWriter: writing " + count + " bytes at " + m_Position + " passes the end of the buffer");
 			}
-			m_Buffer = buffer;
-			m_Growable = false;
+			Array.Resize(ref m_Buffer, Math.Max(m_Buffer.Length * 2, m_Position + count));
 		}
+		m_Position += count;
+		return new Span<byte>(m_Buffer, m_Position - count, count);
+	}
 
-		public int Position
-		{
-			get { return m_Position; }
-		}
+	public void Write(byte value)
+	{
+		Reserve(1)[0] = value;
+	}
 
-		public void SeekZero()
-		{
-			m_Position = 0;
-		}
+	public void Write(sbyte value)
+	{
+		Reserve(1)[0] = (byte)value;
+	}
 
-		// a copy of the bytes written so far
-		public byte[] ToArray()
-		{
-			byte[] copy = new byte[m_Position];
-			Buffer.BlockCopy(m_Buffer, 0, copy, 0, m_Position);
-			return copy;
-		}
+	public void Write(bool value)
+	{
+		Reserve(1)[0] = value ? (byte)1 : (byte)0;
+	}
 
-		// the buffer itself (its length may exceed Position)
-		public byte[] AsArray()
-		{
-			return m_Buffer;
-		}
+	public void Write(short value)
+	{
+		BinaryPrimitives.WriteInt16LittleEndian(Reserve(2), value);
+	}
 
-		private Span<byte> Reserve(int count)
-		{
-			if(m_Position + count > m_Buffer.Length)
-			{
-				if(!m_Growable)
-				{
-					throw new IndexOutOfRangeException("NetworkWriter: writing " + count + " bytes at " + m_Position + " passes the end of the " + m_Buffer.Length + " byte buffer");
-				}
-				int newSize = Math.Max(m_Buffer.Length * 2, m_Position + count);
-				Array.Resize(ref m_Buffer, newSize);
-			}
-			Span<byte> span = new Span<byte>(m_Buffer, m_Position, count);
-			m_Position += count;
-			return span;
-		}
+	public void Write(ushort value)
+	{
+		BinaryPrimitives.WriteUInt16LittleEndian(Reserve(2), value);
+	}
 
-		public void Write(byte value)
-		{
-			Reserve(1)[0] = value;
-		}
+	public void Write(int value)
+	{
+		BinaryPrimitives.WriteInt32LittleEndian(Reserve(4), value);
+	}
 
-		public void Write(sbyte value)
-		{
-			Reserve(1)[0] = (byte)value;
-		}
+	public void Write(float value)
+	{
+		BinaryPrimitives.WriteSingleLittleEndian(Reserve(4), value);
+	}
 
-		public void Write(bool value)
+	// UTF-8 bytes after a ushort byte count; null is written as the empty string.
+	public void Write(string value)
+	{
+		int count = value == null ? 0 : encoding.GetByteCount(value);
+		if(count > ushort.MaxValue)
 		{
-			Reserve(1)[0] = value ? (byte)1 : (byte)0;
+			throw new IndexOutOfRangeException("NetworkWriter: string of " + count + " bytes is too long to write");
 		}
+		Write((ushort)count);
+		if(count > 0) encoding.GetBytes(value, Reserve(count));
+	}
 
-		public void Write(char value)
-		{
-			BinaryPrimitives.WriteUInt16LittleEndian(Reserve(2), value);
-		}
+	public void Write(Vector3 value)
+	{
+		Write(value.x);
+		Write(value.y);
+		Write(value.z);
+	}
 
-		public void Write(short value)
-		{
-			BinaryPrimitives.WriteInt16LittleEndian(Reserve(2), value);
-		}
+	public void Write(Quaternion value)
+	{
+		Write(value.x);
+		Write(value.y);
+		Write(value.z);
+		Write(value.w);
+	}
 
-		public void Write(ushort value)
-		{
-			BinaryPrimitives.WriteUInt16LittleEndian(Reserve(2), value);
-		}
+	// Raw bytes, no count.
+	public void Write(byte[] buffer, int count)
+	{
+		new ReadOnlySpan<byte>(buffer, 0, count).CopyTo(Reserve(count));
+	}
 
-		public void Write(int value)
+	// A ushort count then the first count bytes of buffer.
+	public void WriteBytesAndSize(byte[] buffer, int count)
+	{
+		if(buffer == null || count <= 0)
 		{
-			BinaryPrimitives.WriteInt32LittleEndian(Reserve(4), value);
+			Write((ushort)0);
+			return;
 		}
-
-		public void Write(uint value)
+		if(count > ushort.MaxValue || count > buffer.Length)
 		{
-			BinaryPrimitives.WriteUInt32LittleEndian(Reserve(4), value);
+			throw new IndexOutOfRangeException("NetworkWriter: cannot write " + count + " bytes of a " + buffer.Length + " byte array");
 		}
-
-		public void Write(long value)
-		{
-			BinaryPrimitives.WriteInt64LittleEndian(Reserve(8), value);
-		}
-
-		public void Write(ulong value)
-		{
-			BinaryPrimitives.WriteUInt64LittleEndian(Reserve(8), value);
-		}
-
-		public void Write(float value)
-		{
-			BinaryPrimitives.WriteSingleLittleEndian(Reserve(4), value);
-		}
-
-		public void Write(double value)
-		{
-			BinaryPrimitives.WriteDoubleLittleEndian(Reserve(8), value);
-		}
-
-		// UTF-8 bytes after a ushort byte count; null is written as the empty string
-		public void Write(string value)
-		{
-			if(value == null)
-			{
-				Write((ushort)0);
-				return;
-			}
-			int count = encoding.GetByteCount(value);
-			if(count > ushort.MaxValue)
-			{
-				throw new IndexOutOfRangeException("NetworkWriter: string of " + count + " bytes is too long to write");
-			}
-			Write((ushort)count);
-			encoding.GetBytes(value, Reserve(count));
-		}
-
-		public void Write(Vector3 value)
-		{
-			Write(value.x);
-			Write(value.y);
-			Write(value.z);
-		}
-
-		public void Write(Quaternion value)
-		{
-			Write(value.x);
-			Write(value.y);
-			Write(value.z);
-			Write(value.w);
-		}
-
-		// raw bytes, no count
-		public void Write(byte[] buffer, int count)
-		{
-			Write(buffer, 0, count);
-		}
-
-		// raw bytes, no count
-		public void Write(byte[] buffer, int offset, int count)
-		{
-			if(count == 0)
-			{
-				return;
-			}
-			if(buffer == null)
-			{
-				throw new ArgumentNullException("buffer");
-			}
-			new ReadOnlySpan<byte>(buffer, offset, count).CopyTo(Reserve(count));
-		}
-
-		// a ushort count then the first count bytes of buffer
-		public void WriteBytesAndSize(byte[] buffer, int count)
-		{
-			if(buffer == null || count <= 0)
-			{
-				Write((ushort)0);
-				return;
-			}
-			if(count > ushort.MaxValue || count > buffer.Length)
-			{
-				throw new IndexOutOfRangeException("NetworkWriter: cannot write " + count + " bytes of a " + buffer.Length + " byte array");
-			}
-			Write((ushort)count);
-			Write(buffer, 0, count);
-		}
-
-		// a ushort count then all of buffer
-		public void WriteBytesFull(byte[] buffer)
-		{
-			WriteBytesAndSize(buffer, buffer == null ? 0 : buffer.Length);
-		}
+		Write((ushort)count);
+		Write(buffer, count);
 	}
 }

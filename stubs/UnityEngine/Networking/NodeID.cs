@@ -1,8 +1,7 @@
 // Stand-in for Unity: UNET's NodeID (relay node id), always Invalid here as there is no relay.
-namespace UnityEngine.Networking
+namespace UnityEngine.Networking;
+
+public enum NodeID : ushort
 {
-	public enum NodeID : ushort
-	{
-		Invalid = 0
-	}
+	Invalid = 0
 }

@@ -1,18 +1,11 @@
 // Stand-in for Unity: UNET's QosType, the delivery kind of a channel (here channels only tag messages).
-namespace UnityEngine.Networking
+namespace UnityEngine.Networking;
+
+public enum QosType
 {
-	public enum QosType
-	{
-		Unreliable = 0,
-		UnreliableFragmented = 1,
-		UnreliableSequenced = 2,
-		Reliable = 3,
-		ReliableFragmented = 4,
-		ReliableSequenced = 5,
-		StateUpdate = 6,
-		ReliableStateUpdate = 7,
-		AllCostDelivery = 8,
-		UnreliableFragmentedSequenced = 9,
-		ReliableFragmentedSequenced = 10
-	}
+	Unreliable = 0,
+	UnreliableSequenced = 2,
+	Reliable = 3,
+	ReliableFragmented = 4,
+	ReliableSequenced = 5
 }

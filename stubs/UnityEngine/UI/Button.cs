@@ -1,18 +1,14 @@
-// Stand-in for Unity: UnityEngine.UI.Button, an interactable flag and a click event that a host can invoke (listeners are per instance, not copied by Instantiate).
+// Stand-in for Unity: UnityEngine.UI.Button, an interactable flag and a click event that a host can invoke.
 using UnityEngine.Events;
 
-namespace UnityEngine.UI
+namespace UnityEngine.UI;
+
+public class Button : Behaviour
 {
-    public class Button : Behaviour
-    {
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
+	public class ButtonClickedEvent : UnityEvent
+	{
+	}
 
-        [SerializeField] private bool m_Interactable = true;
-        [System.NonSerialized] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-    }
+	[field: SerializeField] public bool interactable { get; set; } = true;
+	public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 }

@@ -1,12 +1,10 @@
 // Stand-in for Unity: UnityEngine.UI.Text, a UI label's text and font size.
-namespace UnityEngine.UI
-{
-    public class Text : Graphic
-    {
-        [SerializeField] private string m_Text = "";
-        [SerializeField] private int m_FontSize = 14;
+namespace UnityEngine.UI;
 
-        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-        public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
-    }
+public class Text : Graphic
+{
+	[SerializeField] private string m_Text = "";
+
+	public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+	[field: SerializeField] public int fontSize { get; set; } = 14;
 }
