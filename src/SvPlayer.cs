@@ -1245,7 +1245,7 @@ public class SvPlayer : SvMovable
                     if (e != player)
                     {
                         ShPlayer visibleWitness = e as ShPlayer;
-                        if (visibleWitness && CanSeeEntity(player))
+                        if (visibleWitness && visibleWitness.svPlayer.CanSeeEntity(player))
                         {
                             SvAddCrime(crimeIndex);
                             return;
@@ -1263,7 +1263,7 @@ public class SvPlayer : SvMovable
                     if (e != player)
                     {
                         ShPlayer visibleWitness = e as ShPlayer;
-                        if (visibleWitness && visibleWitness.isPolice && CanSeeEntity(player))
+                        if (visibleWitness && visibleWitness.isPolice && visibleWitness.svPlayer.CanSeeEntity(player))
                         {
                             SvAddCrime(crimeIndex);
                             return;
@@ -1640,7 +1640,10 @@ public class SvPlayer : SvMovable
         if (addItems)
         {
             ShInventoryItem[] policeItems = new ShInventoryItem[this.policeItems.Length];
-            this.policeItems.CopyTo(policeItems, 0);
+            for (int i=0; i<policeItems.Length; i++)
+            {
+                policeItems[i] = new ShInventoryItem(this.policeItems[i].item, this.policeItems[i].count);
+            }
             foreach (ShInventoryItem item in policeItems)
             {
                 item.count -= player.inventory.MyItemCount(item.item.index);
@@ -1963,7 +1966,7 @@ public class SvPlayer : SvMovable
         player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, player.gameMan.bomb.index, 1, true);
         SendToSelf(Channel.Reliable, ClPacket.Timer, new object[]{svDoor.serverDoor.bombTimer});
         CommitCrime(CrimeIndex.Demolition);
-        svDoor.serverDoor.SvSetDoor(DoorState.Open);
+        svDoor.serverDoor.SvSetDoor(DoorState.Bombing);
     }
 
     public void SvDeposit (int amount)
