@@ -106,7 +106,7 @@ public class GameMan : MonoBehaviour
                 }
                 else
                 {
-                    Destroy(entity.gameObject);
+                    DestroyImmediate(entity.gameObject);
                 }
             }
         }
@@ -133,14 +133,15 @@ public class GameMan : MonoBehaviour
     }
 
     /// <summary>
-    /// Brings the mission's entity into the world at its location.
+    /// Brings the mission's entity into the world at its location, and its players there.
     /// </summary>
     public void SetMission(byte missionIndex)
     {
         currentMission = missions[missionIndex];
-        if (isServer && currentMission.missionPrefab)
+        svNetMan.AddNewEntity(currentMission.missionPrefab, spaces[0], currentMission.location.position, currentMission.location.rotation, false, true);
+        foreach (ShPlayer player in svNetMan.missionPlayers)
         {
-            svNetMan.AddNewEntity(currentMission.missionPrefab, spaces[0], currentMission.location.position, currentMission.location.rotation, false, true);
+            player.svPlayer.PlaceHard(currentMission.location.position + new Vector3(UnityEngine.Random.Range(-20f, 20f), 0f, UnityEngine.Random.Range(-20f, 20f)), currentMission.location.rotation);
         }
     }
 }

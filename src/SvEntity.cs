@@ -62,6 +62,10 @@ public class SvEntity : MonoBehaviour
         LeaveSectors();
         netMan.entities.Remove(entity);
         SendToAllOthers(Channel.Reliable, ClPacket.DestroyEntity, entity.ID);
+        if (!IsServerside())
+        {
+            netMan.Disconnect(GetConnection());
+        }
         if (respawnable && !randomSpawn)
         {
             netMan.RespawnEntity(entity);
@@ -183,6 +187,7 @@ public class SvEntity : MonoBehaviour
             netMan.checkSectors[oldSector.spaceT, oldSector.x, oldSector.z] = oldSector;
         }
         newSector.centered.Add(entity);
+        netMan.checkSectors[newSector.spaceT, newSector.x, newSector.z] = newSector;
         sector = newSector;
 
         MultiDictionary<Transform, int, int, Sector> oldLocal = localSectors;
@@ -213,7 +218,7 @@ public class SvEntity : MonoBehaviour
 
         foreach (ShEntity e in newSector.controlled)
         {
-            if (oldSector == null || !oldSector.controlled.Contains(e))
+            if (e is ShPlayer && (oldSector == null || !oldSector.controlled.Contains(e)))
             {
                 SendActivateToOther(e);
             }
@@ -222,7 +227,7 @@ public class SvEntity : MonoBehaviour
         {
             foreach (ShEntity e in oldSector.controlled)
             {
-                if (!newSector.controlled.Contains(e))
+                if (e is ShPlayer && !newSector.controlled.Contains(e))
                 {
                     SendDeactivateToOther(e);
                 }
