@@ -6,16 +6,14 @@ using UnityEngine;
 public class ServerInfo : ButtonInfo
 {
     public string address;
-    public int port;
     public string serverName;
     public byte players;
     public byte max;
     public int ping;
 
-    public ServerInfo(GameMan gameMan, Transform parent, string address, int port, string serverName, byte players, byte max, int ping) : base(gameMan, parent)
+    public ServerInfo(GameMan gameMan, Transform parent, string address, string serverName, byte players, byte max, int ping) : base(gameMan, parent)
     {
         this.address = address;
-        this.port = port;
         this.serverName = serverName;
         this.players = players;
         this.max = max;

@@ -1,3 +1,4 @@
+using UnityEngine;
 using System.Collections;
 
 /// <summary>
@@ -5,6 +6,18 @@ using System.Collections;
 /// </summary>
 public class SettingsMenu : ListMenu
 {
+    public override void Refill(params object[] args)
+    {
+        Clear(content);
+        foreach (bool fullscreen in new bool[] { false, true })
+        {
+            foreach (Resolution resolution in Screen.resolutions)
+            {
+                AddRow(new ResolutionInfo(gameMan, content, resolution.width, resolution.height, fullscreen));
+            }
+        }
+    }
+
     public IEnumerator DelayedRefill()
     {
         yield return null;
