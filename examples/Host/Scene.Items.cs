@@ -57,8 +57,8 @@ public static partial class Scene
         Set(processor, "entity", lab);
         Set(processor, "input", new ShInventoryItem[] { new ShInventoryItem(leaf, 2) });
         Set(processor, "output", new ShInventoryItem[] { new ShInventoryItem(weed, 1) });
-        Place(lab, outdoors, new Vector3(20f, 0f, 0f));
-        Place(Entity<ShEntity, SvEntity, ClEntity>(prefabs, "ATM", AtmIndex), outdoors, new Vector3(0f, 0f, 20f));
+        Place(Solid(lab, "ProcessTest ProcessAction"), outdoors, new Vector3(20f, 0f, 0f));
+        Place(Solid(Entity<ShEntity, SvEntity, ClEntity>(prefabs, "ATM", AtmIndex), "TrueTest AccessATMAction"), outdoors, new Vector3(0f, 0f, 20f));
         Place(burger, outdoors, new Vector3(5f, 0f, 15f)).svEntity.respawnable = true;
 
         ShDoor door = Entity<ShDoor, SvDoor, ClDoor>(prefabs, "Vault Door", DoorIndex);
@@ -69,10 +69,10 @@ public static partial class Scene
             Set(door.clientDoor, sound, door.gameObject.AddComponent<AudioSource>());
         }
         Set(door.clientDoor, "explosionParticles", door.gameObject.AddComponent<ParticleSystem>());
-        Place(door, outdoors, new Vector3(-20f, 0f, 0f));
+        Place(Solid(door, "PlantBombTest PlantBombAction"), outdoors, new Vector3(-20f, 0f, 0f));
 
-        ShPlace place = Place(Entity<ShPlace, SvPlace, ClPlace>(prefabs, "Apartment", PlaceIndex), outdoors, new Vector3(0f, 0f, -20f));
-        ShExit exit = Place(Entity<ShExit, SvExit, ClExit>(prefabs, "Apartment Exit", ExitIndex), interior, Vector3.zero);
+        ShPlace place = Place(Solid(Entity<ShPlace, SvPlace, ClPlace>(prefabs, "Apartment", PlaceIndex), "EnterPlaceTest EnterPlaceAction"), outdoors, new Vector3(0f, 0f, -20f));
+        ShExit exit = Place(Solid(Entity<ShExit, SvExit, ClExit>(prefabs, "Apartment Exit", ExitIndex), "ExitPlaceTest ExitPlaceAction"), interior, Vector3.zero);
         place.interior = interior;
         place.svPlace.interiorIndex = 1;
         place.spawnPoint = Point(place.transform, "Outside", new Vector3(0f, 0f, 2f));
@@ -85,5 +85,15 @@ public static partial class Scene
         battleRoyale.missionPrefab = prefabs.Find(e => e.index == DeathZoneIndex).gameObject;
         battleRoyale.location = Point(outdoors, "Arena", new Vector3(200f, 0f, -200f));
         gameMan.missions = new Mission[] { battleRoyale };
+    }
+
+    /// <summary>
+    /// A box the client's Use ray finds, and the actions the entity's action menu offers.
+    /// </summary>
+    static T Solid<T>(T entity, params string[] actions) where T : ShEntity
+    {
+        entity.gameObject.AddComponent<BoxCollider>().center = Vector3.up * 0.5f;
+        entity.clEntity.actions = Actions(actions);
+        return entity;
     }
 }

@@ -23,6 +23,7 @@ public static partial class Scene
         vehicle.positionRB = vehicle.gameObject.AddComponent<Rigidbody>();
         vehicle.seats = new Transform[] { Point(vehicle.transform, "Driver", new Vector3(-0.5f, 0.3f, 0f)), Point(vehicle.transform, "Passenger", new Vector3(0.5f, 0.3f, 0f)) };
         vehicle.value = 500;
+        vehicle.clEntity.actions = Actions("TrueTest GetEntityValueAction", "TrueTest BuyAction");
         return Place(vehicle, space, position);
     }
 }
