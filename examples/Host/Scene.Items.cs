@@ -43,12 +43,14 @@ public static partial class Scene
         WearableOptions[] clothes = { Options(new ShWearable[] { (ShWearable)prefabs.Find(e => e.index == ShirtIndex) }), Options(new ShWearable[] { (ShWearable)prefabs.Find(e => e.index == PantsIndex) }) };
         ShPlayer merchant = Player(prefabs, "Merchant", MerchantIndex, clothes, true);
         merchant.svEntity.respawnable = true;
+        merchant.svPlayer.stop = true;
         merchant.inventory.initialItems.Add(new ShInventoryItem(gameMan.money, 1000));
         merchant.inventory.initialItems.Add(new ShInventoryItem(burger, 20));
         Set(merchant.inventory, "itemOptions", new ShInventory.ItemOption[] { new ShInventory.ItemOption { option = burger }, new ShInventory.ItemOption { option = leaf } });
         Place(merchant, outdoors, new Vector3(15f, 0f, 20f));
         ShPlayer chief = Player(prefabs, "Police Chief", ChiefIndex, clothes);
         chief.isEmployer = true;
+        chief.svPlayer.stop = true;
         Place(chief, outdoors, new Vector3(-15f, 0f, 20f));
 
         ShEntity lab = Entity<ShEntity, SvEntity, ClEntity>(prefabs, "Lab", LabIndex);
