@@ -1,6 +1,6 @@
 /// <summary>
-/// NPC behaviour state ChaseRob.
+/// Runs after the victim until it is close enough to rob.
 /// </summary>
-public class ChaseRob : State
+public class ChaseRob : ChaseAttack
 {
 }

@@ -1,6 +1,6 @@
 /// <summary>
-/// NPC behaviour state DriveState.
+/// Drives its car from node to node of the vehicle waypoints.
 /// </summary>
-public class DriveState : State
+public class DriveState : WaypointState
 {
 }

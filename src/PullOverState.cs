@@ -1,6 +1,18 @@
+using UnityEngine;
+
 /// <summary>
-/// NPC behaviour state PullOverState.
+/// Eases its car to the right and stops there for a while.
 /// </summary>
-public class PullOverState : State
+public class PullOverState : WaitState
 {
+    public override bool EnterTest()
+    {
+        return player.IsDriving();
+    }
+
+    public override void EnterState()
+    {
+        base.EnterState();
+        player.curVehicle.input = new Vector2(0.5f, 0f);
+    }
 }

@@ -1,6 +1,37 @@
+using UnityEngine;
+
 /// <summary>
-/// NPC behaviour state RobState.
+/// Threatens the victim with hands up, views its inventory two seconds later and leaves it after
+/// ten.
 /// </summary>
-public class RobState : State
+public class RobState : AttackState
 {
+    public override void EnterState()
+    {
+        base.EnterState();
+        if (InRange())
+        {
+            svPlayer.SvHandsUp(svPlayer.targetPlayer.ID);
+        }
+    }
+
+    protected override void Act(float distance)
+    {
+        if (Time.time > enterTime + 10f)
+        {
+            svPlayer.SetState(StateIndex.Wait);
+        }
+        else if (!player.otherEntity && Time.time > enterTime + 2f)
+        {
+            svPlayer.SvRob(svPlayer.targetPlayer.ID);
+        }
+    }
+
+    public override void ExitState()
+    {
+        if (player.otherEntity)
+        {
+            svPlayer.SvStopInventory();
+        }
+    }
 }

@@ -7,11 +7,11 @@ using Xunit;
 
 /// <summary>
 /// Builds the example's scene for a test, with the server files copied to a folder of its own,
-/// and runs its first frame, which starts its side.
+/// and runs its first frame, which starts its side. NPCs spawn only when asked for.
 /// </summary>
 public static class TestScene
 {
-    public static GameMan Build(bool server, int port = 0, int masterPort = 0, System.Action<GameMan> configure = null)
+    public static GameMan Build(bool server, int port = 0, int masterPort = 0, System.Action<GameMan> configure = null, bool npcs = false)
     {
         Engine.Reset();
         Debug.ClearErrors();
@@ -28,6 +28,7 @@ public static class TestScene
         settings.masterPort = masterPort;
         settings.filesFolder = folder;
         GameMan gameMan = Scene.Build(settings);
+        if (!npcs) gameMan.playerWaypoints.sectorLimit = gameMan.vehicleWaypoints.sectorLimit = 0;
         if (configure != null) configure(gameMan);
         Engine.Step(0.02f);
         return gameMan;
