@@ -274,7 +274,7 @@ public class SvPlayer : SvMovable
             foreach (ShEntity e in sector.centered)
             {
                 ShPlayer otherPlayer = e as ShPlayer;
-                if (otherPlayer && !otherPlayer.curVehicle && !otherPlayer.IsHandcuffed() && CanSeeEntity(otherPlayer))
+                if (otherPlayer && otherPlayer != player && !otherPlayer.curVehicle && !otherPlayer.IsHandcuffed() && CanSeeEntity(otherPlayer))
                 {
                     targetPlayer = otherPlayer;
                     SetState(State.ROB);
