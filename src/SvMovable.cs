@@ -66,7 +66,8 @@ public class SvMovable : SvPhysical
     }
 
     /// <summary>
-    /// True when nothing stands between this body's origin and the other entity's origin.
+    /// True when nothing but the other entity, or the vehicle it rides, stands between this body's
+    /// origin and the other's origin.
     /// </summary>
     public bool CanSeeEntity(ShEntity other)
     {
@@ -74,13 +75,20 @@ public class SvMovable : SvPhysical
         RaycastHit hit;
         if (Physics.Raycast(movable.GetOrigin(), toOther, out hit, toOther.magnitude, ~((1 << 2) | (1 << 8))))
         {
-            return hit.collider.GetComponentInParent<ShEntity>() == other;
+            ShEntity seen = hit.collider.GetComponentInParent<ShEntity>();
+            ShPlayer otherPlayer = other as ShPlayer;
+            return seen == other || (otherPlayer && otherPlayer.curVehicle && seen == otherPlayer.curVehicle);
         }
         return true;
     }
 
+    /// <summary>
+    /// Steers a vehicle toward next: full speed while it lies ahead, slowly while turning to it.
+    /// </summary>
     protected virtual void MoveTo(Vector3 next, Vector3 nextNext)
     {
+        Vector3 local = movable.GetPositionT().InverseTransformDirection(next - movable.GetPosition());
+        movable.input = local.z > Mathf.Abs(local.x) ? new Vector2(Mathf.Clamp(local.x, -1f, 1f), 1f) : new Vector2(local.x < 0f ? -1f : 1f, 0.3f);
     }
 
     /// <summary>
