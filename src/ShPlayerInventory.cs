@@ -38,7 +38,8 @@ public class ShPlayerInventory : ShInventory
 
     /// <summary>
     /// Moves amount items as deltaType says, when the giving side holds them. The other side's
-    /// viewers, and the owner when dispatch is set on the server, are told of the move.
+    /// viewers, and the owner when dispatch is set on the server, are told of the move, and the
+    /// player who gave items up drops the equipment it no longer holds.
     /// </summary>
     public override void TransferItem(byte deltaType, short itemIndex, int amount, bool dispatch)
     {
@@ -105,6 +106,17 @@ public class ShPlayerInventory : ShInventory
         if (dispatch && entity.gameMan.isServer)
         {
             player.svPlayer.SendToSelf(Channel.Reliable, ClPacket.TransferItem, deltaType, itemIndex, amount);
+        }
+        if (entity.gameMan.isServer)
+        {
+            if (deltaType == DeltaInv.RemoveFromMe || deltaType == DeltaInv.MeToOther || deltaType == DeltaInv.MeToTrade)
+            {
+                player.svPlayer.CheckServerEquipment();
+            }
+            else if (other && other.entity is ShPlayer && deltaType != DeltaInv.AddToMe && deltaType != DeltaInv.TradeToMe)
+            {
+                ((ShPlayer)other.entity).svPlayer.CheckServerEquipment();
+            }
         }
     }
 

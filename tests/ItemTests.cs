@@ -55,6 +55,9 @@ public class ItemTests : TwoPlayerTest
         Assert.True(bob.Until(() => b.health == b.maxStat - 25f));
         Assert.True(bob.Packets(ClPacket.UpdateHealth).Exists(r => r.ReadInt16() == b.ID && r.ReadSingle() == 75f));
         Assert.Contains(a.offenses, o => o.GetCrimeIndex() == CrimeIndex.ArmedAssault);
+        bob.Send(SvPacket.Rob, a.ID);
+        bob.Send(SvPacket.TransferView, DeltaInv.OtherToMe, Scene.PistolIndex, 1);
+        Assert.True(bob.Until(() => a.curEquipable.index == Scene.HandsIndex));
     }
 
     [Fact]
