@@ -5,4 +5,10 @@ public class ShWearable : ShItem
 {
     public WearableType type;
     public float protection;
+
+    public override void InitializeOnPlayer(ShPlayer player)
+    {
+        base.InitializeOnPlayer(player);
+        player.RecalculateArmor();
+    }
 }

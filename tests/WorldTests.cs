@@ -68,7 +68,9 @@ public class WorldTests
         Assert.Equal(90f, a.health);
         a.svPlayer.Damage(DamageIndex.Null, 10f, null, a.colliders[1]);
         Assert.Equal(70f, a.health);
-        a.armorLevel = 50f;
+        a.playerInventory.TransferItem(DeltaInv.AddToMe, Scene.VestIndex, 1, true);
+        alice.Send(SvPacket.SetWearable, Scene.VestIndex);
+        Assert.True(alice.Until(() => a.armorLevel == 50f));
         a.svPlayer.Damage(DamageIndex.Null, 20f, null, a.colliders[0]);
         Assert.Equal(55f, a.health);
         a.svPlayer.Heal(100f);

@@ -9,7 +9,7 @@ public static partial class Scene
 {
     public const short MerchantIndex = 2, ChiefIndex = 3, PistolIndex = 60, BulletsIndex = 61, BurgerIndex = 62,
         WeedIndex = 63, LeafIndex = 64, MedkitIndex = 65, PrisonShirtIndex = 66, PrisonPantsIndex = 67,
-        PrisonKeyIndex = 68, AtmIndex = 70, DoorIndex = 71, PlaceIndex = 72, ExitIndex = 73, LabIndex = 74;
+        PrisonKeyIndex = 68, VestIndex = 69, AtmIndex = 70, DoorIndex = 71, PlaceIndex = 72, ExitIndex = 73, LabIndex = 74;
 
     static partial void AddItems(GameMan gameMan, List<ShEntity> prefabs, Transform outdoors, Transform interior)
     {
@@ -37,6 +37,7 @@ public static partial class Scene
         gameMan.handcuffs.GetComponent<ShRetainer>().range = 3f;
         gameMan.handcuffs.value = 50;
         Item<ShItem, SvItem, ClEquipable>(prefabs, "Prison Key", PrisonKeyIndex);
+        Wearable(prefabs, "Vest", VestIndex, WearableType.Armor).protection = 50f;
         policeItems = new ShInventoryItem[] { new ShInventoryItem(gameMan.handcuffs, 2), new ShInventoryItem(pistol, 1) };
         jailClothes = new ShWearable[] { Wearable(prefabs, "Prison Shirt", PrisonShirtIndex, WearableType.Body), Wearable(prefabs, "Prison Pants", PrisonPantsIndex, WearableType.Legs) };
 
