@@ -11,7 +11,7 @@ public class SvVehicle : SvMovable
     public void SvSetOwner(ShPlayer player)
     {
         vehicle.owner = player;
-        vehicle.state = VehicleState.Locked;
+        vehicle.state = VehicleState.Unlocked;
         SendToLocalPlayers(Channel.Reliable, ClPacket.VehicleState, vehicle.ID, vehicle.state);
         SendToEntity(player, Channel.Reliable, ClPacket.Owner, vehicle.ID);
     }

@@ -49,10 +49,11 @@ public class VehicleTests
         Assert.True(Has(alice, ClPacket.Owner, car.ID));
         Assert.Equal(a, car.owner);
         Assert.Equal(100, a.playerInventory.MyMoneyCount());
-        bob.Send(SvPacket.SetVehicle, car.ID, VehicleState.Unlocked);
-        alice.Send(SvPacket.SetVehicle, car.ID, VehicleState.ForSale);
-        Assert.True(bob.Until(() => car.state == VehicleState.ForSale));
-        Assert.True(bob.Packets(ClPacket.VehicleState).TrueForAll(r => r.ReadInt16() == car.ID && r.ReadByte() != VehicleState.Unlocked));
+        Assert.Equal(VehicleState.Unlocked, car.state);
+        bob.Send(SvPacket.SetVehicle, car.ID, VehicleState.ForSale);
+        alice.Send(SvPacket.SetVehicle, car.ID, VehicleState.Locked);
+        Assert.True(bob.Until(() => car.state == VehicleState.Locked));
+        Assert.True(bob.Packets(ClPacket.VehicleState).TrueForAll(r => r.ReadInt16() == car.ID && r.ReadByte() != VehicleState.ForSale));
         Assert.Equal("", string.Join("\n", Debug.errors));
     }
 
