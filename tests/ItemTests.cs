@@ -81,7 +81,7 @@ public class ItemTests : TwoPlayerTest
         Assert.True(alice.Until(() => briefcase.inventory.MyItemCount(Scene.MoneyIndex) == 10));
         alice.Send(SvPacket.StopInventory);
         alice.Send(SvPacket.Collect, briefcase.ID);
-        Assert.True(alice.Until(() => Says(alice, "Must be empty to collect")));
+        Assert.True(alice.Until(() => alice.Says("Must be empty to collect")));
 
         ShEntity burger = World(Scene.BurgerIndex);
         bob.Send(SvPacket.Collect, burger.ID);
@@ -96,7 +96,7 @@ public class ItemTests : TwoPlayerTest
         a.svPlayer.SvSetJob(false, false);
         Give(b, Scene.WeedIndex, 3);
         alice.Send(SvPacket.Search, b.ID);
-        Assert.True(alice.Until(() => Says(alice, "Illegal Contraband Found - Confiscate and Arrest")));
+        Assert.True(alice.Until(() => alice.Says("Illegal Contraband Found - Confiscate and Arrest")));
         Assert.True(bob.Got(ClPacket.ShowSearchedInventory) || bob.Until(() => bob.Got(ClPacket.ShowSearchedInventory)));
         Assert.Contains(b.offenses, o => o.GetCrimeIndex() == CrimeIndex.IllegalContraband);
         alice.Send(SvPacket.TransferSearch, DeltaInv.StealFromOther, Scene.WeedIndex, 3);
@@ -124,9 +124,9 @@ public class ItemTests : TwoPlayerTest
         alice.Send(SvPacket.TransferShop, DeltaInv.MeToOther, Scene.LeafIndex, 2);
         Assert.True(alice.Until(() => merchant.playerInventory.MyItemCount(Scene.LeafIndex) == 2));
         alice.Send(SvPacket.TransferShop, DeltaInv.MeToOther, Scene.PistolIndex, 1);
-        Assert.True(alice.Until(() => Says(alice, "I dont want that!")));
+        Assert.True(alice.Until(() => alice.Says("I dont want that!")));
         alice.Send(SvPacket.TransferShop, DeltaInv.OtherToMe, Scene.BurgerIndex, 50);
-        Assert.True(alice.Until(() => Says(alice, "Unable")));
+        Assert.True(alice.Until(() => alice.Says("Unable")));
     }
 
     [Fact]
@@ -136,7 +136,7 @@ public class ItemTests : TwoPlayerTest
         Give(a, Scene.MoneyIndex, 50);
         Give(b, Scene.BurgerIndex, 2);
         alice.Send(SvPacket.TradeRequest, b.ID);
-        Assert.True(bob.Until(() => Says(bob, "Alice wants to trade")));
+        Assert.True(bob.Until(() => bob.Says("Alice wants to trade")));
         bob.Send(SvPacket.TradeRequest, a.ID);
         Assert.True(alice.Until(() => alice.Got(ClPacket.ShowTradeInventory) && bob.Got(ClPacket.ShowTradeInventory)));
         alice.Send(SvPacket.TransferTrade, DeltaInv.MeToTrade, Scene.MoneyIndex, 30);
@@ -173,7 +173,7 @@ public class ItemTests : TwoPlayerTest
         Assert.True(alice.Until(() => a.playerInventory.MyItemCount(Scene.WeedIndex) == 1));
         Assert.Equal(1, a.playerInventory.MyItemCount(Scene.LeafIndex));
         alice.Send(SvPacket.Process, lab.ID);
-        Assert.True(alice.Until(() => Says(alice, "Don't have enough Leaf")));
+        Assert.True(alice.Until(() => alice.Says("Don't have enough Leaf")));
         Assert.Equal(1, a.playerInventory.MyItemCount(Scene.WeedIndex));
     }
 
@@ -195,7 +195,7 @@ public class ItemTests : TwoPlayerTest
         alice.Send(SvPacket.TrySetEquipable, Scene.HandcuffsIndex);
         Assert.True(alice.Until(() => a.curEquipable.index == Scene.HandcuffsIndex));
         alice.Send(SvPacket.CheckHit, aim, b.ID, (byte)0, NetworkTransport.GetNetworkTimestamp());
-        Assert.True(bob.Until(() => b.IsArrested() && Says(bob, "You've been arrested")));
+        Assert.True(bob.Until(() => b.IsArrested() && bob.Says("You've been arrested")));
         Assert.False(a.playerInventory.HasItem(Scene.HandcuffsIndex));
     }
 }

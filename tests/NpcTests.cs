@@ -38,11 +38,6 @@ public class NpcTests
         return npc;
     }
 
-    bool Says(string text)
-    {
-        return alice.Packets(ClPacket.GameMessage).Exists(r => r.ReadString() == text);
-    }
-
     [Fact]
     public void NpcsWalkAndDriveAroundAPlayerAndGoBackToThePool()
     {
@@ -79,7 +74,7 @@ public class NpcTests
         ShPlayer cop = Npc(1f, 0f, 5f);
         Assert.True(cop.isPolice);
         alice.Send(SvPacket.HandsUp, cop.ID);
-        Assert.True(alice.Until(() => Says("You've been arrested")));
+        Assert.True(alice.Until(() => alice.Says("You've been arrested")));
         Assert.True(alice.Until(() => State(cop) == StateIndex.Wait));
         Assert.True(alice.Until(() => alice.Got(ClPacket.Jail)));
         Assert.True(alice.Until(() => State(cop) == StateIndex.Waypoint));
@@ -139,7 +134,7 @@ public class NpcTests
         buyer.svPlayer.buyerType = gameMan.buyerTypes[1];
         a.playerInventory.TransferItem(DeltaInv.AddToMe, Scene.WeedIndex, 2, true);
         alice.Send(SvPacket.TradeRequest, buyer.ID);
-        Assert.True(alice.Until(() => Says("Got anything to smoke?") && alice.Got(ClPacket.ShowTradeInventory)));
+        Assert.True(alice.Until(() => alice.Says("Got anything to smoke?") && alice.Got(ClPacket.ShowTradeInventory)));
         Assert.Equal(StateIndex.Null, State(buyer));
         alice.Send(SvPacket.TransferTrade, DeltaInv.MeToTrade, Scene.WeedIndex, 2);
         Assert.True(alice.Until(() => buyer.playerInventory.TradeMoneyCount() > 0));

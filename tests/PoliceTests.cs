@@ -50,7 +50,7 @@ public class PoliceTests : TwoPlayerTest
         a.svPlayer.PlaceHard(chief.GetPosition() + Vector3.right, Quaternion.identity);
         alice.Send(SvPacket.GetJob, chief.ID);
         int cost = 2 * gameMan.handcuffs.value + gameMan.entityMan.GetEntity(Scene.PistolIndex).value;
-        Assert.True(alice.Until(() => Says(alice, "You need $" + cost + " for equipment")));
+        Assert.True(alice.Until(() => alice.Says("You need $" + cost + " for equipment")));
         Give(a, Scene.MoneyIndex, cost);
         alice.Send(SvPacket.GetJob, chief.ID);
         Assert.True(bob.Until(() => bob.Got(ClPacket.GetJob)));
@@ -65,12 +65,12 @@ public class PoliceTests : TwoPlayerTest
         a.playerInventory.TransferItem(DeltaInv.RemoveFromMe, Scene.HandcuffsIndex, 2, true);
         a.svPlayer.SvQuitJob(chief.ID);
         a.svPlayer.SvGetJob(chief.ID);
-        Assert.True(Says(alice, "You need $" + 2 * gameMan.handcuffs.value + " for equipment") || alice.Until(() => Says(alice, "You need $" + 2 * gameMan.handcuffs.value + " for equipment")));
+        Assert.True(alice.Says("You need $" + 2 * gameMan.handcuffs.value + " for equipment") || alice.Until(() => alice.Says("You need $" + 2 * gameMan.handcuffs.value + " for equipment")));
 
         b.svPlayer.PlaceHard(chief.GetPosition() + Vector3.left, Quaternion.identity);
         b.svPlayer.SvAddCrime(CrimeIndex.Robbery);
         bob.Send(SvPacket.GetJob, chief.ID);
-        Assert.True(bob.Until(() => Says(bob, "We don't accept criminals!")));
+        Assert.True(bob.Until(() => bob.Says("We don't accept criminals!")));
     }
 
     [Fact]
@@ -79,10 +79,10 @@ public class PoliceTests : TwoPlayerTest
         TwoPlayers();
         a.svPlayer.SvSetJob(false, false);
         alice.Send(SvPacket.Ticket, b.ID);
-        Assert.True(alice.Until(() => Says(alice, "No crimes")));
+        Assert.True(alice.Until(() => alice.Says("No crimes")));
         b.svPlayer.SvAddCrime(CrimeIndex.Obstruction);
         alice.Send(SvPacket.Ticket, b.ID);
-        Assert.True(alice.Until(() => Says(alice, "Not enough Funds")));
+        Assert.True(alice.Until(() => alice.Says("Not enough Funds")));
         Give(b, Scene.MoneyIndex, 150);
         alice.Send(SvPacket.Ticket, b.ID);
         Assert.True(bob.Until(() => bob.Got(ClPacket.ClearCrimes)));
@@ -91,16 +91,16 @@ public class PoliceTests : TwoPlayerTest
 
         alice.Send(SvPacket.ShowCrimes, b.ID);
         alice.Send(SvPacket.DrugTest, b.ID);
-        Assert.True(alice.Until(() => alice.Got(ClPacket.ShowCrimes) && Says(alice, "Test Negative")));
+        Assert.True(alice.Until(() => alice.Got(ClPacket.ShowCrimes) && alice.Says("Test Negative")));
         b.StartEffect(EffectIndex.Intoxicated);
         alice.Send(SvPacket.DrugTest, b.ID);
-        Assert.True(alice.Until(() => Says(alice, "Test Positive: Intoxicated")));
+        Assert.True(alice.Until(() => alice.Says("Test Positive: Intoxicated")));
 
         alice.Send(SvPacket.PlaceInJail, b.ID);
-        Assert.True(alice.Until(() => Says(alice, "Confirm criminal is handcuffed and near jail")));
+        Assert.True(alice.Until(() => alice.Says("Confirm criminal is handcuffed and near jail")));
         b.svPlayer.Arrest();
         alice.Send(SvPacket.Restrain, b.ID);
-        Assert.True(bob.Until(() => b.IsRestrained() && Says(bob, "You've been restrained")));
+        Assert.True(bob.Until(() => b.IsRestrained() && bob.Says("You've been restrained")));
         alice.Send(SvPacket.Unrestrain, b.ID);
         Assert.True(bob.Until(() => b.IsArrested()));
         Transform jail = gameMan.jail.svJail.jailSpawn;
@@ -117,7 +117,7 @@ public class PoliceTests : TwoPlayerTest
 
         b.svPlayer.Arrest();
         alice.Send(SvPacket.Free, b.ID);
-        Assert.True(bob.Until(() => !b.IsHandcuffed() && Says(bob, "You've been freed")));
+        Assert.True(bob.Until(() => !b.IsHandcuffed() && bob.Says("You've been freed")));
         Assert.Equal(1, a.playerInventory.MyItemCount(Scene.HandcuffsIndex));
     }
 
@@ -158,7 +158,7 @@ public class PoliceTests : TwoPlayerTest
         Assert.True(bob.Until(() => bob.Packets(ClPacket.Timescale).Exists(r => r.ReadSingle() == 2f)));
         Assert.Equal(2f, Time.timeScale);
         alice.Send(SvPacket.KickPlayer, World(Scene.MerchantIndex).ID);
-        Assert.True(alice.Until(() => Says(alice, "Cannot kick NPC")));
+        Assert.True(alice.Until(() => alice.Says("Cannot kick NPC")));
         alice.Send(SvPacket.BanPlayer, b.ID);
         Assert.True(bob.Until(() => bob.disconnected));
         Assert.Null(TestScene.FindPlayer(gameMan, "Bob"));
@@ -193,7 +193,7 @@ public class PoliceTests : TwoPlayerTest
         Assert.True(Vector3.Distance(exit.spawnPoint.position, a.GetPosition()) < 0.1f);
         exit.svPortal.key = gameMan.entityMan.GetEntity(Scene.PrisonKeyIndex);
         alice.Send(SvPacket.ExitPlace, exit.ID);
-        Assert.True(alice.Until(() => Says(alice, "Need Prison Key from Guard")));
+        Assert.True(alice.Until(() => alice.Says("Need Prison Key from Guard")));
         Give(a, Scene.PrisonKeyIndex, 1);
         alice.Send(SvPacket.ExitPlace, exit.ID);
         Assert.True(alice.Until(() => !a.currentPlace && alice.Got(ClPacket.ExitPlace)));
@@ -210,7 +210,7 @@ public class PoliceTests : TwoPlayerTest
         alice.Send(SvPacket.VoteYes);
         alice.Send(SvPacket.VoteYes);
         Assert.True(bob.Until(() => bob.Packets(ClPacket.VoteUpdate).Exists(r => r.ReadInt16() == 1)));
-        Assert.True(alice.Until(() => Says(alice, "Not enough players")));
+        Assert.True(alice.Until(() => alice.Says("Not enough players")));
         Assert.Null(gameMan.currentMission);
 
         alice.Send(SvPacket.StartVote, MissionIndex.BattleRoyale);

@@ -128,4 +128,12 @@ public class ProtocolClient
     {
         return Packets(code).Count > 0;
     }
+
+    /// <summary>
+    /// True once the server sent this game message.
+    /// </summary>
+    public bool Says(string text)
+    {
+        return Packets(ClPacket.GameMessage).Exists(r => r.ReadString() == text);
+    }
 }

@@ -25,11 +25,6 @@ public abstract class TwoPlayerTest
         player.playerInventory.TransferItem(DeltaInv.AddToMe, index, count, true);
     }
 
-    protected static bool Says(ProtocolClient client, string text)
-    {
-        return client.Packets(ClPacket.GameMessage).Exists(r => r.ReadString() == text);
-    }
-
     /// <summary>
     /// The world entity of this prefab index on the server.
     /// </summary>

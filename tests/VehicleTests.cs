@@ -28,7 +28,7 @@ public class VehicleTests
 
     static bool Message(ProtocolClient c, string text)
     {
-        return c.Until(() => c.Packets(ClPacket.GameMessage).Exists(r => r.ReadString() == text));
+        return c.Until(() => c.Says(text));
     }
 
     [Fact]
