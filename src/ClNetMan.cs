@@ -249,6 +249,22 @@ public class ClNetMan : NetMan
                     UI.HUD.UpdateHUDAll();
                 }
                 break;
+            case ClPacket.EnterVehicle:
+                FindByID<ShPlayer>(reader.ReadInt16()).EnterVehicle(FindByID<ShVehicle>(reader.ReadInt16()), reader.ReadByte());
+                break;
+            case ClPacket.ExitVehicle:
+                FindByID<ShPlayer>(reader.ReadInt16()).ExitVehicle();
+                break;
+            case ClPacket.Jail:
+                player.ShSendToJail();
+                break;
+            case ClPacket.GetJob:
+            case ClPacket.LoseJob:
+                FindByID<ShPlayer>(reader.ReadInt16()).isPolice = packet == ClPacket.GetJob;
+                break;
+            case ClPacket.Fire:
+                FindByID<ShPlayer>(reader.ReadInt16()).Fire();
+                break;
             case ClPacket.EnterPlace:
                 player.currentPlace = FindByID<ShPlace>(reader.ReadInt16());
                 break;
@@ -274,6 +290,9 @@ public class ClNetMan : NetMan
                 player.inventory.tradeItems.Clear();
                 player.otherEntity.inventory.tradeItems.Clear();
                 UI.ShowInventory(MenuType.Trade);
+                break;
+            case ClPacket.ShowSearchedInventory:
+                UI.ShowInventory(MenuType.Searched);
                 break;
             case ClPacket.TransferItem:
                 byte delta = reader.ReadByte();

@@ -38,7 +38,7 @@ public class InventoryMenu : ListMenu
             AddRows(player.inventory.tradeItems, tradeContent, ButtonType.Others);
             AddRows(player.otherEntity.inventory.tradeItems, otherContent, ButtonType.Disabled);
         }
-        else if (menuType != MenuType.Equipment)
+        else if (menuType != MenuType.Equipment && menuType != MenuType.Searched)
         {
             AddRows(player.otherEntity.inventory.myItems, otherContent, menuType == MenuType.Shopping ? ButtonType.Buyable : ButtonType.Others);
         }

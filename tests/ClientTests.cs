@@ -245,4 +245,38 @@ public class ClientTests
         Assert.True(Until(() => Shows("Balance $1") && alice.svPlayer.bankBalance == 1));
         Assert.Equal("", string.Join("\n", Debug.errors));
     }
+
+    [Fact]
+    public void TheClientFollowsJobsFireSearchesCarsAndJail()
+    {
+        ShPlayer alice = Join();
+        ShPlayer me = client.clNetMan.myPlayer;
+        ProtocolClient bobClient;
+        ShPlayer bob = TestScene.Join(server, "Bob", out bobClient);
+        Assert.True(Until(() => client.clNetMan.FindByID(bob.ID) && !client.clNetMan.FindByID<ShPlayer>(bob.ID).switching && Copy(Scene.CarIndex)));
+        ShPlayer bobCopy = client.clNetMan.FindByID<ShPlayer>(bob.ID);
+        bobClient.Send(SvPacket.Fire);
+        Assert.True(Until(() => !((ShUsable)bobCopy.curEquipable).CanUse()));
+        bob.svPlayer.SvEnterVehicle(server.svNetMan.FindByID<ShVehicle>(Copy(Scene.CarIndex).ID), 0);
+        Assert.True(Until(() => bobCopy.curVehicle == Copy(Scene.CarIndex)));
+        bobClient.Send(SvPacket.ExitVehicle);
+        Assert.True(Until(() => !bobCopy.curVehicle));
+
+        bob.svPlayer.SvSetJob(false, false);
+        Assert.True(Until(() => bobCopy.isPolice));
+        bob.svPlayer.PlaceHard(Copy(Scene.ChiefIndex).GetPosition(), Quaternion.identity);
+        Assert.True(Until(() => Vector3.Distance(bob.GetPosition(), Copy(Scene.ChiefIndex).GetPosition()) < 1f));
+        bobClient.Send(SvPacket.QuitJob, Copy(Scene.ChiefIndex).ID);
+        Assert.True(Until(() => !bobCopy.isPolice));
+
+        bob.svPlayer.SvSetJob(false, false);
+        alice.playerInventory.TransferItem(DeltaInv.AddToMe, Scene.WeedIndex, 1, true);
+        bobClient.Send(SvPacket.Search, alice.ID);
+        Assert.True(Until(() => client.UI.currentMenu == client.UI.inventoryMenu && client.UI.inventoryMenu.menuType == MenuType.Searched && Shows("Weed") && me.wantedLevel > 0));
+        alice.svPlayer.Arrest();
+        alice.svPlayer.PlaceHard(server.jail.GetPosition(), Quaternion.identity);
+        bobClient.Send(SvPacket.PlaceInJail, alice.ID);
+        Assert.True(Until(() => me.offenses.Count == 0 && client.UI.HUD.wantedLabel.text == "Wanted " && !me.inventory.HasItem(Scene.WeedIndex)));
+        Assert.Equal("", string.Join("\n", Debug.errors));
+    }
 }
