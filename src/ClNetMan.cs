@@ -306,6 +306,14 @@ public class ClNetMan : NetMan
                 {
                     player.otherEntity.inventory.RemoveFromMyItems(itemIndex, amount);
                 }
+                else if (delta == DeltaInv.OtherToTrade)
+                {
+                    player.otherEntity.inventory.AddToTradeItems(itemIndex, amount);
+                }
+                else if (delta == DeltaInv.TradeToOther)
+                {
+                    player.otherEntity.inventory.RemoveFromTradeItems(itemIndex, amount);
+                }
                 else
                 {
                     player.inventory.TransferItem(delta, itemIndex, amount, false);

@@ -38,8 +38,9 @@ public class ShPlayerInventory : ShInventory
 
     /// <summary>
     /// Moves amount items as deltaType says, when the giving side holds them. The other side's
-    /// viewers, and the owner when dispatch is set on the server, are told of the move, and the
-    /// player who gave items up drops the equipment it no longer holds.
+    /// viewers, the trade partner of a trade move, and the owner when dispatch is set on the
+    /// server, are told of the move, and the player who gave items up drops the equipment it no
+    /// longer holds.
     /// </summary>
     public override void TransferItem(byte deltaType, short itemIndex, int amount, bool dispatch)
     {
@@ -106,6 +107,10 @@ public class ShPlayerInventory : ShInventory
         if (dispatch && entity.gameMan.isServer)
         {
             player.svPlayer.SendToSelf(Channel.Reliable, ClPacket.TransferItem, deltaType, itemIndex, amount);
+        }
+        if (entity.gameMan.isServer && other && (deltaType == DeltaInv.MeToTrade || deltaType == DeltaInv.TradeToMe))
+        {
+            player.svPlayer.SendToEntity(other.entity, Channel.Reliable, ClPacket.TransferItem, deltaType == DeltaInv.MeToTrade ? DeltaInv.OtherToTrade : DeltaInv.TradeToOther, itemIndex, amount);
         }
         if (entity.gameMan.isServer)
         {

@@ -973,6 +973,8 @@ public class SvPlayer : SvMovable
         otherPlayer.svPlayer.tradePlayer = null;
         player.otherEntity = otherPlayer;
         otherPlayer.otherEntity = player;
+        player.playerInventory.tradeItems.Clear();
+        otherPlayer.playerInventory.tradeItems.Clear();
     }
 
     public void SvTradeRequest (short otherID)

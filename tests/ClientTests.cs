@@ -247,6 +247,35 @@ public class ClientTests
     }
 
     [Fact]
+    public void TradeOffersReachThePartnerAndASecondTradeGivesNothingTwice()
+    {
+        ShPlayer alice = Join();
+        ShPlayer me = client.clNetMan.myPlayer;
+        ProtocolClient bobClient;
+        ShPlayer bob = TestScene.Join(server, "Bob", out bobClient);
+        alice.playerInventory.TransferMoney(DeltaInv.AddToMe, 50, true);
+        bob.playerInventory.TransferItem(DeltaInv.AddToMe, Scene.BurgerIndex, 1, true);
+        LookAt(alice, bob, 1.5f);
+        bobClient.Send(SvPacket.TradeRequest, alice.ID);
+        Assert.True(Until(() => client.UI.messageText.text == "Bob wants to trade"));
+        Do("click Trade", "click Money", "click RemoveAll");
+        bobClient.Send(SvPacket.TransferTrade, DeltaInv.MeToTrade, Scene.BurgerIndex, 1);
+        Assert.True(bobClient.Until(() => Shows("Burger") && bobClient.Packets(ClPacket.TransferItem).Exists(r => r.ReadByte() == DeltaInv.OtherToTrade && r.ReadInt16() == Scene.MoneyIndex && r.ReadInt32() == 50)));
+        bobClient.Send(SvPacket.ConfirmTrade);
+        Assert.True(Until(() => client.UI.messageText.text == "Trade confirmed"));
+        Do("click Confirm");
+        Assert.True(bobClient.Until(() => me.inventory.MyItemCount(Scene.BurgerIndex) == 1 && !client.UI.currentMenu && bobClient.Got(ClPacket.FinishTrade)));
+
+        bobClient.Send(SvPacket.TradeRequest, alice.ID);
+        Assert.True(Until(() => client.UI.messageText.text == "Bob wants to trade"));
+        Do("press Use", "click Trade", "click Confirm");
+        Assert.True(Until(() => alice.svPlayer.tradeConfirmed));
+        bobClient.Send(SvPacket.ConfirmTrade);
+        Assert.True(bobClient.Until(() => bobClient.Packets(ClPacket.FinishTrade).Count == 2));
+        Assert.Equal(new[] { 1, 0, 0, 50 }, new[] { alice.playerInventory.MyItemCount(Scene.BurgerIndex), alice.playerInventory.MyMoneyCount(), bob.playerInventory.MyItemCount(Scene.BurgerIndex), bob.playerInventory.MyMoneyCount() });
+    }
+
+    [Fact]
     public void TheClientFollowsJobsFireSearchesCarsAndJail()
     {
         ShPlayer alice = Join();
