@@ -161,6 +161,19 @@ public abstract class ClItem : ClEntity
         return (ButtonTest() && buttonInfo.type == ButtonType.Sellable);
     }
 
+    /// <summary>
+    /// A consumable in the player's own inventory is consumed from its row.
+    /// </summary>
+    public bool ConsumeTest()
+    {
+        return (ButtonTest() && inventoryMenu.menuType == MenuType.Equipment && entity is ShConsumable);
+    }
+
+    public void ConsumeAction()
+    {
+        buttonInfo.myPlayer.Consume(entity.index);
+    }
+
     public void GetItemValueAction()
     {
         buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.GetItemValue, entity.index);

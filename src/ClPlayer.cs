@@ -221,6 +221,12 @@ public class ClPlayer : ClMovable
                 netMan.SendToServer(Channel.Reliable, SvPacket.CheckHit, player.GetRotation(), target.ID, hitscan.currentBurst, NetworkTransport.GetNetworkTimestamp());
             }
         }
+        ShGun gun = player.curEquipable as ShGun;
+        if (Pressed("Reload") && gun && gun.CanReload())
+        {
+            netMan.SendToServer(Channel.Reliable, SvPacket.Reload);
+            gun.ReloadStart();
+        }
         // Only scoped items zoom: a zoomFactor of 1 or less has no zoom to show.
         if (Pressed("Zoom") && player.curEquipable.clEquipable.zoomFactor > 1f)
         {

@@ -34,12 +34,16 @@ public class ShGun : ShWeapon
     }
 
     /// <summary>
-    /// Moves as many ammo items as fit from the holder's inventory into the magazine.
+    /// Moves as many ammo items as fit from the holder's inventory into the magazine. The server
+    /// takes the items and tells the holder's client, which only fills its magazine.
     /// </summary>
     public void ReloadStart()
     {
         int loaded = Math.Min(magazineSize - ammo, player.playerInventory.MyItemCount(ammoItem.index));
-        player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, ammoItem.index, loaded, gameMan.isServer);
+        if (gameMan.isServer)
+        {
+            player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, ammoItem.index, loaded, true);
+        }
         ammo += loaded;
     }
 }

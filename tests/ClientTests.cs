@@ -308,4 +308,28 @@ public class ClientTests
         Assert.True(Until(() => me.offenses.Count == 0 && client.UI.HUD.wantedLabel.text == "Wanted " && !me.inventory.HasItem(Scene.WeedIndex)));
         Assert.Equal("", string.Join("\n", Debug.errors));
     }
+
+    [Fact]
+    public void ABurgerIsEatenFromItsRowAndAReloadedPistolHits()
+    {
+        ShPlayer alice = Join();
+        ShPlayer me = client.clNetMan.myPlayer;
+        foreach (short item in new[] { Scene.BurgerIndex, Scene.PistolIndex }) alice.playerInventory.TransferItem(DeltaInv.AddToMe, item, 1, true);
+        alice.playerInventory.TransferItem(DeltaInv.AddToMe, Scene.BulletsIndex, 25, true);
+        alice.stats[Stat.Health] = 50f;
+        Do("press Menu", "click Inventory", "click Burger", "click Consume");
+        Assert.True(Until(() => client.UI.HUD.statLabels[Stat.Health].text == "Health 60" && !me.inventory.HasItem(Scene.BurgerIndex)));
+
+        Do("click Pistol", "click BindKey1", "press Menu", "press Item1");
+        Assert.True(Until(() => me.curEquipable.index == Scene.PistolIndex && !me.switching));
+        ProtocolClient bobClient;
+        ShPlayer bob = TestScene.Join(server, "Bob", out bobClient);
+        LookAt(alice, bob, 1.5f);
+        bob.SetCollidersEnabled(true);
+        client.clNetMan.FindByID<ShPlayer>(bob.ID).SetCollidersEnabled(false);
+        Do("press Reload");
+        Assert.True(Until(() => alice.playerInventory.MyItemCount(Scene.BulletsIndex) == 15 && me.inventory.MyItemCount(Scene.BulletsIndex) == 15));
+        Do("press Fire");
+        Assert.True(bobClient.Until(() => bobClient.Packets(ClPacket.UpdateHealth).Exists(r => r.ReadInt16() == bob.ID && r.ReadSingle() == 75f)));
+    }
 }

@@ -15,7 +15,7 @@ public static partial class Scene
         "UnBindKeyTest UnBindKeyAction", "RemoveTest RemoveOneAction", "RemoveTest RemoveAllAction",
         "RemoveTest RemoveXAction", "TakeTest TakeOneAction", "TakeTest TakeAllAction", "TakeTest TakeXAction",
         "SellTest RemoveOneAction", "SellTest RemoveXAction", "BuyTest TakeOneAction", "BuyTest TakeXAction",
-        "GetItemValueTest GetItemValueAction");
+        "GetItemValueTest GetItemValueAction", "ConsumeTest ConsumeAction");
 
     static partial void AddClient(GameObject root, GameMan gameMan)
     {
@@ -24,8 +24,8 @@ public static partial class Scene
             return;
         }
         gameMan.briefcases[0].GetComponent<ClEntity>().actions = Actions("ViewTest ViewAction", "TrueTest CollectAction");
-        string[] functions = { "Forward", "Backward", "Left", "Right", "Sprint", "Jump", "Crouch", "Fire", "Zoom", "Use", "Item1", "Item2", "Item3", "Item4", "Hands", "Menu" };
-        KeyCode[] keys = { KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D, KeyCode.LeftShift, KeyCode.Space, KeyCode.C, KeyCode.Mouse0, KeyCode.Mouse1, KeyCode.E, KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha3, KeyCode.Alpha4, KeyCode.Alpha0, KeyCode.Escape };
+        string[] functions = { "Forward", "Backward", "Left", "Right", "Sprint", "Jump", "Crouch", "Fire", "Zoom", "Use", "Item1", "Item2", "Item3", "Item4", "Hands", "Menu", "Reload" };
+        KeyCode[] keys = { KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D, KeyCode.LeftShift, KeyCode.Space, KeyCode.C, KeyCode.Mouse0, KeyCode.Mouse1, KeyCode.E, KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha3, KeyCode.Alpha4, KeyCode.Alpha0, KeyCode.Escape, KeyCode.R };
         gameMan.defaultMap = new KeyInput[keys.Length];
         for (int i = 0; i < keys.Length; i++)
         {
