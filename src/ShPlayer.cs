@@ -709,7 +709,6 @@ public class ShPlayer : ShMovable {
             ExitVehicle();
         }
         if (gameMan.isServer) { // set vars to default
-            svPlayer.jailed = false;
             if (svPlayer.currentState != null) {
                 svPlayer.currentState.ExitState();
             }
@@ -730,6 +729,7 @@ public class ShPlayer : ShMovable {
             if (currentPlace) {
                 svPlayer.NullPlace();
             }
+            svPlayer.jailed = false;
             SetStance((byte)0);
         }
     }

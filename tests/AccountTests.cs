@@ -49,6 +49,27 @@ public class AccountTests
     }
 
     [Fact]
+    public void AJailedPlayerLogsBackInJailedForTheTimeLeft()
+    {
+        GameMan gameMan = TestScene.Build(true, ProtocolClient.FreePort(), ProtocolClient.FreePort());
+        ProtocolClient client;
+        ShPlayer player = TestScene.Join(gameMan, "Bob", out client);
+        player.svPlayer.StartCoroutine(player.svPlayer.JailTimer(30f));
+        Assert.True(client.Until(() => player.svPlayer.jailTimeLeft == 27f));
+        client.Disconnect();
+        Assert.True(client.Until(() => TestScene.FindPlayer(gameMan, "Bob") == null));
+
+        ProtocolClient again = new ProtocolClient(gameMan.serverPort);
+        Assert.True(again.Until(() => again.connected));
+        again.Send(SvPacket.Login, gameMan.version, "Bob", "secret");
+        Assert.True(again.Until(() => again.Packets(ClPacket.Jail).Exists(r => r.ReadSingle() == 27f)));
+        player = TestScene.FindPlayer(gameMan, "Bob");
+        Assert.True(player.svPlayer.jailed);
+        Assert.True(again.Until(() => !player.svPlayer.jailed));
+        Assert.Contains(gameMan.spawnPoints, p => Vector3.Distance(p.position, player.GetPosition()) < 0.1f);
+    }
+
+    [Fact]
     public void BadCredentialsAreRefused()
     {
         ProtocolClient client;
