@@ -587,6 +587,10 @@ public class SvPlayer : SvMovable
             player.SetWearable(wearable.index);
         }
         SetInitialWearables();
+        if (respawnable)
+        {
+            player.inventory.UpdateDefaultItems();
+        }
 
         if (!IsServerside())
         {

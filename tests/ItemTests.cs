@@ -130,6 +130,15 @@ public class ItemTests : TwoPlayerTest
     }
 
     [Fact]
+    public void ARestockLeavesTheMerchantDressed()
+    {
+        TwoPlayers();
+        ShPlayer merchant = (ShPlayer)World(Scene.MerchantIndex);
+        merchant.inventory.RestockAmount(1f);
+        Assert.Equal(Scene.ShirtIndex, merchant.curWearables[(int)WearableType.Body].index);
+    }
+
+    [Fact]
     public void PlayersTradeToTheEndOrGetTheirItemsBack()
     {
         TwoPlayers();
