@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Threatens the victim with hands up, views its inventory two seconds later and leaves it after
-/// ten.
+/// Threatens the victim with hands up, views its inventory and takes its money two seconds later
+/// and leaves it after ten.
 /// </summary>
 public class RobState : AttackState
 {
@@ -24,6 +24,7 @@ public class RobState : AttackState
         else if (!player.otherEntity && Time.time > enterTime + 2f)
         {
             svPlayer.SvRob(svPlayer.targetPlayer.ID);
+            svPlayer.SvTransferView(DeltaInv.OtherToMe, player.gameMan.money.index, svPlayer.targetPlayer.playerInventory.MyMoneyCount());
         }
     }
 

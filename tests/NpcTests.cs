@@ -103,11 +103,14 @@ public class NpcTests
     {
         ShPlayer robber = Npc(0f, 1f, 30f);
         robber.svPlayer.targetPlayer = a;
+        a.playerInventory.TransferMoney(DeltaInv.AddToMe, 50, true);
         robber.svPlayer.SetState(StateIndex.Rob);
         Assert.True(alice.Until(() => alice.Got(ClPacket.HandsUp)));
         Assert.True(Vector3.Distance(a.GetPosition(), robber.GetPosition()) < ShPlayer.useDistance);
         Assert.True(alice.Until(() => a.playerInventory.viewers.Contains(robber)));
         Assert.Contains(robber.offenses, o => o.GetCrimeIndex() == CrimeIndex.Robbery);
+        Assert.Equal(0, a.playerInventory.MyMoneyCount());
+        Assert.True(alice.Until(() => alice.Packets(ClPacket.TransferItem).Exists(r => r.ReadByte() == DeltaInv.RemoveFromMe && r.ReadInt16() == Scene.MoneyIndex && r.ReadInt32() == 50)));
         Assert.True(alice.Until(() => State(robber) == StateIndex.Wait));
         Assert.Empty(a.playerInventory.viewers);
     }
