@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 
 /// <summary>
 /// The client's cameras: the world camera at the local player's head and the first-person camera
@@ -15,6 +16,10 @@ public class MainCamera : MonoBehaviour
     public Camera firstPersonCamera;
     public float defaultFOV = 60f;
     public float sensitivity = 0.2f;
+    /// <summary>
+    /// One image effect per player effect, on while the local player's effect plays.
+    /// </summary>
+    public Behaviour[] effects;
 
     [NonSerialized]
     public bool onPlayer;
@@ -47,13 +52,29 @@ public class MainCamera : MonoBehaviour
     }
 
     /// <summary>
-    /// Camera effects are image effects, which this build does not draw.
+    /// Turns the effect's component on until the local player's effect is no longer active.
     /// </summary>
     public void StartCameraEffects(byte effectIndex)
     {
+        effects[effectIndex].enabled = true;
+        StartCoroutine(StopCameraEffect(effectIndex));
+    }
+
+    private IEnumerator StopCameraEffect(byte effectIndex)
+    {
+        PlayerEffects effect = gameMan.clNetMan.myPlayer.effects[effectIndex];
+        while (effect.active)
+        {
+            yield return null;
+        }
+        effects[effectIndex].enabled = false;
     }
 
     public void ClearEffects()
     {
+        foreach (Behaviour effect in effects)
+        {
+            effect.enabled = false;
+        }
     }
 }

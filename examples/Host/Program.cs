@@ -118,7 +118,7 @@ public class TypedInput : MonoBehaviour
         }
         if (t == gameMan.UI.UIRect)
         {
-            Console.WriteLine("Camera FOV " + gameMan.mainCamera.worldCamera.fieldOfView);
+            Console.WriteLine("Camera FOV " + gameMan.mainCamera.worldCamera.fieldOfView + " effects " + string.Join(" ", Array.ConvertAll(gameMan.mainCamera.effects, e => e.enabled ? "on" : "off")));
             foreach (ShEntity entity in gameMan.clNetMan.entities)
             {
                 ShPlayer player = entity as ShPlayer;

@@ -41,6 +41,8 @@ public static partial class Scene
         mainCamera.worldCamera = cameraObject.AddComponent<Camera>();
         mainCamera.firstPersonT = Child(cameraObject, "First Person").transform;
         mainCamera.firstPersonCamera = mainCamera.firstPersonT.gameObject.AddComponent<Camera>();
+        mainCamera.effects = new Behaviour[] { cameraObject.AddComponent<Behaviour>(), cameraObject.AddComponent<Behaviour>() };
+        mainCamera.ClearEffects();
 
         GameObject canvas = Child(root, "UI");
         UIMan ui = gameMan.UI = canvas.AddComponent<UIMan>();
