@@ -124,7 +124,7 @@ public class TypedInput : MonoBehaviour
                 ShPlayer player = entity as ShPlayer;
                 if (player && player.gameObject.activeSelf)
                 {
-                    Console.WriteLine(player.username + " at " + player.GetPosition() + " holding " + player.curEquipable.itemName);
+                    Console.WriteLine(player.username + " at " + player.GetPosition() + " holding " + player.curEquipable.itemName + " wearing " + string.Join(", ", Array.ConvertAll(Array.FindAll(player.curWearables, w => w), w => w.itemName)));
                 }
             }
         }
