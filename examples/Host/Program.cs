@@ -118,13 +118,13 @@ public class TypedInput : MonoBehaviour
         }
         if (t == gameMan.UI.UIRect)
         {
-            Console.WriteLine("Camera FOV " + gameMan.mainCamera.worldCamera.fieldOfView);
+            Console.WriteLine("Camera FOV " + gameMan.mainCamera.worldCamera.fieldOfView + " effects " + string.Join(" ", Array.ConvertAll(gameMan.mainCamera.effects, e => e.enabled ? "on" : "off")));
             foreach (ShEntity entity in gameMan.clNetMan.entities)
             {
                 ShPlayer player = entity as ShPlayer;
                 if (player && player.gameObject.activeSelf)
                 {
-                    Console.WriteLine(player.username + " at " + player.GetPosition() + " holding " + player.curEquipable.itemName);
+                    Console.WriteLine(player.username + " at " + player.GetPosition() + " holding " + player.curEquipable.itemName + " wearing " + string.Join(", ", Array.ConvertAll(Array.FindAll(player.curWearables, w => w), w => w.itemName)));
                 }
             }
         }
