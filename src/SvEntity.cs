@@ -44,11 +44,13 @@ public class SvEntity : MonoBehaviour
         originalPosition = entity.GetPosition();
         originalRotation = entity.GetRotation();
         netMan.entities.Add(entity);
+        // A player's packets are held from AddEntityPacket on, so its initial items reach its
+        // client after its own AddEntity.
+        AddEntityPacket();
         if (entity.inventory)
         {
             entity.inventory.SvInitialize();
         }
-        AddEntityPacket();
     }
 
     public virtual void AddEntityPacket()
