@@ -82,6 +82,10 @@ public class ItemTests : TwoPlayerTest
         alice.Send(SvPacket.StopInventory);
         alice.Send(SvPacket.Collect, briefcase.ID);
         Assert.True(alice.Until(() => alice.Says("Must be empty to collect")));
+        alice.Send(SvPacket.View, briefcase.ID);
+        alice.Send(SvPacket.TransferView, DeltaInv.OtherToMe, Scene.MoneyIndex, 10);
+        alice.Send(SvPacket.Collect, briefcase.ID);
+        Assert.True(alice.Until(() => a.playerInventory.MyItemCount(Scene.BriefcaseIndex) == 1));
 
         ShEntity burger = World(Scene.BurgerIndex);
         bob.Send(SvPacket.Collect, burger.ID);
@@ -111,7 +115,7 @@ public class ItemTests : TwoPlayerTest
         ShPlayer merchant = (ShPlayer)World(Scene.MerchantIndex);
         Give(a, Scene.MoneyIndex, 100);
         Give(a, Scene.LeafIndex, 2);
-        Give(a, Scene.PistolIndex, 1);
+        Give(a, Scene.MedkitIndex, 1);
         alice.Send(SvPacket.Shop, merchant.ID);
         Assert.True(alice.Until(() => alice.Got(ClPacket.Shopping)));
         int price = gameMan.entityMan.GetEntity<ShItem>(Scene.BurgerIndex).GetValue(20, true);
@@ -122,8 +126,8 @@ public class ItemTests : TwoPlayerTest
         Assert.True(alice.Until(() => alice.Got(ClPacket.UpdateShopValue)));
 
         alice.Send(SvPacket.TransferShop, DeltaInv.MeToOther, Scene.LeafIndex, 2);
-        Assert.True(alice.Until(() => merchant.playerInventory.MyItemCount(Scene.LeafIndex) == 2));
-        alice.Send(SvPacket.TransferShop, DeltaInv.MeToOther, Scene.PistolIndex, 1);
+        Assert.True(alice.Until(() => merchant.playerInventory.MyItemCount(Scene.LeafIndex) == 22));
+        alice.Send(SvPacket.TransferShop, DeltaInv.MeToOther, Scene.MedkitIndex, 1);
         Assert.True(alice.Until(() => alice.Says("I dont want that!")));
         alice.Send(SvPacket.TransferShop, DeltaInv.OtherToMe, Scene.BurgerIndex, 50);
         Assert.True(alice.Until(() => alice.Says("Unable")));

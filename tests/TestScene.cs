@@ -7,7 +7,8 @@ using Xunit;
 
 /// <summary>
 /// Builds the example's scene for a test, with the server files copied to a folder of its own,
-/// and runs its first frame, which starts its side. NPCs spawn only when asked for.
+/// and runs its first frame, which starts its side. NPCs spawn only when asked for; new players
+/// start with nothing.
 /// </summary>
 public static class TestScene
 {
@@ -29,6 +30,7 @@ public static class TestScene
         settings.filesFolder = folder;
         GameMan gameMan = Scene.Build(settings);
         if (!npcs) gameMan.playerWaypoints.sectorLimit = gameMan.vehicleWaypoints.sectorLimit = 0;
+        gameMan.skinPrefabs[0].GetComponent<ShInventory>().initialItems.Clear();
         if (configure != null) configure(gameMan);
         Engine.Step(0.02f);
         return gameMan;

@@ -19,6 +19,7 @@ public static partial class Scene
         pistol.damageType = DamageIndex.Gun;
         pistol.needItem = true;
         pistol.value = 300;
+        pistol.clEquipable.zoomFactor = 2f;
         pistol.ammoItem.value = 2;
         ShConsumable burger = Item<ShConsumable, SvItem, ClEquipable>(prefabs, "Burger", BurgerIndex);
         burger.healthBoost = 20f;
@@ -47,7 +48,8 @@ public static partial class Scene
         merchant.svPlayer.stop = true;
         merchant.inventory.initialItems.Add(new ShInventoryItem(gameMan.money, 1000));
         merchant.inventory.initialItems.Add(new ShInventoryItem(burger, 20));
-        Set(merchant.inventory, "itemOptions", new ShInventory.ItemOption[] { new ShInventory.ItemOption { option = burger }, new ShInventory.ItemOption { option = leaf } });
+        Set(merchant.inventory, "itemOptions", new ShInventory.ItemOption[] { new ShInventory.ItemOption { option = burger }, Stock(leaf, 20),
+            Stock(gameMan.bomb, 5), Stock(pistol, 2), Stock(pistol.ammoItem, 50) });
         Place(merchant, outdoors, new Vector3(15f, 0f, 20f));
         ShPlayer chief = Player(prefabs, "Police Chief", ChiefIndex, clothes);
         chief.isEmployer = true;
@@ -66,7 +68,7 @@ public static partial class Scene
 
         ShDoor door = Entity<ShDoor, SvDoor, ClDoor>(prefabs, "Vault Door", DoorIndex);
         Set(door, "doorTransform", Child(door.gameObject, "Panel").transform);
-        Set(door.clientDoor, "bomb", door.gameObject.AddComponent<MeshRenderer>());
+        Set(door.clientDoor, "bomb", Child(door.gameObject, "Bomb").AddComponent<MeshRenderer>());
         foreach (string sound in new[] { "alarmSound", "beepSound", "bombSound" })
         {
             Set(door.clientDoor, sound, door.gameObject.AddComponent<AudioSource>());
@@ -88,6 +90,14 @@ public static partial class Scene
         battleRoyale.missionPrefab = prefabs.Find(e => e.index == DeathZoneIndex).gameObject;
         battleRoyale.location = Point(outdoors, "Arena", new Vector3(200f, 0f, -200f));
         gameMan.missions = new Mission[] { battleRoyale };
+    }
+
+    /// <summary>
+    /// An option the merchant always stocks with count items.
+    /// </summary>
+    static ShInventory.ItemOption Stock(ShItem item, int count)
+    {
+        return new ShInventory.ItemOption { option = item, chance = 1f, minCount = count, maxCount = count + 1 };
     }
 
     /// <summary>

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A car for sale and a police car outdoors, each with a driver's and a passenger's seat.
+/// A car for sale and a police car outdoors, each with a driver's and a passenger's seat, and an
+/// intersection's traffic lights.
 /// </summary>
 public static partial class Scene
 {
@@ -12,6 +13,11 @@ public static partial class Scene
     {
         Vehicle<ShVehicle, SvVehicle>(prefabs, "Car", CarIndex, outdoors, new Vector3(30f, 0f, 30f)).state = VehicleState.ForSale;
         Vehicle<ShEmergencyVehicle, SvEmergencyVehicle>(prefabs, "Police Car", PoliceCarIndex, outdoors, new Vector3(-30f, 0f, 30f));
+        Intersection intersection = Point(outdoors, "Intersection", new Vector3(0f, 0f, 60f)).gameObject.AddComponent<Intersection>();
+        Set(intersection, "lonFlares", new Light[] { Child(intersection.gameObject, "Longitude Flare").AddComponent<Light>() });
+        Set(intersection, "latFlares", new Light[] { Child(intersection.gameObject, "Latitude Flare").AddComponent<Light>() });
+        Set(intersection, "colorsRYG", new Color[] { Color.red, Color.yellow, Color.green });
+        Set(intersection, "offsetsRYG", new float[] { 3f, 2f, 1f });
     }
 
     static Sh Vehicle<Sh, Sv>(List<ShEntity> prefabs, string name, short index, Transform space, Vector3 position) where Sh : ShVehicle where Sv : SvVehicle
