@@ -1861,6 +1861,7 @@ public class SvPlayer : SvMovable
             SvSetWearable(wearable.index);
         }
         Transform jailSpawn = player.gameMan.jail.svJail.jailSpawn;
+        if (player.curVehicle) SvExitVehicle();
         player.Reset(jailSpawn.position, jailSpawn.rotation);
         SendToLocalAndSelf(Channel.Reliable, ClPacket.UpdateHard, new object[]{player.ID, jailSpawn.position, jailSpawn.rotation});
 

@@ -303,9 +303,13 @@ public class ClientTests
         bobClient.Send(SvPacket.Search, alice.ID);
         Assert.True(Until(() => client.UI.currentMenu == client.UI.inventoryMenu && client.UI.inventoryMenu.menuType == MenuType.Searched && Shows("Weed") && me.wantedLevel > 0));
         alice.svPlayer.Arrest();
-        alice.svPlayer.PlaceHard(server.jail.GetPosition(), Quaternion.identity);
+        ShVehicle car = server.svNetMan.FindByID<ShVehicle>(Copy(Scene.CarIndex).ID);
+        car.svPhysical.PlaceHard(server.jail.GetPosition(), Quaternion.identity);
+        bobClient.Send(SvPacket.PlaceInCar, alice.ID, car.ID);
+        Assert.True(Until(() => me.curVehicle));
         bobClient.Send(SvPacket.PlaceInJail, alice.ID);
         Assert.True(Until(() => me.offenses.Count == 0 && client.UI.HUD.wantedLabel.text == "Wanted " && !me.inventory.HasItem(Scene.WeedIndex)));
+        Assert.True(Until(() => !me.curVehicle && Vector3.Distance(me.GetPosition(), server.jail.svJail.jailSpawn.position) < 1f));
         Assert.Equal("", string.Join("\n", Debug.errors));
     }
 
