@@ -286,7 +286,8 @@ public class ClientTests
         ShPlayer bobCopy = client.clNetMan.FindByID<ShPlayer>(bob.ID);
         bobClient.Send(SvPacket.Fire);
         Assert.True(Until(() => !((ShUsable)bobCopy.curEquipable).CanUse()));
-        bob.svPlayer.SvEnterVehicle(server.svNetMan.FindByID<ShVehicle>(Copy(Scene.CarIndex).ID), 0);
+        ShVehicle car = server.svNetMan.FindByID<ShVehicle>(Copy(Scene.CarIndex).ID);
+        bob.svPlayer.SvEnterVehicle(car, 0);
         Assert.True(Until(() => bobCopy.curVehicle == Copy(Scene.CarIndex)));
         bobClient.Send(SvPacket.ExitVehicle);
         Assert.True(Until(() => !bobCopy.curVehicle));
@@ -303,7 +304,6 @@ public class ClientTests
         bobClient.Send(SvPacket.Search, alice.ID);
         Assert.True(Until(() => client.UI.currentMenu == client.UI.inventoryMenu && client.UI.inventoryMenu.menuType == MenuType.Searched && Shows("Weed") && me.wantedLevel > 0));
         alice.svPlayer.Arrest();
-        ShVehicle car = server.svNetMan.FindByID<ShVehicle>(Copy(Scene.CarIndex).ID);
         car.svPhysical.PlaceHard(server.jail.GetPosition(), Quaternion.identity);
         bobClient.Send(SvPacket.PlaceInCar, alice.ID, car.ID);
         Assert.True(Until(() => me.curVehicle));
