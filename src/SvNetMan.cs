@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -754,12 +755,24 @@ public class SvNetMan : NetMan
 		// check if that name is taken
 		if(!SaveExists(username) && ValidCredential(username, true) && ValidCredential(password, false))
 		{
-			AddNewPlayer(prefab, gameMan.GetRandomSpawn(), username, password, wearables, connection);
+			AddNewPlayer(prefab, gameMan.GetRandomSpawn(), username, HashPassword(password, null), wearables, connection);
 		}
 		else
 		{
 			// fail, tell client
 			FailPassword(connection);
+		}
+	}
+
+	// "salt:hash" in base64, PBKDF2 over the password with the salt of the stored hash, or a new one
+	private string HashPassword(string password, string stored)
+	{
+		byte[] salt = new byte[16];
+		if(stored == null) RandomNumberGenerator.Create().GetBytes(salt);
+		else salt = Convert.FromBase64String(stored.Split(':')[0]);
+		using(Rfc2898DeriveBytes hash = new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256))
+		{
+			return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash.GetBytes(32));
 		}
 	}
 
@@ -808,9 +821,11 @@ public class SvNetMan : NetMan
 				return;
 			}
 
-			// check password
-			if(password == playerData.password)
+			// check password against its salted hash; a save from before hashing holds it plain, at most 16 long, and gets hashed now
+			bool hashed = playerData.password.Length > 16;
+			if((hashed ? HashPassword(password, playerData.password) : password) == playerData.password)
 			{
+				if(!hashed) playerData.password = HashPassword(password, null);
 				LoadNewPlayer(playerData, connection);
 				return;
 			}
@@ -863,44 +878,52 @@ public class SvNetMan : NetMan
 				switch(rData)
 				{
 					case NetworkEventType.DataEvent:
-						reader.SeekZero();
-
-						byte packet = reader.ReadByte();
-
-						ShPlayer sender = FindByConnection<ShPlayer>(rConnection);
-						if(sender)
+						// a packet that can't be read or handled is dropped, and the loop goes on
+						try
 						{
-							Action<NetworkReader, SvPlayer> methodToCall;
-							if(handler.TryGetValue(packet, out methodToCall))
+							reader.SeekZero();
+
+							byte packet = reader.ReadByte();
+
+							ShPlayer sender = FindByConnection<ShPlayer>(rConnection);
+							if(sender)
 							{
-								methodToCall(reader, sender.svPlayer);
+								Action<NetworkReader, SvPlayer> methodToCall;
+								if(handler.TryGetValue(packet, out methodToCall))
+								{
+									methodToCall(reader, sender.svPlayer);
+								}
+							}
+							// login/register
+							else
+							{
+								if(packet == (byte)SvPacket.Register)
+								{
+									if(CheckVersion(rConnection))
+									{
+										SvRegister(reader.ReadByte(), reader.ReadString(), reader.ReadString(), reader.ReadBytesAndSize(), rConnection);
+									}
+									else
+									{
+										FailPassword(rConnection);
+									}
+								}
+								else if(packet == (byte)SvPacket.Login)
+								{
+									if(CheckVersion(rConnection))
+									{
+										SvLogin(reader.ReadString(), reader.ReadString(), rConnection);
+									}
+									else
+									{
+										FailPassword(rConnection);
+									}
+								}
 							}
 						}
-						// login/register
-						else
+						catch(Exception e)
 						{
-							if(packet == (byte)SvPacket.Register)
-							{
-								if(CheckVersion(rConnection))
-								{
-									SvRegister(reader.ReadByte(), reader.ReadString(), reader.ReadString(), reader.ReadBytesAndSize(), rConnection);
-								}
-								else
-								{
-									FailPassword(rConnection);
-								}
-							}
-							else if(packet == (byte)SvPacket.Login)
-							{
-								if(CheckVersion(rConnection))
-								{
-									SvLogin(reader.ReadString(), reader.ReadString(), rConnection);
-								}
-								else
-								{
-									FailPassword(rConnection);
-								}
-							}
+							Debug.Log("Failed to handle packet: " + e.Message);
 						}
 
 						break;

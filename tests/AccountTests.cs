@@ -16,6 +16,7 @@ public class AccountTests
         ShPlayer player = TestScene.FindPlayer(gameMan, "Alice");
         Assert.NotNull(player);
         Assert.True(File.Exists(gameMan.svNetMan.GetSavePath("Alice")));
+        Assert.DoesNotContain("secret", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(gameMan.svNetMan.GetSavePath("Alice"))));
         Assert.Equal(Scene.ShirtIndex + 1, player.curWearables[(int)WearableType.Body].index);
         Assert.True(client.Got(ClPacket.UpdateTime));
         Assert.Equal("", string.Join("\n", Debug.errors));
@@ -32,6 +33,7 @@ public class AccountTests
         player.playerInventory.TransferMoney(DeltaInv.AddToMe, 250, true);
         player.svPlayer.bankBalance = 40;
         player.SetPosition(new Vector3(3f, 0f, 7f));
+        player.svPlayer.password = "secret"; // saved plain, as before passwords were hashed
         client.Disconnect();
         Assert.True(client.Until(() => TestScene.FindPlayer(gameMan, "Alice") == null));
 
@@ -42,6 +44,7 @@ public class AccountTests
         player = TestScene.FindPlayer(gameMan, "Alice");
         Assert.Equal(250, player.playerInventory.MyMoneyCount());
         Assert.Equal(40, player.svPlayer.bankBalance);
+        Assert.NotEqual("secret", player.svPlayer.password);
         Assert.Equal(7f, player.GetPosition().z, 3);
         Assert.Equal(Scene.PantsIndex + 1, player.curWearables[(int)WearableType.Legs].index);
         Assert.True(again.Until(() => again.Got(ClPacket.SerializedItems)));
@@ -81,6 +84,7 @@ public class AccountTests
             Assert.True(client.Until(() => client.Packets(ClPacket.FailPassword).Count > fails));
             fails++;
         };
+        client.Send(SvPacket.Login, gameMan.version, (byte)255, (byte)255);
         refused(SvPacket.Register, new object[] { gameMan.version, (byte)0, "Al", "secret", new byte[] { 0, 0 } });
         refused(SvPacket.Register, new object[] { gameMan.version, (byte)0, "Bob!", "secret", new byte[] { 0, 0 } });
         refused(SvPacket.Register, new object[] { "0.9", (byte)0, "Bob", "secret", new byte[] { 0, 0 } });
