@@ -400,7 +400,7 @@ public class SvPlayer : SvMovable
             foreach (ShInventoryItem item in player.playerInventory.myItems.Values)
             {
                 ShWeapon weapon = item.item as ShWeapon;
-                if (weapon != null && weapon.damage*weapon.burstSize > bestWeapon.damage && player.playerInventory.HaveAmmo(weapon))
+                if (weapon != null && weapon.damage*weapon.burstSize > bestWeapon.damage*bestWeapon.burstSize && player.playerInventory.HaveAmmo(weapon))
                 {
                     bestWeapon = weapon;
                 }
@@ -889,7 +889,8 @@ public class SvPlayer : SvMovable
     public void SvCollect (short collectedID)
     {
         ShEntity collected = netMan.FindByID(collectedID);
-        if (collected == null) return;
+        if (!(collected is ShItem) ||
+            Vector3.Distance(collected.GetPosition(), player.GetPosition()) > NetMan.vehicleActionRange) return;
         if (collected.inventory && collected.inventory.myItems.Count > 0)
         {
             player.svPlayer.SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Must be empty to collect"});
@@ -1409,7 +1410,7 @@ public class SvPlayer : SvMovable
     public void SvSetVehicle (short vehicleID, byte state)
     {
         ShVehicle v = netMan.FindByID<ShVehicle>(vehicleID);
-        if (v.owner == player)
+        if (v && v.owner == player)
         {
             v.state = state;
             v.svVehicle.SendToLocalPlayers(Channel.Reliable, ClPacket.VehicleState,
@@ -1431,6 +1432,7 @@ public class SvPlayer : SvMovable
     public void SvSetPlace (short placeID)
     {
         ShPlace place = netMan.FindByID<ShPlace>(placeID);
+        if (!place) return;
         player.currentPlace = place;
         SendToSelf(Channel.Reliable, ClPacket.EnterPlace, new object[]{placeID});
         player.GetPositionT().SetParent(place.interior.transform, true);
@@ -1461,7 +1463,7 @@ public class SvPlayer : SvMovable
 
     public void SvEnterPlace (short placeID)
     {
-        if (CanAccessPortal(placeID))
+        if (netMan.FindByID<ShPlace>(placeID) && CanAccessPortal(placeID))
         {
             SvSetPlace(placeID);
             PlaceHard(player.currentPlace.svPlace.other.spawnPoint);
@@ -1592,6 +1594,7 @@ public class SvPlayer : SvMovable
     // Police Search another player
     public void SvSearch (short searcheeID)
     {
+        if (!player.isPolice) return;
         ShPlayer searchee = netMan.FindByID<ShPlayer>(searcheeID);
         if (!searchee || searchee.IsDead()) return;
 
@@ -1696,6 +1699,7 @@ public class SvPlayer : SvMovable
     public void SvGetJob (short employerID)
     {
         ShEntity employer = netMan.FindByID(employerID);
+        if (!employer) return;
         float distance = Vector3.Distance(employer.GetPosition(), player.GetPosition());
         if (distance > NetMan.vehicleActionRange || player.isPolice) return;
 
@@ -1712,6 +1716,7 @@ public class SvPlayer : SvMovable
     public void SvQuitJob (short employerID)
     {
         ShPlayer employer = netMan.FindByID<ShPlayer>(employerID);
+        if (!employer) return;
         float distance = Vector3.Distance(employer.GetPosition(), player.GetPosition());
         if (distance > NetMan.vehicleActionRange || !player.isPolice) return;
 
@@ -1737,8 +1742,9 @@ public class SvPlayer : SvMovable
     // Police frees arrested
     public void SvFree (short arrestedID)
     {
+        if (!player.isPolice) return;
         ShPlayer arrested = netMan.FindByID<ShPlayer>(arrestedID);
-        if (!arrested || arrested.IsDead()) return;
+        if (!arrested || arrested.IsDead() || !arrested.IsHandcuffed()) return;
 
         player.playerInventory.TransferItem(DeltaInv.AddToMe, player.gameMan.handcuffs.index, 1, true);
         arrested.svPlayer.Unhandcuff();
@@ -1761,8 +1767,10 @@ public class SvPlayer : SvMovable
     // Police perminently arrests another player
     public void SvRestrain (short arrestedID)
     {
+        if (!player.isPolice) return;
         ShPlayer arrested = netMan.FindByID<ShPlayer>(arrestedID);
-        if (!arrested || arrested.IsDead()) return;
+        if (!arrested || arrested.IsDead() || !arrested.IsHandcuffed() ||
+            Vector3.Distance(arrested.GetPosition(), player.GetPosition()) > NetMan.vehicleActionRange) return;
 
         arrested.svPlayer.SvSetEquipable(player.gameMan.restrained.index);
         if (!arrested.svPlayer.IsServerside())
@@ -1774,8 +1782,10 @@ public class SvPlayer : SvMovable
     // Police unrestrains arrested
     public void SvUnrestrain (short arrestedID)
     {
+        if (!player.isPolice) return;
         ShPlayer arrested = netMan.FindByID<ShPlayer>(arrestedID);
-        if (!arrested || arrested.IsDead()) return;
+        if (!arrested || arrested.IsDead() || !arrested.IsHandcuffed() ||
+            Vector3.Distance(arrested.GetPosition(), player.GetPosition()) > NetMan.vehicleActionRange) return;
 
         arrested.svPlayer.SvSetEquipable(player.gameMan.arrested.index);
         if (!arrested.svPlayer.IsServerside())
@@ -1817,8 +1827,9 @@ public class SvPlayer : SvMovable
     // Police places arrested player in their police car
     public void SvPlaceInCar (short passengerID, short vehicleID)
     {
+        if (!player.isPolice) return;
         ShPlayer passenger = netMan.FindByID<ShPlayer>(passengerID);
-        if (!passenger || passenger.IsDead()) return;
+        if (!passenger || passenger.IsDead() || !passenger.IsHandcuffed()) return;
 
         passenger.svPlayer.SvPassenger(vehicleID);
 
@@ -1831,6 +1842,7 @@ public class SvPlayer : SvMovable
     // Police removes arrested passenger from the police car
     public void SvRemoveFromCar (short passengerID)
     {
+        if (!player.isPolice) return;
         ShPlayer passenger = netMan.FindByID<ShPlayer>(passengerID);
         if (!passenger || passenger.IsDead()) return;
 
@@ -2010,7 +2022,7 @@ public class SvPlayer : SvMovable
 
     public void SvStartVote (byte missionIndox)
     {
-        if (player.gameMan.currentMission == null)
+        if (player.gameMan.currentMission == null && missionIndox < player.gameMan.missions.Length)
         {
             player.gameMan.currentMission = player.gameMan.missions[missionIndox];
             SendToAll(Channel.Reliable, ClPacket.StartVote, new object[]{missionIndox});
@@ -2224,9 +2236,10 @@ public class SvPlayer : SvMovable
 
         string path = GetSavePath();
         Directory.CreateDirectory(Path.GetDirectoryName(path));
-        FileStream file = File.Create(path);
-        netMan.formatter.Serialize(file, playerData);
-        file.Close();
+        using (FileStream file = File.Create(path))
+        {
+            netMan.formatter.Serialize(file, playerData);
+        }
     }
 
     public void ApplyPrePlayerData ()

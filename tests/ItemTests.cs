@@ -87,9 +87,16 @@ public class ItemTests : TwoPlayerTest
         alice.Send(SvPacket.Collect, briefcase.ID);
         Assert.True(alice.Until(() => a.playerInventory.MyItemCount(Scene.BriefcaseIndex) == 1));
 
-        ShEntity burger = World(Scene.BurgerIndex);
+        ShEntity burger = World(Scene.BurgerIndex), atm = World(Scene.AtmIndex);
+        bob.Send(SvPacket.Collect, burger.ID);
+        float sent = Time.time;
+        Assert.True(bob.Until(() => Time.time > sent + 0.5f));
+        Assert.Equal(0, b.playerInventory.MyItemCount(Scene.BurgerIndex));
+        b.svPlayer.PlaceHard(burger.GetPosition() + Vector3.back, Quaternion.identity);
+        bob.Send(SvPacket.Collect, atm.ID);
         bob.Send(SvPacket.Collect, burger.ID);
         Assert.True(bob.Until(() => b.playerInventory.MyItemCount(Scene.BurgerIndex) == 1));
+        Assert.True(atm);
         Assert.Contains(b.offenses, o => o.GetCrimeIndex() == CrimeIndex.GrandLarceny);
     }
 
@@ -97,6 +104,7 @@ public class ItemTests : TwoPlayerTest
     public void PoliceSearchFindsContraband()
     {
         TwoPlayers();
+        bob.Send(SvPacket.Search, a.ID);
         a.svPlayer.SvSetJob(false, false);
         Give(b, Scene.WeedIndex, 3);
         alice.Send(SvPacket.Search, b.ID);
@@ -106,6 +114,7 @@ public class ItemTests : TwoPlayerTest
         alice.Send(SvPacket.TransferSearch, DeltaInv.StealFromOther, Scene.WeedIndex, 3);
         Assert.True(alice.Until(() => a.playerInventory.MyItemCount(Scene.WeedIndex) == 3));
         Assert.False(b.playerInventory.HasItem(Scene.WeedIndex));
+        Assert.False(alice.Got(ClPacket.ShowSearchedInventory));
     }
 
     [Fact]

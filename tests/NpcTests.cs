@@ -126,6 +126,7 @@ public class NpcTests
         Assert.Equal(StateIndex.Arrested, State(npc));
         Assert.True(Vector3.Distance(at, npc.GetPosition()) < 0.1f);
         npc.svPlayer.stop = true;
+        a.svPlayer.SvSetJob(false, false);
         alice.Send(SvPacket.Free, npc.ID);
         Assert.True(alice.Until(() => State(npc) == StateIndex.Stop && Vector3.Distance(npc.svPlayer.originalPosition, npc.GetPosition()) < 1f));
     }

@@ -116,9 +116,14 @@ public class PoliceTests : TwoPlayerTest
         Assert.Equal(Scene.HandsIndex, b.curEquipable.index);
 
         b.svPlayer.Arrest();
+        alice.Send(SvPacket.Free, a.ID);
+        bob.Send(SvPacket.Free, b.ID);
+        bob.Send(SvPacket.Restrain, a.ID);
         alice.Send(SvPacket.Free, b.ID);
         Assert.True(bob.Until(() => !b.IsHandcuffed() && bob.Says("You've been freed")));
+        Assert.False(a.IsHandcuffed());
         Assert.Equal(1, a.playerInventory.MyItemCount(Scene.HandcuffsIndex));
+        Assert.Equal(0, b.playerInventory.MyItemCount(Scene.HandcuffsIndex));
     }
 
     [Fact]

@@ -134,9 +134,12 @@ public class VehicleTests
         ProtocolClient officer, suspect;
         ShPlayer o = Join("Officer", out officer, police);
         ShPlayer s = Join("Suspect", out suspect, police);
-        o.isPolice = true;
         s.svPlayer.Arrest();
         officer.Send(SvPacket.Drive, police.ID);
+        officer.Send(SvPacket.PlaceInCar, s.ID, police.ID);
+        Assert.True(officer.Until(() => o.curVehicle));
+        Assert.Null(s.curVehicle);
+        o.isPolice = true;
         officer.Send(SvPacket.PlaceInCar, s.ID, police.ID);
         officer.Send(SvPacket.SetSiren, true);
         Assert.True(Has(suspect, ClPacket.SetSiren, police.ID));
