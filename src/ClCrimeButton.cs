@@ -26,12 +26,12 @@ public class ClCrimeButton : ClButton
 
         crimeLabel.text = crime.crimeName;
 
-        // Only Minutes and Seconds are shown, so hours drop out: 3725 seconds shows as "02:05".
+        // Minutes and Seconds, the minutes counting the hours too: 3725 seconds shows as "62:05".
         TimeSpan timeSpan = TimeSpan.FromSeconds(crime.timeLimit);
-        expirationLabel.text = string.Format("{0:D2}:{1:D2}", timeSpan.Minutes, timeSpan.Seconds);
+        expirationLabel.text = string.Format("{0:D2}:{1:D2}", (int)timeSpan.TotalMinutes, timeSpan.Seconds);
 
         timeSpan = TimeSpan.FromSeconds(crime.jailtime);
-        jailtimeLabel.text = string.Format("{0:D2}:{1:D2}", timeSpan.Minutes, timeSpan.Seconds);
+        jailtimeLabel.text = string.Format("{0:D2}:{1:D2}", (int)timeSpan.TotalMinutes, timeSpan.Seconds);
 
         fineLabel.text = crime.fine.ToString();
     }
