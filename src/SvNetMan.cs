@@ -923,7 +923,7 @@ public class SvNetMan : NetMan
 						}
 						catch(Exception e)
 						{
-							Debug.Log("Failed to handle packet: " + e.Message);
+							Debug.LogException(e);
 						}
 
 						break;
