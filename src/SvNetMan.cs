@@ -767,9 +767,11 @@ public class SvNetMan : NetMan
 	// "salt:hash" in base64, PBKDF2 over the password with the salt of the stored hash, or a new one
 	private string HashPassword(string password, string stored)
 	{
-		byte[] salt = new byte[16];
-		if(stored == null) RandomNumberGenerator.Create().GetBytes(salt);
-		else salt = Convert.FromBase64String(stored.Split(':')[0]);
+		byte[] salt = stored == null ? new byte[16] : Convert.FromBase64String(stored.Split(':')[0]);
+		if(stored == null)
+		{
+			using(RandomNumberGenerator random = RandomNumberGenerator.Create()) random.GetBytes(salt);
+		}
 		using(Rfc2898DeriveBytes hash = new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256))
 		{
 			return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash.GetBytes(32));
