@@ -41,7 +41,7 @@ public class ClControlButton : ClButton
     /// </summary>
     public void SetDefaultAction()
     {
-        ((ControlInfo)buttonInfo).keyInput.SetDefault(buttonInfo.gameMan.defaultMap);
+        controlInfo.keyInput.SetDefault(buttonInfo.gameMan.defaultMap);
         ((ControlsMenu)buttonInfo.gameMan.UI.currentMenu).Refill();
     }
 }

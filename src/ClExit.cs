@@ -8,6 +8,6 @@ public class ClExit : ClPortal {
 	}
 	public void ExitPlaceAction(){
 		// Only a request is sent; the server decides whether the move happens.
-		netMan.SendToServer (Channel.Reliable, (byte)SvPacket.ExitPlace, new object[]{entity.ID});
+		netMan.SendToServer (Channel.Reliable, SvPacket.ExitPlace, new object[]{entity.ID});
 	}
 }

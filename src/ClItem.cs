@@ -181,12 +181,12 @@ public abstract class ClItem : ClEntity
 
     public void ViewGiveCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferView, (byte)(DeltaInv.MeToOther), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferView, DeltaInv.MeToOther, entity.index, amount);
     }
 
     public void TradeGiveCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferTrade, (byte)(DeltaInv.MeToTrade), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferTrade, DeltaInv.MeToTrade, entity.index, amount);
     }
 
     /// <summary>
@@ -194,26 +194,26 @@ public abstract class ClItem : ClEntity
     /// </summary>
     public void ShopGiveCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferShop, (byte)(DeltaInv.MeToOther), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferShop, DeltaInv.MeToOther, entity.index, amount);
     }
 
     public void ViewTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferView, (byte)(DeltaInv.OtherToMe), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferView, DeltaInv.OtherToMe, entity.index, amount);
     }
 
     public void TradeTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferTrade, (byte)(DeltaInv.TradeToMe), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferTrade, DeltaInv.TradeToMe, entity.index, amount);
     }
 
     public void SearchTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferSearch, (byte)(DeltaInv.StealFromOther), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferSearch, DeltaInv.StealFromOther, entity.index, amount);
     }
 
     public void ShopTakeCall(int amount)
     {
-        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferShop, (byte)(DeltaInv.OtherToMe), entity.index, amount);
+        buttonInfo.gameMan.clNetMan.SendToServer(Channel.Reliable, SvPacket.TransferShop, DeltaInv.OtherToMe, entity.index, amount);
     }
 }

@@ -64,7 +64,6 @@ public class ClItemButton : ClButton
     /// </summary>
     protected override ClActionable GetTargetActionable()
     {
-        ItemInfo itemInfo = (ItemInfo)buttonInfo;
         GameObject itemObject = Instantiate(itemInfo.invItem.item.gameObject, transform);
         ClItem entity = itemObject.GetComponent<ClItem>();
         entity.InitializeButton(itemInfo);

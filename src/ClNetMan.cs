@@ -70,7 +70,7 @@ public class ClNetMan : NetMan
         {
             WriteObject(obj);
         }
-        NetworkTransport.Send(host, to, channel, buffer, (int)writer.Position, out rError);
+        NetworkTransport.Send(host, to, channel, buffer, writer.Position, out rError);
     }
 
     private IEnumerator ClientLoop()

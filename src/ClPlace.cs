@@ -11,13 +11,13 @@ public class ClPlace : ClPortal {
 		return (netMan.myPlayer.currentPlace != entity);
 	}
 	public void EnterPlaceAction(){
-		netMan.SendToServer(Channel.Reliable, (byte)SvPacket.EnterPlace, new object[]{place.ID});
+		netMan.SendToServer(Channel.Reliable, SvPacket.EnterPlace, new object[]{place.ID});
 	}
 	public override void ClEntityData (NetworkReader reader){
 		base.ClEntityData (reader);
 		// Read after the base fields; this matches args[6] in SvPlace. The byte indexes
 		// gameMan.spaces, so the client's list must match the server's order.
 		byte interiorIndex = reader.ReadByte ();
-		place.interior = place.gameMan.spaces[(int)interiorIndex];
+		place.interior = place.gameMan.spaces[interiorIndex];
 	}
 }

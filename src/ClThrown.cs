@@ -10,7 +10,7 @@ public class ClThrown : ClPhysical {
 
 	public override void Destroy () {
 		if(destroyPrefab){
-			GameObject clone = Object.Instantiate(destroyPrefab, entity.GetPosition(), entity.GetRotation()) as GameObject;
+			GameObject clone = Object.Instantiate(destroyPrefab, entity.GetPosition(), entity.GetRotation());
 			Object.Destroy(clone, 5f);
 		}
 		base.Destroy ();

@@ -77,7 +77,7 @@ public class ShInventory : MonoBehaviour {
 		}
 		foreach(ShPlayer player in viewers){
 			if(player != ignorePlayer){
-				player.svPlayer.SendToSelf(Channel.Reliable, (byte)ClPacket.TransferItem, new object[]{delta, itemIndex, amount});
+				player.svPlayer.SendToSelf(Channel.Reliable, ClPacket.TransferItem, new object[]{delta, itemIndex, amount});
 			}
 		}
 	}
@@ -300,7 +300,7 @@ public class ShInventory : MonoBehaviour {
     #region Viewer Management
     public void ClearAllViewers(){
 		foreach(ShPlayer player in viewers){
-			player.svPlayer.SendToSelf(Channel.Reliable, (byte)ClPacket.DestroyMenu);
+			player.svPlayer.SendToSelf(Channel.Reliable, ClPacket.DestroyMenu);
 		}
 		viewers.Clear ();
 	}

@@ -17,7 +17,7 @@ public class ShMerchantInventory : ShPlayerInventory {
                 // the stack grows or shrinks.
                 int value = entity.entityMan.GetEntity<ShItem>(itemIndex).GetValue(total, true);
                 foreach (ShPlayer viewer in player.inventory.viewers) {
-                    viewer.svPlayer.SendToSelf(Channel.Reliable, (byte)ClPacket.UpdateShopValue, itemIndex, value);
+                    viewer.svPlayer.SendToSelf(Channel.Reliable, ClPacket.UpdateShopValue, itemIndex, value);
                 }
             }
         }

@@ -395,7 +395,7 @@ public class ShPlayer : ShMovable {
         }
         // Parents the instance to the weapon bone without keeping world position, so it takes on
         // the bone's transform.
-        GameObject equipableObject = (GameObject)Instantiate(gameMan.entityMan.GetEntity(equipableIndex).gameObject, weaponBone, false);
+        GameObject equipableObject = Instantiate(gameMan.entityMan.GetEntity(equipableIndex).gameObject, weaponBone, false);
         curEquipable = equipableObject.GetComponent<ShEquipable>();
         curEquipable.InitializeOnPlayer(this);
 
@@ -422,7 +422,7 @@ public class ShPlayer : ShMovable {
         if (curWearables[index]) {
             Destroy(curWearables[index].gameObject);
         }
-        GameObject wearableObject = (GameObject)Instantiate(wearable.gameObject, mainT, false);
+        GameObject wearableObject = Instantiate(wearable.gameObject, mainT, false);
         curWearables[index] = wearableObject.GetComponent<ShWearable>();
         curWearables[index].InitializeOnPlayer(this);
     }
@@ -447,9 +447,9 @@ public class ShPlayer : ShMovable {
         if (gameMan.isClient) {
             // The client only sends the request; the server removes the item and applies the
             // effects, so nothing changes locally here.
-            clPlayer.netMan.SendToServer(Channel.Reliable, (byte)SvPacket.Consume, index);
+            clPlayer.netMan.SendToServer(Channel.Reliable, SvPacket.Consume, index);
         }else{
-            playerInventory.TransferItem((byte)DeltaInv.RemoveFromMe, index, 1, true);
+            playerInventory.TransferItem(DeltaInv.RemoveFromMe, index, 1, true);
 
             if (consumable.healthBoost > 0) {
                 svPlayer.Heal(consumable.healthBoost);
@@ -469,7 +469,7 @@ public class ShPlayer : ShMovable {
     public void StartEffect(byte effectIndex){
         if (gameMan.isServer) { // detect when server sees player of effect
             // The server tells the owning client to play the effect too, then runs its own timer.
-            svPlayer.SendToSelf(Channel.Reliable, (byte)ClPacket.Effect, effectIndex);
+            svPlayer.SendToSelf(Channel.Reliable, ClPacket.Effect, effectIndex);
         }
         currentEffect = effectIndex;
         StartCoroutine(RunEffect());
@@ -537,7 +537,7 @@ public class ShPlayer : ShMovable {
             if (svPlayer.IsServerside()) {
                 svPlayer.SetState(0);
             }
-            svPlayer.SendToSelf(Channel.Reliable, (byte)ClPacket.Timer, svPlayer.respawnDelay);
+            svPlayer.SendToSelf(Channel.Reliable, ClPacket.Timer, svPlayer.respawnDelay);
 
             // The server drops a random briefcase at the body holding part of the shown items.
             ShEntity briefcase = gameMan.svNetMan.AddNewEntity(gameMan.GetRandomBriefcase(), GetParent(), GetPosition(), mainT.rotation, false, false);
@@ -561,7 +561,7 @@ public class ShPlayer : ShMovable {
     }
 
     public void SetStance(byte stanceIndex){
-        stance = stances[(int)stanceIndex];
+        stance = stances[stanceIndex];
         // Assumes colliders[1] is the head collider added by GetMainColliders.
         colliders[1].enabled = stance.functional; // head collider observes stance regulations
         
@@ -655,11 +655,11 @@ public class ShPlayer : ShMovable {
             // A good trade gives this player the other side's trade items; a failed one gives back
             // this player's own offered items.
             foreach (ShInventoryItem newItem in otherEntity.inventory.tradeItems.Values) {
-                playerInventory.TransferItem((byte)DeltaInv.AddToMe, newItem.item.index, newItem.count, false);
+                playerInventory.TransferItem(DeltaInv.AddToMe, newItem.item.index, newItem.count, false);
             }
         }else{
             foreach (ShInventoryItem yourItem in playerInventory.tradeItems.Values) {
-                playerInventory.TransferItem((byte)DeltaInv.AddToMe, yourItem.item.index, yourItem.count, false);
+                playerInventory.TransferItem(DeltaInv.AddToMe, yourItem.item.index, yourItem.count, false);
             }
         }
         if (gameMan.isServer) {

@@ -16,7 +16,7 @@ public class ShProcessor : MonoBehaviour {
 	public void Process(ShPlayer player){
 		foreach (ShInventoryItem hc in input){
 			if(player.playerInventory.MyItemCount(hc.item.index) < hc.count){
-				entity.svEntity.SendToEntity(player, Channel.Unsequenced, (byte)ClPacket.GameMessage, new object[]{"Don't have enough "+hc.item.itemName});
+				entity.svEntity.SendToEntity(player, Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Don't have enough "+hc.item.itemName});
 				return;
 			}
 		}

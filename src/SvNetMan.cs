@@ -60,12 +60,12 @@ public class SvNetMan : NetMan
 
 		if(missionPlayers.Count >= 2)
 		{
-			SendToMissionPlayers(Channel.Reliable, (byte)ClPacket.StartMission, gameMan.currentMission.index);
+			SendToMissionPlayers(Channel.Reliable, ClPacket.StartMission, gameMan.currentMission.index);
 			gameMan.SetMission(gameMan.currentMission.index);
 		}
 		else
 		{
-			SendToMissionPlayers(Channel.Unsequenced, (byte)ClPacket.GameMessage, "Not enough players");
+			SendToMissionPlayers(Channel.Unsequenced, ClPacket.GameMessage, "Not enough players");
 			missionPlayers.Clear();
 			gameMan.currentMission = null;
 		}
@@ -123,69 +123,69 @@ public class SvNetMan : NetMan
 
 	protected override void UpdateHandlers()
 	{
-		handler.Add((byte)SvPacket.SetWearable, SetWearable);
-		handler.Add((byte)SvPacket.Fire, Fire);
-		handler.Add((byte)SvPacket.TransferView, TransferView);
-		handler.Add((byte)SvPacket.TransferSearch, TransferSearch);
-		handler.Add((byte)SvPacket.TransferShop, TransferShop);
-		handler.Add((byte)SvPacket.TransferTrade, TransferTrade);
-		handler.Add((byte)SvPacket.View, View);
-		handler.Add((byte)SvPacket.Rob, Rob);
-		handler.Add((byte)SvPacket.Collect, Collect);
-		handler.Add((byte)SvPacket.StopInventory, StopInventory);
-		handler.Add((byte)SvPacket.Drop, Drop);
-		handler.Add((byte)SvPacket.TradeRequest, TradeRequest);
-		handler.Add((byte)SvPacket.FinalizeTrade, FinalizeTrade);
-		handler.Add((byte)SvPacket.ConfirmTrade, ConfirmTrade);
-		handler.Add((byte)SvPacket.GetItemValue, GetItemValue);
-		handler.Add((byte)SvPacket.CheckHit, CheckHit);
-		handler.Add((byte)SvPacket.Reload, Reload);
-		handler.Add((byte)SvPacket.ExitVehicle, ExitVehicle);
-		handler.Add((byte)SvPacket.Drive, Drive);
-		handler.Add((byte)SvPacket.Passenger, Passenger);
-		handler.Add((byte)SvPacket.SetVehicle, SetVehicle);
-		handler.Add((byte)SvPacket.BuyEntity, BuyEntity);
-		handler.Add((byte)SvPacket.GetEntityValue, GetEntityValue);
-		handler.Add((byte)SvPacket.StealVehicle, StealVehicle);
-		handler.Add((byte)SvPacket.HandsUp, HandsUp);
-		handler.Add((byte)SvPacket.ShowCrimes, ShowCrimes);
-		handler.Add((byte)SvPacket.Search, Search);
-		handler.Add((byte)SvPacket.Shop, Shop);
-		handler.Add((byte)SvPacket.GetJob, GetJob);
-		handler.Add((byte)SvPacket.QuitJob, QuitJob);
-		handler.Add((byte)SvPacket.Restrain, Restrain);
-		handler.Add((byte)SvPacket.Unrestrain, Unrestrain);
-		handler.Add((byte)SvPacket.Free, Free);
-		handler.Add((byte)SvPacket.Ticket, Ticket);
-		handler.Add((byte)SvPacket.BombDoor, BombDoor);
-		handler.Add((byte)SvPacket.UpdateInput, UpdateInput);
-		handler.Add((byte)SvPacket.UpdateMovable, UpdateMovable);
-		handler.Add((byte)SvPacket.UpdateRotation, UpdateRotation);
-		handler.Add((byte)SvPacket.Jump, Jump);
-		handler.Add((byte)SvPacket.PlaceInCar, PlaceInCar);
-		handler.Add((byte)SvPacket.RemoveFromCar, RemoveFromCar);
-		handler.Add((byte)SvPacket.PlaceInJail, PlaceInJail);
-		handler.Add((byte)SvPacket.AccessATM, AccessATM);
-		handler.Add((byte)SvPacket.Deposit, Deposit);
-		handler.Add((byte)SvPacket.Withdraw, Withdraw);
-		handler.Add((byte)SvPacket.LocalMessage, LocalMessage);
-		handler.Add((byte)SvPacket.GlobalMessage, GlobalMessage);
-		handler.Add((byte)SvPacket.Repair, Repair);
-		handler.Add((byte)SvPacket.Process, Process);
-		handler.Add((byte)SvPacket.SetSiren, SetSiren);
-		handler.Add((byte)SvPacket.TrySetEquipable, TrySetEquipable);
-		handler.Add((byte)SvPacket.KickPlayer, KickPlayer);
-		handler.Add((byte)SvPacket.BanPlayer, BanPlayer);
-		handler.Add((byte)SvPacket.Consume, Consume);
-		handler.Add((byte)SvPacket.DrugTest, DrugTest);
-		handler.Add((byte)SvPacket.Suicide, Suicide);
-		handler.Add((byte)SvPacket.Stance, Stance);
-		handler.Add((byte)SvPacket.EnterPlace, EnterPlace);
-		handler.Add((byte)SvPacket.ExitPlace, ExitPlace);
-		handler.Add((byte)SvPacket.VoiceChat, VoiceChat);
-		handler.Add((byte)SvPacket.Timescale, Timescale);
-		handler.Add((byte)SvPacket.StartVote, StartVote);
-		handler.Add((byte)SvPacket.VoteYes, VoteYes);
+		handler.Add(SvPacket.SetWearable, SetWearable);
+		handler.Add(SvPacket.Fire, Fire);
+		handler.Add(SvPacket.TransferView, TransferView);
+		handler.Add(SvPacket.TransferSearch, TransferSearch);
+		handler.Add(SvPacket.TransferShop, TransferShop);
+		handler.Add(SvPacket.TransferTrade, TransferTrade);
+		handler.Add(SvPacket.View, View);
+		handler.Add(SvPacket.Rob, Rob);
+		handler.Add(SvPacket.Collect, Collect);
+		handler.Add(SvPacket.StopInventory, StopInventory);
+		handler.Add(SvPacket.Drop, Drop);
+		handler.Add(SvPacket.TradeRequest, TradeRequest);
+		handler.Add(SvPacket.FinalizeTrade, FinalizeTrade);
+		handler.Add(SvPacket.ConfirmTrade, ConfirmTrade);
+		handler.Add(SvPacket.GetItemValue, GetItemValue);
+		handler.Add(SvPacket.CheckHit, CheckHit);
+		handler.Add(SvPacket.Reload, Reload);
+		handler.Add(SvPacket.ExitVehicle, ExitVehicle);
+		handler.Add(SvPacket.Drive, Drive);
+		handler.Add(SvPacket.Passenger, Passenger);
+		handler.Add(SvPacket.SetVehicle, SetVehicle);
+		handler.Add(SvPacket.BuyEntity, BuyEntity);
+		handler.Add(SvPacket.GetEntityValue, GetEntityValue);
+		handler.Add(SvPacket.StealVehicle, StealVehicle);
+		handler.Add(SvPacket.HandsUp, HandsUp);
+		handler.Add(SvPacket.ShowCrimes, ShowCrimes);
+		handler.Add(SvPacket.Search, Search);
+		handler.Add(SvPacket.Shop, Shop);
+		handler.Add(SvPacket.GetJob, GetJob);
+		handler.Add(SvPacket.QuitJob, QuitJob);
+		handler.Add(SvPacket.Restrain, Restrain);
+		handler.Add(SvPacket.Unrestrain, Unrestrain);
+		handler.Add(SvPacket.Free, Free);
+		handler.Add(SvPacket.Ticket, Ticket);
+		handler.Add(SvPacket.BombDoor, BombDoor);
+		handler.Add(SvPacket.UpdateInput, UpdateInput);
+		handler.Add(SvPacket.UpdateMovable, UpdateMovable);
+		handler.Add(SvPacket.UpdateRotation, UpdateRotation);
+		handler.Add(SvPacket.Jump, Jump);
+		handler.Add(SvPacket.PlaceInCar, PlaceInCar);
+		handler.Add(SvPacket.RemoveFromCar, RemoveFromCar);
+		handler.Add(SvPacket.PlaceInJail, PlaceInJail);
+		handler.Add(SvPacket.AccessATM, AccessATM);
+		handler.Add(SvPacket.Deposit, Deposit);
+		handler.Add(SvPacket.Withdraw, Withdraw);
+		handler.Add(SvPacket.LocalMessage, LocalMessage);
+		handler.Add(SvPacket.GlobalMessage, GlobalMessage);
+		handler.Add(SvPacket.Repair, Repair);
+		handler.Add(SvPacket.Process, Process);
+		handler.Add(SvPacket.SetSiren, SetSiren);
+		handler.Add(SvPacket.TrySetEquipable, TrySetEquipable);
+		handler.Add(SvPacket.KickPlayer, KickPlayer);
+		handler.Add(SvPacket.BanPlayer, BanPlayer);
+		handler.Add(SvPacket.Consume, Consume);
+		handler.Add(SvPacket.DrugTest, DrugTest);
+		handler.Add(SvPacket.Suicide, Suicide);
+		handler.Add(SvPacket.Stance, Stance);
+		handler.Add(SvPacket.EnterPlace, EnterPlace);
+		handler.Add(SvPacket.ExitPlace, ExitPlace);
+		handler.Add(SvPacket.VoiceChat, VoiceChat);
+		handler.Add(SvPacket.Timescale, Timescale);
+		handler.Add(SvPacket.StartVote, StartVote);
+		handler.Add(SvPacket.VoteYes, VoteYes);
 	}
 
 	private void UpdateInput(NetworkReader reader, SvPlayer svSender)
@@ -838,7 +838,7 @@ public class SvNetMan : NetMan
 
 	private void FailPassword(int connection)
 	{
-		SendToConnection(connection, Channel.Reliable, (byte)ClPacket.FailPassword);
+		SendToConnection(connection, Channel.Reliable, ClPacket.FailPassword);
 	}
 
 	private bool CheckVersion(int connection)
@@ -899,7 +899,7 @@ public class SvNetMan : NetMan
 							// login/register
 							else
 							{
-								if(packet == (byte)SvPacket.Register)
+								if(packet == SvPacket.Register)
 								{
 									if(CheckVersion(rConnection))
 									{
@@ -910,7 +910,7 @@ public class SvNetMan : NetMan
 										FailPassword(rConnection);
 									}
 								}
-								else if(packet == (byte)SvPacket.Login)
+								else if(packet == SvPacket.Login)
 								{
 									if(CheckVersion(rConnection))
 									{
@@ -959,7 +959,7 @@ public class SvNetMan : NetMan
 			if(connections.Count != playerCount)
 			{
 				playerCount = connections.Count;
-				SendToMaster((byte)MasterPacket.PlayerCount, (byte)playerCount);
+				SendToMaster(MasterPacket.PlayerCount, (byte)playerCount);
 			}
 		}
 	}
@@ -987,7 +987,7 @@ public class SvNetMan : NetMan
 				{
 					case NetworkEventType.ConnectEvent:
 						Debug.Log("Connected and sending Server Info");
-						SendToMaster((byte)MasterPacket.Info, gameMan.version, serverName, maxPlayers, gameMan.serverPort);
+						SendToMaster(MasterPacket.Info, gameMan.version, serverName, maxPlayers, gameMan.serverPort);
 						break;
 
 					case NetworkEventType.DisconnectEvent:
@@ -1010,7 +1010,7 @@ public class SvNetMan : NetMan
 			WriteObject(obj);
 		}
 
-		if(!NetworkTransport.Send(masterHost, masterConnection, Channel.Reliable, buffer, (int)writer.Position, out rError) || rError != 0)
+		if(!NetworkTransport.Send(masterHost, masterConnection, Channel.Reliable, buffer, writer.Position, out rError) || rError != 0)
 		{
 			Debug.Log("Master Update Error " + rError);
 		}
@@ -1033,7 +1033,7 @@ public class SvNetMan : NetMan
 			WriteObject(obj);
 		}
 
-		NetworkTransport.Send(host, connection, channel, buffer, (int)writer.Position, out rError);
+		NetworkTransport.Send(host, connection, channel, buffer, writer.Position, out rError);
 	}
 
 	public override void Disconnect(int connection)

@@ -103,7 +103,7 @@ public class SvPhysical : SvEntity {
 			// history.
 			yield return new WaitForSeconds(1f/Network.sendRate);
 			if(!physical.positionRB.IsSleeping()){
-				SendToLocalNonControlled(Channel.Unreliable, (byte)ClPacket.UpdateSmooth, new object[]{physical.ID, physical.GetPosition(), physical.GetRotation()});
+				SendToLocalNonControlled(Channel.Unreliable, ClPacket.UpdateSmooth, new object[]{physical.ID, physical.GetPosition(), physical.GetRotation()});
 				PushStateUpdate (false);
 			}
 		}
@@ -149,7 +149,7 @@ public class SvPhysical : SvEntity {
 	#region Networking Functions
 	public void PlaceHard(Vector3 position, Quaternion rotation){
 		physical.SetTransform(position, rotation, true);
-		SendToLocalAndSelf (Channel.Reliable, (byte)ClPacket.UpdateHard, new object[]{physical.ID, position, rotation});
+		SendToLocalAndSelf (Channel.Reliable, ClPacket.UpdateHard, new object[]{physical.ID, position, rotation});
 	}
 	public void PlaceHard(Transform t){
 		PlaceHard (t.position, t.rotation);

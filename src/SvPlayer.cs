@@ -1204,12 +1204,12 @@ public class SvPlayer : SvMovable
     {
         yield return new WaitForSeconds(1);
         {
-            if (player.IsDead() || player.StanceByte() != (byte)StanceIndex.Ragdoll) yield break;
+            if (player.IsDead() || player.StanceByte() != StanceIndex.Ragdoll) yield break;
             SvForceStance(StanceIndex.Recovering);
         }
         yield return new WaitForSeconds(2);
         {
-            if (player.IsDead() || player.StanceByte() != (byte)StanceIndex.Recovering) yield break;
+            if (player.IsDead() || player.StanceByte() != StanceIndex.Recovering) yield break;
             SvForceStance(StanceIndex.Stand);
         }
     }
