@@ -35,13 +35,13 @@ public class ClDoor : ClEntity
     {
         switch (doorState)
         {
-            case 2:
+            case DoorState.Bombing:
             bomb.enabled = true;
             break;
-            case 1:
+            case DoorState.Locked:
             bomb.enabled = false;
             break;
-            case 0:
+            case DoorState.Open:
             if (newAction)
             {
                 explosionParticles.Play();
@@ -63,7 +63,7 @@ public class ClDoor : ClEntity
     {
         switch (door.doorState)
         {
-            case 1:
+            case DoorState.Locked:
             if (beepSound.isPlaying)
             {
                 beepSound.Stop();
@@ -73,7 +73,7 @@ public class ClDoor : ClEntity
                 alarmSound.Stop();
             }
             break;
-            case 2:
+            case DoorState.Bombing:
             if (!beepSound.isPlaying)
             {
                 beepSound.Play();
@@ -83,7 +83,7 @@ public class ClDoor : ClEntity
                 alarmSound.Stop();
             }
             break;
-            case 0:
+            case DoorState.Open:
             if (beepSound.isPlaying)
             {
                 beepSound.Stop();
@@ -103,7 +103,7 @@ public class ClDoor : ClEntity
     /// </summary>
     public bool PlantBombTest()
     {
-        return (door.doorState == 1 && netMan.myPlayer.playerInventory.MyItemCount(entity.gameMan.bomb.index) > 0);
+        return (door.doorState == DoorState.Locked && netMan.myPlayer.playerInventory.MyItemCount(entity.gameMan.bomb.index) > 0);
     }
 
     public void PlantBombAction()

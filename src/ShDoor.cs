@@ -19,7 +19,7 @@ public class ShDoor : ShEntity
         doorState = newState;
         switch (newState)
         {
-            case 0:
+            case DoorState.Open:
             // The open pose is offset by (1, 0, -1) and turned -90 degrees about Y.
             doorTransform.localPosition = Vector3.right - Vector3.forward;
             doorTransform.localRotation = Quaternion.Euler(0, -90, 0);

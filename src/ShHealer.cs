@@ -20,7 +20,7 @@ public class ShHealer : ShHitscan
         if (hitTarget.health < hitTarget.maxStat)
         {
             hitTarget.svMovable.Heal(healAmount);
-            player.inventory.TransferItem(2, ammoItem.index, 1, true);
+            player.inventory.TransferItem(DeltaInv.RemoveFromMe, ammoItem.index, 1, true);
         }
     }
 }

@@ -47,7 +47,7 @@ public class ShInventory : MonoBehaviour {
 					// The integer Random.Range excludes maxCount, so minCount 1 with maxCount 3
 					// yields 1 or 2.
 					int amount = Random.Range(option.minCount, option.maxCount);
-					if(amount > 0) entity.inventory.TransferItem(1, option.option.index, amount, false);
+					if(amount > 0) entity.inventory.TransferItem(DeltaInv.AddToMe, option.option.index, amount, false);
 				}
 			}
 		}
@@ -61,18 +61,18 @@ public class ShInventory : MonoBehaviour {
     /// </summary>
     public byte GetViewerDelta(byte deltaType){
 		switch(deltaType){
-		case 1: return 3;
-		case 2: return 4;
-		case 5: return 4;
-		case 6: return 3;
-		case 11: return 3;
-		case 7: return 4;
-		case 8: return 3;
-		default: return 0;
+		case DeltaInv.AddToMe: return DeltaInv.AddToOther;
+		case DeltaInv.RemoveFromMe: return DeltaInv.RemoveFromOther;
+		case DeltaInv.MeToOther: return DeltaInv.RemoveFromOther;
+		case DeltaInv.OtherToMe: return DeltaInv.AddToOther;
+		case DeltaInv.StealFromOther: return DeltaInv.AddToOther;
+		case DeltaInv.MeToTrade: return DeltaInv.RemoveFromOther;
+		case DeltaInv.TradeToMe: return DeltaInv.AddToOther;
+		default: return DeltaInv.Null;
 		}
 	}
 	public virtual void SendViewerDelta(byte delta, short itemIndex, int amount, ShPlayer ignorePlayer){
-		if(delta == 0){
+		if(delta == DeltaInv.Null){
 			return;
 		}
 		foreach(ShPlayer player in viewers){
@@ -92,11 +92,11 @@ public class ShInventory : MonoBehaviour {
 			SendViewerDelta(GetViewerDelta(deltaType), itemIndex, amount, null);
 		}
 
-		// Only type 1 (add) and type 2 (remove) change the items. The dispatch flag is not read
+		// Only AddToMe and RemoveFromMe change the items. The dispatch flag is not read
 		// here.
 		switch(deltaType){
-		case 1: AddToMyItems(itemIndex, amount); break;
-		case 2: RemoveFromMyItems(itemIndex, amount); break;
+		case DeltaInv.AddToMe: AddToMyItems(itemIndex, amount); break;
+		case DeltaInv.RemoveFromMe: RemoveFromMyItems(itemIndex, amount); break;
 		default: Debug.Log ("Unhandled Packet"); break;
 		}
 	}
@@ -126,7 +126,7 @@ public class ShInventory : MonoBehaviour {
 			}
 		}
 		foreach(short itemIndex in leftOvers){
-			TransferItem(2, itemIndex, Mathf.CeilToInt(MyItemCount(itemIndex) * amount), true);
+			TransferItem(DeltaInv.RemoveFromMe, itemIndex, Mathf.CeilToInt(MyItemCount(itemIndex) * amount), true);
 		}
 		foreach(ShInventoryItem hc in defaultItems.Values){
 			// Surplus is removed by rounding up and shortfall is refilled by rounding down, so any
@@ -135,10 +135,10 @@ public class ShInventory : MonoBehaviour {
 			int itemCount = MyItemCount(hc.item.index)-DefaultItemCount(hc.item.index);
 			if(itemCount > 0){
 				itemCount = Mathf.CeilToInt(itemCount*amount);
-				TransferItem(2, hc.item.index, itemCount, true);
+				TransferItem(DeltaInv.RemoveFromMe, hc.item.index, itemCount, true);
 			} else if(itemCount < 0){
 				itemCount = Mathf.FloorToInt(itemCount*amount);
-				TransferItem(1, hc.item.index, -itemCount, true);
+				TransferItem(DeltaInv.AddToMe, hc.item.index, -itemCount, true);
 			}
 		}
 	}
@@ -160,30 +160,30 @@ public class ShInventory : MonoBehaviour {
 		byte[] itemArray = new byte[6];
 		int position = 0;
 		NetMan.NetworkOrder(System.BitConverter.GetBytes(itemIndex)).CopyTo(itemArray, position);
-		position += 2;
+		position += Sizes.IndexSize;
 		NetMan.NetworkOrder(System.BitConverter.GetBytes(count)).CopyTo(itemArray, position);
 		
 		return itemArray;
 	}
 	ShInventoryItem DeserializeItem(byte[] itemArray){
 		int position = 0;
-		System.Array.ConstrainedCopy (itemArray, position, shortBytes, 0, 2);
+		System.Array.ConstrainedCopy (itemArray, position, shortBytes, 0, Sizes.IndexSize);
 		short itemIndex = System.BitConverter.ToInt16 (NetMan.NetworkOrder (shortBytes), 0);
-		position += 2;
-		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, 4);
+		position += Sizes.IndexSize;
+		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, Sizes.CountSize);
 		int count = System.BitConverter.ToInt32 (NetMan.NetworkOrder (longBytes), 0);
 		
 		return new ShInventoryItem(entity.entityMan.GetEntity<ShItem>(itemIndex), count);
 	}
 	ShInventoryItem DeserializeShopItem(byte[] itemArray){
 		int position = 0;
-		System.Array.ConstrainedCopy (itemArray, position, shortBytes, 0, 2);
+		System.Array.ConstrainedCopy (itemArray, position, shortBytes, 0, Sizes.IndexSize);
 		short itemIndex = System.BitConverter.ToInt16 (NetMan.NetworkOrder (shortBytes), 0);
-		position += 2;
-		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, 4);
+		position += Sizes.IndexSize;
+		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, Sizes.CountSize);
 		int count = System.BitConverter.ToInt32 (NetMan.NetworkOrder (longBytes), 0);
-		position += 4;
-		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, 4);
+		position += Sizes.CountSize;
+		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, Sizes.ValueSize);
 		int currentValue = System.BitConverter.ToInt32 (NetMan.NetworkOrder (longBytes), 0);
 
 		return new ShInventoryItem(entity.entityMan.GetEntity<ShItem>(itemIndex), count, currentValue);
@@ -327,7 +327,7 @@ public class ShInventory : MonoBehaviour {
 	public void SvInitialize(){
 		SetRandomItems();
 		foreach(ShInventoryItem item in initialItems){
-			TransferItem(1, item.item.index, item.count, true);
+			TransferItem(DeltaInv.AddToMe, item.item.index, item.count, true);
 		}
 		if(entity.svEntity.respawnable){
 			// The stock present after setup becomes the target that restocking drifts back toward.

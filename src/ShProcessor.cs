@@ -21,10 +21,10 @@ public class ShProcessor : MonoBehaviour {
 			}
 		}
 		foreach(ShInventoryItem hc in input){
-			player.playerInventory.TransferItem(2, hc.item.index, hc.count, true);
+			player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, hc.item.index, hc.count, true);
 		}
 		foreach(ShInventoryItem hc in output){
-			player.playerInventory.TransferItem(1, hc.item.index, hc.count, true);
+			player.playerInventory.TransferItem(DeltaInv.AddToMe, hc.item.index, hc.count, true);
 		}
 	}
 	#endregion

@@ -19,13 +19,13 @@ public class ShRetainer : ShHitscan
     {
         ShPlayer hitPlayer = (ShPlayer)hitTarget;
         // One ammo item is used on every hit, before the arrest.
-        player.inventory.TransferItem(2, ammoItem.index, 1, true);
+        player.inventory.TransferItem(DeltaInv.RemoveFromMe, ammoItem.index, 1, true);
         hitPlayer.svPlayer.Arrest();
-        // Cuffing police is crime 1 for the user; police cuffing a player on the server start the
+        // Cuffing police is obstruction by the user; police cuffing a player on the server start the
         // jail placement.
         if (hitPlayer.isPolice)
         {
-            player.svPlayer.CommitCrime(1);
+            player.svPlayer.CommitCrime(CrimeIndex.Obstruction);
         }
         else if (player.svPlayer.IsServerside() && player.isPolice)
         {

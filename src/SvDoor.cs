@@ -27,11 +27,11 @@ public class SvDoor : SvEntity
     /// </summary>
     public void SvSetDoor(byte setting)
     {
-        if (setting == 2)
+        if (setting == DoorState.Bombing)
         {
             StartCoroutine(BombDoor());
         }
-        else if (setting == 0)
+        else if (setting == DoorState.Open)
         {
             ExplosionDamage(8, 120, null);
         }
@@ -43,9 +43,9 @@ public class SvDoor : SvEntity
     {
         base.OnEnable();
         // Every enabled door starts locked, and clients are told if it was not.
-        if (door.doorState != 1)
+        if (door.doorState != DoorState.Locked)
         {
-            SvSetDoor(1);
+            SvSetDoor(DoorState.Locked);
         }
     }
 
@@ -55,13 +55,13 @@ public class SvDoor : SvEntity
     private IEnumerator BombDoor()
     {
         yield return new WaitForSeconds(bombTimer);
-        SvSetDoor(0);
+        SvSetDoor(DoorState.Open);
         StartCoroutine(RelockDoor());
     }
 
     private IEnumerator RelockDoor()
     {
         yield return new WaitForSeconds(120);
-        SvSetDoor(1);
+        SvSetDoor(DoorState.Locked);
     }
 }
