@@ -198,7 +198,7 @@ public class ClPlayer : ClMovable
         }
         player.forwardInput = (sbyte)((Held("Forward") ? 1 : 0) - (Held("Backward") ? 1 : 0));
         player.sidewaysInput = (sbyte)((Held("Right") ? 1 : 0) - (Held("Left") ? 1 : 0));
-        player.mode = (byte)(Held("Sprint") ? 2 : 0);
+        player.mode = Held("Sprint") ? MoveMode.Fast : MoveMode.Normal;
         if (Pressed("Jump") && !player.curVehicle && player.Grounded())
         {
             player.Jump();
@@ -206,7 +206,7 @@ public class ClPlayer : ClMovable
         }
         if (Pressed("Crouch"))
         {
-            byte stance = (byte)(player.stance.index == 1 ? 0 : 1);
+            byte stance = player.stance.index == StanceIndex.Crouch ? StanceIndex.Stand : StanceIndex.Crouch;
             netMan.SendToServer(Channel.Reliable, SvPacket.Stance, stance);
             StartCoroutine(ClSetStance(stance));
         }

@@ -157,24 +157,24 @@ public class ShPlayer : ShMovable {
         // byte from StanceByte. Stance 0 takes its height from the capsule as set up in the
         // editor.
         stances = new StanceType[]{
-            new StanceType(0,
+            new StanceType(StanceIndex.Stand,
                 capsule.height,
                 rotationT.localPosition, 1f, true, true),
-            new StanceType(1,
+            new StanceType(StanceIndex.Crouch,
                 3.0f,//Ducked
                 rotationT.localPosition + new Vector3(0f, -1.305f, 0f), 0.6f, true, true),
-            new StanceType(2,
+            new StanceType(StanceIndex.Sit,
                 2.2f,
                 rotationT.localPosition + new Vector3(0f, -2.05f, 0f), 1f, false, true),
-            new StanceType(3,//Gone
+            new StanceType(StanceIndex.Ragdoll,
                 2f,
                 Vector3.zero, 0f, false, false),
-            new StanceType(4,//Ragdoll
+            new StanceType(StanceIndex.Recovering,
                 2f,
                 Vector3.zero, 0f, false, false)
         };
         // Must be set before base.Initialize in case the base reads the current stance.
-        stance = stances[0];
+        stance = stances[StanceIndex.Stand];
 
         base.Initialize();
     }
@@ -237,9 +237,9 @@ public class ShPlayer : ShMovable {
         float value = maxSpeed * curEquipable.moveSpeed;
         value *= stance.input;
         // Being over the weight limit forces the slow multiplier even when mode 2 asks for sprint.
-        if (mode == 1 || playerInventory.weight > playerInventory.weightLimit) {
+        if (mode == MoveMode.Slow || playerInventory.weight > playerInventory.weightLimit) {
             value *= slowInput;
-        }else if (mode == 2) {
+        }else if (mode == MoveMode.Fast) {
             value *= fastInput;
         }
         return value;
@@ -367,13 +367,13 @@ public class ShPlayer : ShMovable {
     public bool IsDriving(){
         if (curVehicle) {
             // Seat 0 is the driver seat; every other rider counts as a passenger.
-            return curVehicle.riders[0] == this;
+            return curVehicle.riders[Seat.Driver] == this;
         }
         return false;
     }
     public bool IsPassenger(){
         if (curVehicle) {
-            return curVehicle.riders[0] != this;
+            return curVehicle.riders[Seat.Driver] != this;
         }
         return false;
     }
@@ -461,7 +461,7 @@ public class ShPlayer : ShMovable {
             if (consumable.illegal) {
                 // An illegal consumable adds 0.08 addiction and starts effect 0.
                 svPlayer.DeltaAddiction(0.08f);
-                StartEffect(0);// marijuana effect
+                StartEffect(EffectIndex.Intoxicated);// marijuana effect
             }
         }
     }
@@ -535,7 +535,7 @@ public class ShPlayer : ShMovable {
                 effect.active = false;
             }
             if (svPlayer.IsServerside()) {
-                svPlayer.SetState(0);
+                svPlayer.SetState(StateIndex.Null);
             }
             svPlayer.SendToSelf(Channel.Reliable, ClPacket.Timer, svPlayer.respawnDelay);
 
@@ -563,7 +563,7 @@ public class ShPlayer : ShMovable {
     public void SetStance(byte stanceIndex){
         stance = stances[stanceIndex];
         // Assumes colliders[1] is the head collider added by GetMainColliders.
-        colliders[1].enabled = stance.functional; // head collider observes stance regulations
+        colliders[HitboxIndex.Head].enabled = stance.functional; // head collider observes stance regulations
         
         GetRotationT().localPosition = stance.offset;
         CapsuleHeight(stance.capsuleHeight);
@@ -580,7 +580,7 @@ public class ShPlayer : ShMovable {
         // The rider is placed before the seat and transform are set. A driver's physics are turned
         // on only for the local main client.
         car.riders[enterSeat] = this;
-        if (enterSeat == 0) { // this player is the driver
+        if (enterSeat == Seat.Driver) { // this player is the driver
             car.ResetInputs();
             car.ParkingBrake(false);
             if (gameMan.isClient && clPlayer.isMain) {
@@ -616,7 +616,7 @@ public class ShPlayer : ShMovable {
     }
     // Server code, however ClPlayer calls this to foretell what the server will do
     public void ExitVehicle(){
-        if (seat == 0) { // this player is the driver
+        if (seat == Seat.Driver) { // this player is the driver
             curVehicle.ResetInputs();
             curVehicle.ParkingBrake(true);
             if (IsClientMain()) {
@@ -724,13 +724,13 @@ public class ShPlayer : ShMovable {
             }
             // The client changes stance through a ClPlayer coroutine, while the server sets it
             // directly.
-            StartCoroutine(clPlayer.ClSetStance((byte)0));
+            StartCoroutine(clPlayer.ClSetStance(StanceIndex.Stand));
         }else{
             if (currentPlace) {
                 svPlayer.NullPlace();
             }
             svPlayer.jailed = false;
-            SetStance((byte)0);
+            SetStance(StanceIndex.Stand);
         }
     }
 
@@ -773,7 +773,7 @@ public class ShPlayer : ShMovable {
             ClearCrimes();
             if (svPlayer.targetVehicle) {
                 // A server-side spawn with a target vehicle goes straight into its driver seat.
-                svPlayer.SvEnterVehicle(svPlayer.targetVehicle, 0);
+                svPlayer.SvEnterVehicle(svPlayer.targetVehicle, Seat.Driver);
             }
             if (svPlayer.IsServerside()) {
                 if (svPlayer.spawnType == SpawnType.Police) {

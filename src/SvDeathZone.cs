@@ -26,7 +26,7 @@ public class SvDeathZone : SvEntity
                 {
                     // The player's first collider is passed as the hit collider, so colliders must
                     // not be empty.
-                    player.svPlayer.Damage(DamageIndex.Null, 10, null, player.colliders[0]);
+                    player.svPlayer.Damage(DamageIndex.Null, 10, null, player.colliders[HitboxIndex.Body]);
                 }
             }
         }

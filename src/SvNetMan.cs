@@ -618,7 +618,7 @@ public class SvNetMan : NetMan
 	private void ConnectToMaster()
 	{
 		masterConnection = NetworkTransport.Connect(masterHost, gameMan.masterAddress, gameMan.masterPort, 0, out rError);
-		if(rError != 0 || masterConnection == 0)
+		if(rError != 0 || masterConnection == Connection.Error)
 		{
 			Debug.Log("Could not connect to master");
 			// failed to connect to master

@@ -100,7 +100,7 @@ public class SvPlayer : SvMovable
 
     public void InitializeAI ()
     {
-        SetAIMoveMode(1);
+        SetAIMoveMode(MoveMode.Slow);
         playerRadius = player.capsule.radius;
 
         states = new State[]
@@ -165,7 +165,7 @@ public class SvPlayer : SvMovable
 
         while (!player.IsDead())
         {
-            if (player.mode == 2)
+            if (player.mode == MoveMode.Fast)
             {
                 UpdateStat(Stat.Fun, -0.3f);
                 UpdateStat(Stat.Hygiene, -0.35f);
@@ -197,7 +197,7 @@ public class SvPlayer : SvMovable
 
             if (totalDamage > 0)
             {
-                Damage(DamageIndex.Null, totalDamage, null, player.colliders[0]);
+                Damage(DamageIndex.Null, totalDamage, null, player.colliders[HitboxIndex.Body]);
             }
 
             yield return new WaitForSeconds(5);
@@ -240,7 +240,7 @@ public class SvPlayer : SvMovable
         }
         else if (player.IsPassenger())
         {
-            SetState(0);
+            SetState(StateIndex.Null);
         }
         else
         {
@@ -412,7 +412,7 @@ public class SvPlayer : SvMovable
     public void SvEnterVehicle (ShVehicle vehicle, byte seat)
     {
         player.EnterVehicle(vehicle, seat);
-        player.SetStance(2);
+        player.SetStance(StanceIndex.Sit);
         SendToLocalAndSelf(Channel.Reliable, ClPacket.EnterVehicle, new object[]{player.ID, vehicle.ID, seat});
     }
 
@@ -563,7 +563,7 @@ public class SvPlayer : SvMovable
                 random = UnityEngine.Random.Range(0, wearableOptions.options.Length);
             }
             short index = player.wearableOptions[i].options[random].index;
-            player.playerInventory.TransferItem(1, index, 1, true);
+            player.playerInventory.TransferItem(DeltaInv.AddToMe, index, 1, true);
             SvSetWearable(index);
             i++;
         }
@@ -819,7 +819,7 @@ public class SvPlayer : SvMovable
         bool doBuy;
         ShEntity merch;
         ShEntity cust;
-        if (deltaType == 5)
+        if (deltaType == DeltaInv.MeToOther)
         {
             dir = 1;
             doBuy = false;
@@ -1002,7 +1002,7 @@ public class SvPlayer : SvMovable
                 if (otherPlayer.svPlayer.buyerType.type != null)
                 {
                     SetOtherEntity(otherPlayer);
-                    otherPlayer.svPlayer.SetState(0);
+                    otherPlayer.svPlayer.SetState(StateIndex.Null);
                     SendToSelf(Channel.Reliable, ClPacket.ShowTradeInventory, new object[]{otherPlayer.ID});
                 }
             }
@@ -1159,7 +1159,7 @@ public class SvPlayer : SvMovable
 
     public override void Damage (DamageIndex type, float amount, ShPlayer attacker, Collider collider)
     {
-        if (collider == player.colliders[1]) amount *= 2; // headshot
+        if (collider == player.colliders[HitboxIndex.Head]) amount *= 2; // headshot
 
         // reduce damage
         amount -= amount*(player.armorLevel/player.maxStat*0.5f);
@@ -1515,7 +1515,7 @@ public class SvPlayer : SvMovable
                         player.playerInventory.MyItemCount(player.gameMan.lockpick.index) > 0)
         {
             player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, player.gameMan.lockpick.index, 1, true);
-            v.state = 0;
+            v.state = VehicleState.Unlocked;
             v.svVehicle.SendToLocalPlayers(Channel.Reliable, ClPacket.VehicleState,
                 new object[]{vehicleID, v.state});
             SvEnterVehicle(v, Seat.Driver);
@@ -1635,7 +1635,7 @@ public class SvPlayer : SvMovable
         ShMerchantInventory shop = merchant.inventory as ShMerchantInventory;
         if (!shop) return;
 
-        merchant.svPlayer.SetState(0);
+        merchant.svPlayer.SetState(StateIndex.Null);
         player.otherEntity = merchant;
         shop.viewers.Add(player);
 
@@ -2127,7 +2127,7 @@ public class SvPlayer : SvMovable
         ShPlayer testee = netMan.FindByID<ShPlayer>(testeeID);
         if (!testee || testee.IsDead()) return;
 
-        if (testee.effects[0].active)
+        if (testee.effects[EffectIndex.Intoxicated].active)
         {
             if (testee.recentVehicle)
             {
@@ -2271,13 +2271,13 @@ public class SvPlayer : SvMovable
         }
 
         player.inventory.DeserializeMyItems(playerData.myItems);
-        SendToSelf(Channel.Fragmented, 56, new object[]{player.inventory.SerializeMyItems()});
+        SendToSelf(Channel.Fragmented, ClPacket.SerializedItems, new object[]{player.inventory.SerializeMyItems()});
 
         player.DeserializeWearables(playerData.wearables);
         SendToSelf(Channel.Fragmented, ClPacket.SerializedWearables, new object[]{player.SerializeWearables()});
 
         player.DeserializeOffenses(playerData.offenses);
-        SendToSelf(Channel.Fragmented, 58, new object[]{player.SerializeOffenses()});
+        SendToSelf(Channel.Fragmented, ClPacket.SerializedOffenses, new object[]{player.SerializeOffenses()});
 
         SvSetEquipable(playerData.equipableIndex);
 
@@ -2286,7 +2286,7 @@ public class SvPlayer : SvMovable
         float healthDiff = player.maxStat - playerData.health;
         if (healthDiff > 0)
         {
-            Damage(DamageIndex.Null, healthDiff, null, player.colliders[0]);
+            Damage(DamageIndex.Null, healthDiff, null, player.colliders[HitboxIndex.Body]);
         }
 
         for (int i=0; i<playerData.stats.Length; i++)

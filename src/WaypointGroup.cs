@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using UnityEngine.AI;
 
 /// <summary>
 /// A graph of waypoints NPCs walk or drive on, and where they are spawned: npcs holds the NPC
@@ -8,7 +9,7 @@ using System.Collections.Generic;
 public class WaypointGroup : MonoBehaviour
 {
     public Transform waypointT;
-    public int layerMask = -1;
+    public int layerMask = NavMesh.AllAreas;
     public float range = 50f;
     public GameMan gameMan;
     public ShPlayer[] npcs;

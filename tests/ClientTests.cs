@@ -119,7 +119,7 @@ public class ClientTests
         Do("press Zoom");
         Assert.True(Until(() => client.mainCamera.worldCamera.fieldOfView == 15f));
 
-        alice.svPlayer.Damage(DamageIndex.Null, 500f, null, alice.colliders[0]);
+        alice.svPlayer.Damage(DamageIndex.Null, 500f, null, alice.colliders[HitboxIndex.Body]);
         Assert.True(Until(() => me.IsDead() && !me.clPlayer.animator.enabled && !client.mainCamera.onPlayer));
         Assert.True(Until(() => !me.IsDead() && client.mainCamera.onPlayer));
         Assert.Equal("", string.Join("\n", Debug.errors));
@@ -287,7 +287,7 @@ public class ClientTests
         bobClient.Send(SvPacket.Fire);
         Assert.True(Until(() => !((ShUsable)bobCopy.curEquipable).CanUse()));
         ShVehicle car = server.svNetMan.FindByID<ShVehicle>(Copy(Scene.CarIndex).ID);
-        bob.svPlayer.SvEnterVehicle(car, 0);
+        bob.svPlayer.SvEnterVehicle(car, Seat.Driver);
         Assert.True(Until(() => bobCopy.curVehicle == Copy(Scene.CarIndex)));
         bobClient.Send(SvPacket.ExitVehicle);
         Assert.True(Until(() => !bobCopy.curVehicle));

@@ -22,7 +22,7 @@ public class ItemTests : TwoPlayerTest
 
         Give(b, Scene.BurgerIndex, 2);
         Give(b, Scene.WeedIndex, 1);
-        b.svPlayer.Damage(DamageIndex.Null, 50f, null, b.colliders[0]);
+        b.svPlayer.Damage(DamageIndex.Null, 50f, null, b.colliders[HitboxIndex.Body]);
         b.stats[Stat.Health] = 50f;
         bob.Send(SvPacket.Consume, Scene.BurgerIndex);
         Assert.True(bob.Until(() => b.playerInventory.MyItemCount(Scene.BurgerIndex) == 1));
@@ -30,7 +30,7 @@ public class ItemTests : TwoPlayerTest
         Assert.Equal(60f, b.stats[Stat.Health], 0);
         bob.Send(SvPacket.Consume, Scene.WeedIndex);
         Assert.True(bob.Until(() => bob.Packets(ClPacket.Effect).Exists(r => r.ReadByte() == EffectIndex.Intoxicated)));
-        Assert.True(b.effects[0].active);
+        Assert.True(b.effects[EffectIndex.Intoxicated].active);
         Assert.True(b.svPlayer.addictionRate > 0.08f);
     }
 
@@ -204,7 +204,7 @@ public class ItemTests : TwoPlayerTest
     {
         TwoPlayers();
         Give(a, Scene.MedkitIndex, 2);
-        b.svPlayer.Damage(DamageIndex.Null, 60f, null, b.colliders[0]);
+        b.svPlayer.Damage(DamageIndex.Null, 60f, null, b.colliders[HitboxIndex.Body]);
         a.svPlayer.PlaceHard(new Vector3(0f, 0f, 3f), Quaternion.identity);
         alice.Send(SvPacket.TrySetEquipable, Scene.MedkitIndex);
         Assert.True(alice.Until(() => a.curEquipable.index == Scene.MedkitIndex));

@@ -91,10 +91,10 @@ public class NpcTests
         Assert.Equal(StateIndex.Freeze, State(citizen));
         Assert.True(alice.Until(() => State(citizen) == StateIndex.Waypoint && !citizen.IsSurrendered()));
 
-        citizen.svPlayer.Damage(DamageIndex.Null, 10f, a, citizen.colliders[0]);
+        citizen.svPlayer.Damage(DamageIndex.Null, 10f, a, citizen.colliders[HitboxIndex.Body]);
         Assert.True(alice.Until(() => a.health < a.maxStat));
         Assert.Equal(StateIndex.Attack, State(citizen));
-        citizen.svPlayer.Damage(DamageIndex.Null, 50f, a, citizen.colliders[0]);
+        citizen.svPlayer.Damage(DamageIndex.Null, 50f, a, citizen.colliders[HitboxIndex.Body]);
         Assert.True(alice.Until(() => State(citizen) == StateIndex.Flee && Vector3.Distance(a.GetPosition(), citizen.GetPosition()) > 20f));
     }
 

@@ -64,18 +64,18 @@ public class WorldTests
         GameMan gameMan = TestScene.Build(true, ProtocolClient.FreePort(), ProtocolClient.FreePort());
         ProtocolClient alice;
         ShPlayer a = TestScene.Join(gameMan, "Alice", out alice);
-        a.svPlayer.Damage(DamageIndex.Null, 10f, null, a.colliders[0]);
+        a.svPlayer.Damage(DamageIndex.Null, 10f, null, a.colliders[HitboxIndex.Body]);
         Assert.Equal(90f, a.health);
-        a.svPlayer.Damage(DamageIndex.Null, 10f, null, a.colliders[1]);
+        a.svPlayer.Damage(DamageIndex.Null, 10f, null, a.colliders[HitboxIndex.Head]);
         Assert.Equal(70f, a.health);
         a.playerInventory.TransferItem(DeltaInv.AddToMe, Scene.VestIndex, 1, true);
         alice.Send(SvPacket.SetWearable, Scene.VestIndex);
         Assert.True(alice.Until(() => a.armorLevel == 50f));
-        a.svPlayer.Damage(DamageIndex.Null, 20f, null, a.colliders[0]);
+        a.svPlayer.Damage(DamageIndex.Null, 20f, null, a.colliders[HitboxIndex.Body]);
         Assert.Equal(55f, a.health);
         a.svPlayer.Heal(100f);
         Assert.Equal(a.maxStat, a.health);
-        a.svPlayer.Damage(DamageIndex.Null, 500f, null, a.colliders[0]);
+        a.svPlayer.Damage(DamageIndex.Null, 500f, null, a.colliders[HitboxIndex.Body]);
         Assert.True(a.IsDead());
     }
 
