@@ -41,21 +41,21 @@ public class ClActionable : MonoBehaviour
     /// </summary>
     private Delegate GetDelegate(MethodInfo method, object instance)
     {
-        List<Type> delegateList = new List<Type>();
+        List<Type> typeArguments = new List<Type>();
         foreach (ParameterInfo parameterInfo in method.GetParameters())
         {
-            delegateList.Add(parameterInfo.ParameterType);
+            typeArguments.Add(parameterInfo.ParameterType);
         }
 
         Type delegateType;
         if (method.ReturnType == typeof(void))
         {
-            delegateType = Expression.GetActionType(delegateList.ToArray());
+            delegateType = Expression.GetActionType(typeArguments.ToArray());
         }
         else
         {
-            delegateList.Add(method.ReturnType);
-            delegateType = Expression.GetFuncType(delegateList.ToArray());
+            typeArguments.Add(method.ReturnType);
+            delegateType = Expression.GetFuncType(typeArguments.ToArray());
         }
 
         return Delegate.CreateDelegate(delegateType, instance, method);

@@ -10,7 +10,7 @@ public class ClEntity : ClActionable
     [SerializeField]
     protected ShEntity entity;
 
-    protected Material[] originalMaterals;
+    protected Material[] originalMaterials;
     protected Material[] highlightedMaterials;
 
     [System.NonSerialized]
@@ -30,9 +30,9 @@ public class ClEntity : ClActionable
     {
         if (entity.meshRenderer)
         {
-            originalMaterals = entity.meshRenderer.sharedMaterials;
+            originalMaterials = entity.meshRenderer.sharedMaterials;
             highlightedMaterials = entity.meshRenderer.materials;
-            entity.meshRenderer.materials = originalMaterals;
+            entity.meshRenderer.materials = originalMaterials;
             foreach (Material material in highlightedMaterials)
             {
                 material.shader = entity.gameMan.outlineShader;
@@ -145,7 +145,7 @@ public class ClEntity : ClActionable
             }
             else
             {
-                entity.meshRenderer.materials = originalMaterals;
+                entity.meshRenderer.materials = originalMaterials;
             }
         }
     }

@@ -35,16 +35,16 @@ public class ClItemButton : ClButton
         }
         buttonTransform.SetSiblingIndex(buttonIndex);
 
-        ShItem itemInstance = itemInfo.invItem.item;
-        if (itemInstance.texture)
+        ShItem item = itemInfo.invItem.item;
+        if (item.texture)
         {
             // A fresh sprite is built on every Initialize, covering the whole texture with its
             // pivot at the bottom-left corner.
-            image.sprite = Sprite.Create(itemInstance.texture, new Rect(0, 0, itemInstance.texture.width, itemInstance.texture.height), Vector2.zero);
+            image.sprite = Sprite.Create(item.texture, new Rect(0, 0, item.texture.width, item.texture.height), Vector2.zero);
         } 
 
-        nameLabel.text = itemInstance.itemName;
-        weightLabel.text = itemInstance.weight.ToString() + " kg";
+        nameLabel.text = item.itemName;
+        weightLabel.text = item.weight.ToString() + " kg";
 
         if (itemInfo.showValue)
         {
@@ -65,9 +65,9 @@ public class ClItemButton : ClButton
     protected override ClActionable GetTargetActionable()
     {
         GameObject itemObject = Instantiate(itemInfo.invItem.item.gameObject, transform);
-        ClItem entity = itemObject.GetComponent<ClItem>();
-        entity.InitializeButton(itemInfo);
-        return entity;
+        ClItem clItem = itemObject.GetComponent<ClItem>();
+        clItem.InitializeButton(itemInfo);
+        return clItem;
     }
 
     /// <summary>

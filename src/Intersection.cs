@@ -16,20 +16,20 @@ public class Intersection : MonoBehaviour
     {
         // The cycle is 15 whole seconds of game time, split at 15 / 2 = 7 by integer division. For
         // example, a time of 1448.6 gives 1448 % 15 = 8.
-        float normalized_time = (int)World.time % cycleTime;
+        float cycleSecond = (int)World.time % cycleTime;
         if (direction == Direction.Longitude)
         {
             // Longitude shows green for seconds 0 to 5, yellow at second 6 and red from 7 to 14.
-            if (normalized_time == (cycleTime / 2) - 1) return LightColor.Yellow;
-            if (normalized_time >= cycleTime / 2) return LightColor.Red;
+            if (cycleSecond == (cycleTime / 2) - 1) return LightColor.Yellow;
+            if (cycleSecond >= cycleTime / 2) return LightColor.Red;
             return LightColor.Green;
         }
         else
         {
             // Latitude shows red for seconds 0 to 6, green from 7 to 13 and yellow at 14. Changing
             // cycleTime shifts both phases together.
-            if (normalized_time == cycleTime - 1) return LightColor.Yellow;
-            if (normalized_time < cycleTime / 2) return LightColor.Red;
+            if (cycleSecond == cycleTime - 1) return LightColor.Yellow;
+            if (cycleSecond < cycleTime / 2) return LightColor.Red;
             return LightColor.Green;
         }
     }

@@ -36,7 +36,7 @@ public class ShInventory : MonoBehaviour {
 	/// Scratch buffers reused while decoding, so decoding is not reentrant.
 	/// </summary>
 	protected byte[] shortBytes = new byte[2];
-	protected byte[] longBytes = new byte[4];
+	protected byte[] intBytes = new byte[4];
 
 	#region Setup
 	protected virtual void SetRandomItems(){
@@ -102,8 +102,8 @@ public class ShInventory : MonoBehaviour {
 	}
 	public void UpdateDefaultItems(){
 		defaultItems = new Dictionary<short, ShInventoryItem>();
-		foreach(KeyValuePair<short, ShInventoryItem> hc in myItems){
-			defaultItems.Add (hc.Key, new ShInventoryItem(hc.Value.item, hc.Value.count));
+		foreach(KeyValuePair<short, ShInventoryItem> entry in myItems){
+			defaultItems.Add (entry.Key, new ShInventoryItem(entry.Value.item, entry.Value.count));
 		}
 	}
 	public IEnumerator RestockItems(){
@@ -128,17 +128,17 @@ public class ShInventory : MonoBehaviour {
 		foreach(short itemIndex in leftOvers){
 			TransferItem(DeltaInv.RemoveFromMe, itemIndex, Mathf.CeilToInt(MyItemCount(itemIndex) * amount), true);
 		}
-		foreach(ShInventoryItem hc in defaultItems.Values){
+		foreach(ShInventoryItem defaultItem in defaultItems.Values){
 			// Surplus is removed by rounding up and shortfall is refilled by rounding down, so any
 			// gap of at least 1 moves by at least 1 per call. Example: 3 below default gives
 			// floor(-0.3) = -1, so 1 item is added.
-			int itemCount = MyItemCount(hc.item.index)-DefaultItemCount(hc.item.index);
-			if(itemCount > 0){
-				itemCount = Mathf.CeilToInt(itemCount*amount);
-				TransferItem(DeltaInv.RemoveFromMe, hc.item.index, itemCount, true);
-			} else if(itemCount < 0){
-				itemCount = Mathf.FloorToInt(itemCount*amount);
-				TransferItem(DeltaInv.AddToMe, hc.item.index, -itemCount, true);
+			int difference = MyItemCount(defaultItem.item.index)-DefaultItemCount(defaultItem.item.index);
+			if(difference > 0){
+				difference = Mathf.CeilToInt(difference*amount);
+				TransferItem(DeltaInv.RemoveFromMe, defaultItem.item.index, difference, true);
+			} else if(difference < 0){
+				difference = Mathf.FloorToInt(difference*amount);
+				TransferItem(DeltaInv.AddToMe, defaultItem.item.index, -difference, true);
 			}
 		}
 	}
@@ -170,8 +170,8 @@ public class ShInventory : MonoBehaviour {
 		System.Array.ConstrainedCopy (itemArray, position, shortBytes, 0, Sizes.IndexSize);
 		short itemIndex = System.BitConverter.ToInt16 (NetMan.NetworkOrder (shortBytes), 0);
 		position += Sizes.IndexSize;
-		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, Sizes.CountSize);
-		int count = System.BitConverter.ToInt32 (NetMan.NetworkOrder (longBytes), 0);
+		System.Array.ConstrainedCopy (itemArray, position, intBytes, 0, Sizes.CountSize);
+		int count = System.BitConverter.ToInt32 (NetMan.NetworkOrder (intBytes), 0);
 		
 		return new ShInventoryItem(entity.entityMan.GetEntity<ShItem>(itemIndex), count);
 	}
@@ -180,11 +180,11 @@ public class ShInventory : MonoBehaviour {
 		System.Array.ConstrainedCopy (itemArray, position, shortBytes, 0, Sizes.IndexSize);
 		short itemIndex = System.BitConverter.ToInt16 (NetMan.NetworkOrder (shortBytes), 0);
 		position += Sizes.IndexSize;
-		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, Sizes.CountSize);
-		int count = System.BitConverter.ToInt32 (NetMan.NetworkOrder (longBytes), 0);
+		System.Array.ConstrainedCopy (itemArray, position, intBytes, 0, Sizes.CountSize);
+		int count = System.BitConverter.ToInt32 (NetMan.NetworkOrder (intBytes), 0);
 		position += Sizes.CountSize;
-		System.Array.ConstrainedCopy (itemArray, position, longBytes, 0, Sizes.ValueSize);
-		int currentValue = System.BitConverter.ToInt32 (NetMan.NetworkOrder (longBytes), 0);
+		System.Array.ConstrainedCopy (itemArray, position, intBytes, 0, Sizes.ValueSize);
+		int currentValue = System.BitConverter.ToInt32 (NetMan.NetworkOrder (intBytes), 0);
 
 		return new ShInventoryItem(entity.entityMan.GetEntity<ShItem>(itemIndex), count, currentValue);
 	}
@@ -194,8 +194,8 @@ public class ShInventory : MonoBehaviour {
 		// must be the same dictionary.
 		byte[] inventoryArray = new byte[inventory.Count*itemSize];
 		int position = 0;
-		foreach(KeyValuePair<short, ShInventoryItem> hc in myItems){
-			SerializeItem(hc.Key, hc.Value.count).CopyTo (inventoryArray, position);
+		foreach(KeyValuePair<short, ShInventoryItem> entry in myItems){
+			SerializeItem(entry.Key, entry.Value.count).CopyTo (inventoryArray, position);
 			position += itemSize;
 		}
 		return inventoryArray;

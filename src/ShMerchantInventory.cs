@@ -24,27 +24,27 @@ public class ShMerchantInventory : ShPlayerInventory {
     }
 
     private byte[] SerializeShopItem(short itemIndex, int count, int value){
-        byte[] array = new byte[sizeof(short) + sizeof(int) + sizeof(int)];
-        NetMan.NetworkOrder(BitConverter.GetBytes(itemIndex)).CopyTo(array, 0);
-        NetMan.NetworkOrder(BitConverter.GetBytes(count)).CopyTo(array, sizeof(short));
-        NetMan.NetworkOrder(BitConverter.GetBytes(value)).CopyTo(array, sizeof(short) + sizeof(int));
-        return array;
+        byte[] itemArray = new byte[sizeof(short) + sizeof(int) + sizeof(int)];
+        NetMan.NetworkOrder(BitConverter.GetBytes(itemIndex)).CopyTo(itemArray, 0);
+        NetMan.NetworkOrder(BitConverter.GetBytes(count)).CopyTo(itemArray, sizeof(short));
+        NetMan.NetworkOrder(BitConverter.GetBytes(value)).CopyTo(itemArray, sizeof(short) + sizeof(int));
+        return itemArray;
     }
     public SizedArray SerializeShop(){
         // Sized for every held item, but only bought items and money get written, so the used
         // length is returned separately in SizedArray.
-        byte[] array = new byte[myItems.Count * (sizeof(short) + sizeof(int) + sizeof(int))];
+        byte[] inventoryArray = new byte[myItems.Count * (sizeof(short) + sizeof(int) + sizeof(int))];
         int index = 0;
         foreach (KeyValuePair<short, ShInventoryItem> entry in myItems) {
             // Money always goes into the shop listing even when the merchant does not buy it.
             if (MerchantBuys(entry.Key) || entry.Key == player.gameMan.money.index) {
-                SerializeShopItem(entry.Key, entry.Value.count, entry.Value.item.GetValue(entry.Value.count, true)).CopyTo(array, index);
+                SerializeShopItem(entry.Key, entry.Value.count, entry.Value.item.GetValue(entry.Value.count, true)).CopyTo(inventoryArray, index);
                 // Each record is 10 bytes: a 2-byte item index, then a 4-byte count and a 4-byte
                 // value, all in network order.
                 index += sizeof(short) + sizeof(int) + sizeof(int);
             }
         }
-        return new SizedArray(array, index);
+        return new SizedArray(inventoryArray, index);
     }
 
     public bool MerchantBuys(short itemIndex){

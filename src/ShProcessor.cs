@@ -14,17 +14,17 @@ public class ShProcessor : MonoBehaviour {
 	/// inventory untouched.
 	/// </summary>
 	public void Process(ShPlayer player){
-		foreach (ShInventoryItem hc in input){
-			if(player.playerInventory.MyItemCount(hc.item.index) < hc.count){
-				entity.svEntity.SendToEntity(player, Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Don't have enough "+hc.item.itemName});
+		foreach (ShInventoryItem item in input){
+			if(player.playerInventory.MyItemCount(item.item.index) < item.count){
+				entity.svEntity.SendToEntity(player, Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Don't have enough "+item.item.itemName});
 				return;
 			}
 		}
-		foreach(ShInventoryItem hc in input){
-			player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, hc.item.index, hc.count, true);
+		foreach(ShInventoryItem item in input){
+			player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, item.item.index, item.count, true);
 		}
-		foreach(ShInventoryItem hc in output){
-			player.playerInventory.TransferItem(DeltaInv.AddToMe, hc.item.index, hc.count, true);
+		foreach(ShInventoryItem item in output){
+			player.playerInventory.TransferItem(DeltaInv.AddToMe, item.item.index, item.count, true);
 		}
 	}
 	#endregion

@@ -92,22 +92,22 @@ public class SvNetMan : NetMan
 		{
 			yield return new WaitForSeconds(1.0f);
 
-			MultiDictionaryEnum<Transform, int, int, Sector> test = checkSectors.GetEnumerator();
-			while(test.MoveNext())
+			MultiDictionaryEnum<Transform, int, int, Sector> sectorEnum = checkSectors.GetEnumerator();
+			while(sectorEnum.MoveNext())
 			{
-				Sector sector = test.Current;
+				Sector sector = sectorEnum.Current;
 				if(!sector.PlayerControlled())
 				{
-					List<ShEntity> saveRespawn = new List<ShEntity>();
+					List<ShEntity> toDespawn = new List<ShEntity>();
 					foreach(ShEntity centered in sector.centered)
 					{
 						if(centered.svEntity.randomSpawn)
 						{
-							saveRespawn.Add(centered);
+							toDespawn.Add(centered);
 						}
 					}
 
-					foreach(ShEntity entity in saveRespawn)
+					foreach(ShEntity entity in toDespawn)
 					{
 						entity.svEntity.Despawn();
 					}

@@ -117,15 +117,15 @@ public class World : MonoBehaviour
             if (!gameMan.isServer)
             {
                 float normalized_time = time / day;
-                float one_over_random = Mathf.PerlinNoise(0, Time.time * 0.02f);
+                float noise = Mathf.PerlinNoise(0, Time.time * 0.02f);
 
                 // One Perlin sample drives fog start, cloud scale and the sky texture row, so all
                 // three change together.
-                RenderSettings.fogStartDistance = (0.9f - one_over_random * 0.9f) * RenderSettings.fogEndDistance;
+                RenderSettings.fogStartDistance = (0.9f - noise * 0.9f) * RenderSettings.fogEndDistance;
                 worldT.position = gameMan.mainCamera.worldCameraT.position;
                 Vector3 worldPos = new Vector3(gameMan.mainCamera.worldCameraT.position.x - range,
                     0, gameMan.mainCamera.worldCameraT.position.z - range);
-                float cloudScale = 1 + one_over_random * 3;
+                float cloudScale = 1 + noise * 3;
                 foreach (Transform c in cloudsT)
                 {
                     c.localScale = new Vector3(cloudScale, 1, cloudScale);
@@ -160,14 +160,14 @@ public class World : MonoBehaviour
 
                 // Columns of the sky texture follow the time of day. The lower half gives the
                 // background and fog color, and the upper half gives the cloud color.
-                int s = (int)(normalized_time * skyMat.mainTexture.width);
-                int h = (int)(one_over_random * (skyMat.mainTexture.height / 2));
+                int column = (int)(normalized_time * skyMat.mainTexture.width);
+                int row = (int)(noise * (skyMat.mainTexture.height / 2));
                 // This cast requires the sky material's main texture to be a readable Texture2D.
-                var tx = (Texture2D)skyMat.mainTexture;
-                Color backCol = tx.GetPixel(s, h);
+                var skyTexture = (Texture2D)skyMat.mainTexture;
+                Color backCol = skyTexture.GetPixel(column, row);
                 gameMan.mainCamera.worldCamera.backgroundColor = backCol;
                 RenderSettings.fogColor = backCol;
-                cloudsMaterial.color = tx.GetPixel(s, h + skyMat.mainTexture.height / 2);
+                cloudsMaterial.color = skyTexture.GetPixel(column, row + skyMat.mainTexture.height / 2);
 
                 for (int i = 0; i < vertices.Length; i++)
                 {

@@ -103,13 +103,13 @@ public class PoliceTests : TwoPlayerTest
         Assert.True(bob.Until(() => b.IsRestrained() && bob.Says("You've been restrained")));
         alice.Send(SvPacket.Unrestrain, b.ID);
         Assert.True(bob.Until(() => b.IsArrested()));
-        Transform jail = gameMan.jail.svJail.jailSpawn;
-        b.svPlayer.PlaceHard(jail.position + Vector3.right * 20f, Quaternion.identity);
+        Transform jailSpawn = gameMan.jail.svJail.jailSpawn;
+        b.svPlayer.PlaceHard(jailSpawn.position + Vector3.right * 20f, Quaternion.identity);
         alice.Send(SvPacket.PlaceInJail, b.ID);
         Assert.True(bob.Until(() => bob.Got(ClPacket.Jail)));
         Assert.True(b.svPlayer.jailed);
         Assert.Equal(Scene.PrisonShirtIndex, b.curWearables[(int)WearableType.Body].index);
-        Assert.True(Vector3.Distance(b.GetPosition(), jail.position) < 0.1f);
+        Assert.True(Vector3.Distance(b.GetPosition(), jailSpawn.position) < 0.1f);
         Assert.Equal(100 + Mathf.CeilToInt(0.5f * gameMan.GetCrime(CrimeIndex.Intoxication).fine), a.playerInventory.MyMoneyCount());
         Assert.True(bob.Until(() => !b.svPlayer.jailed));
         Assert.Contains(gameMan.spawnPoints, p => Vector3.Distance(p.position, b.GetPosition()) < 0.1f);
