@@ -85,10 +85,9 @@ public class ClEquipable : ClItem
                 mainCamera.firstPersonT.rotation = Quaternion.Slerp(normalRot, zoomRot, interp);
             }
 
-            Camera worldCamera = mainCamera.worldCamera;
             float zoomFOVNew = Mathf.Lerp(normalFOV, zoomFOV, interp);
             mainCamera.firstPersonCamera.fieldOfView = zoomFOVNew;
-            worldCamera.fieldOfView = zoomFOVNew;
+            mainCamera.worldCamera.fieldOfView = zoomFOVNew;
          
             // The clamped final step is applied before stopping, so the FOV ends exactly at its
             // limit.

@@ -41,7 +41,6 @@ public class ClServerButton : ClButton
 
     public void JoinServerAction()
     {
-        string address = serverInfo.address;
-        buttonInfo.gameMan.clNetMan.ConnectToServer(address);
+        buttonInfo.gameMan.clNetMan.ConnectToServer(serverInfo.address);
     }
 }

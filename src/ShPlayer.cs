@@ -318,16 +318,16 @@ public class ShPlayer : ShMovable {
     public void DeserializeOffenses(byte[] offenseArray){
         offenses.Clear();
         if (offenseArray == null) {return;}
-        byte[] array = new byte[sizeof(float)];
+        byte[] timeBytes = new byte[sizeof(float)];
         // The loop adds 4 bytes and the body adds 1 more, so each pass reads one 5-byte record
         // written by SerializeOffenses. Input whose length is not a multiple of 5 would run past
         // the end.
         for (int a = 0; a < offenseArray.Length; a += sizeof(float)) {
-            byte index = offenseArray[a];
+            byte crimeIndex = offenseArray[a];
             a += sizeof(byte);
-            Array.ConstrainedCopy(offenseArray, a, array, 0, sizeof(float));
-            float timeLeft = BitConverter.ToSingle(NetMan.NetworkOrder(array), 0);
-            offenses.Add(new ShOffense(gameMan, index, timeLeft));
+            Array.ConstrainedCopy(offenseArray, a, timeBytes, 0, sizeof(float));
+            float timeLeft = BitConverter.ToSingle(NetMan.NetworkOrder(timeBytes), 0);
+            offenses.Add(new ShOffense(gameMan, crimeIndex, timeLeft));
         }
         if (IsClientMain()) {
             UpdateWantedLevel();
@@ -355,10 +355,10 @@ public class ShPlayer : ShMovable {
         return serializedShorts;
     }
     public void DeserializeWearables(byte[] wearableArray){
-        byte[] temp = new byte[sizeof(short)];
+        byte[] indexBytes = new byte[sizeof(short)];
         for (int a = 0; a < wearableArray.Length; a += sizeof(short)) {
-            Array.ConstrainedCopy(wearableArray, a, temp, 0, sizeof(short));
-            short itemIndex = BitConverter.ToInt16(NetMan.NetworkOrder(temp), 0);
+            Array.ConstrainedCopy(wearableArray, a, indexBytes, 0, sizeof(short));
+            short itemIndex = BitConverter.ToInt16(NetMan.NetworkOrder(indexBytes), 0);
             SetWearable(itemIndex);
         }
     }
@@ -430,9 +430,8 @@ public class ShPlayer : ShMovable {
     public bool Fire(){
         if (curEquipable) {
             ShUsable usable = curEquipable as ShUsable;
-            ShUsable meleeWeapon = usable;
-            if (usable && meleeWeapon.CanUse()) {
-                meleeWeapon.Use();
+            if (usable && usable.CanUse()) {
+                usable.Use();
                 return true;
             }
         }
@@ -629,15 +628,15 @@ public class ShPlayer : ShMovable {
         // be set when it is called.
         curVehicle.riders[seat] = null;
 
-        Vector3 orientation = curVehicleT.position;
+        Vector3 exitPosition = curVehicleT.position;
         // Even seats exit on the seat's left and odd seats on its right, offset by
         // exitOffsetScale.
         if (seat % 2 == 0) {// even seats exit to left
-            orientation -= curVehicleT.right * curVehicle.exitOffsetScale;
+            exitPosition -= curVehicleT.right * curVehicle.exitOffsetScale;
         }else {// odd seats exit to right
-            orientation += curVehicleT.right * curVehicle.exitOffsetScale;
+            exitPosition += curVehicleT.right * curVehicle.exitOffsetScale;
         }
-        SetPosition(orientation);
+        SetPosition(exitPosition);
 
         SetOnlyRaycastLayer(false);
 

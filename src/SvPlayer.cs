@@ -145,11 +145,11 @@ public class SvPlayer : SvMovable
         player.stats[index] = Mathf.Clamp(player.stats[index] + delta, 0, player.maxStat);
         if (!IsServerside())
         {
-            float floored = Mathf.Ceil(player.stats[index]);
-            if (floored != lastStats[index])
+            float roundedUp = Mathf.Ceil(player.stats[index]);
+            if (roundedUp != lastStats[index])
             {
-                lastStats[index] = floored;
-                SendToSelf(Channel.Reliable, ClPacket.Stat, new object[]{index, floored});
+                lastStats[index] = roundedUp;
+                SendToSelf(Channel.Reliable, ClPacket.Stat, new object[]{index, roundedUp});
             }
         }
     }
@@ -553,16 +553,16 @@ public class SvPlayer : SvMovable
         int i=0;
         foreach (WearableOptions wearableOptions in player.wearableOptions)
         {
-            int random;
+            int optionIndex;
             if (wearableIndices != null)
             {
-                random = wearableIndices[i];
+                optionIndex = wearableIndices[i];
             }
             else
             {
-                random = UnityEngine.Random.Range(0, wearableOptions.options.Length);
+                optionIndex = UnityEngine.Random.Range(0, wearableOptions.options.Length);
             }
-            short index = player.wearableOptions[i].options[random].index;
+            short index = player.wearableOptions[i].options[optionIndex].index;
             player.playerInventory.TransferItem(DeltaInv.AddToMe, index, 1, true);
             SvSetWearable(index);
             i++;
@@ -608,18 +608,15 @@ public class SvPlayer : SvMovable
         Destroy(player.clPlayer.animator);
 
         Transform root = player.clPlayer.skinnedMeshRenderer.rootBone;
-        CharacterJoint[] characterJoints = root.GetComponentsInChildren<CharacterJoint>();
-        foreach (CharacterJoint joint in characterJoints)
+        foreach (CharacterJoint joint in root.GetComponentsInChildren<CharacterJoint>())
         {
             Destroy(joint);
         }
-        Rigidbody[] rigidbodies = root.GetComponentsInChildren<Rigidbody>();
-        foreach (Rigidbody rigidbody in rigidbodies)
+        foreach (Rigidbody rigidbody in root.GetComponentsInChildren<Rigidbody>())
         {
             Destroy(rigidbody);
         }
-        Collider[] colliders = root.GetComponentsInChildren<Collider>();
-        foreach (Collider collider in colliders)
+        foreach (Collider collider in root.GetComponentsInChildren<Collider>())
         {
             Destroy(collider);
         }
@@ -856,32 +853,32 @@ public class SvPlayer : SvMovable
     {
         if (!player.otherEntity) return;
 
-        ShPlayer player2 = player.otherEntity as ShPlayer;
-        if (!player2) return;
+        ShPlayer otherPlayer = player.otherEntity as ShPlayer;
+        if (!otherPlayer) return;
 
         player.playerInventory.TransferItem(deltaType, itemIndex, amount, true);
 
-        if (player2.svPlayer.IsServerside())
+        if (otherPlayer.svPlayer.IsServerside())
         {
             int amountNeeded = 0;
             foreach (ShInventoryItem item in player.playerInventory.tradeItems.Values)
             {
-                ShEntity typed = item.item;
-                if (typed.illegal && player2.svPlayer.buyerType.type.IsInstanceOfType(typed))
+                ShEntity tradedItem = item.item;
+                if (tradedItem.illegal && otherPlayer.svPlayer.buyerType.type.IsInstanceOfType(tradedItem))
                 {
-                    amountNeeded += (item.count * player2.playerInventory.GetTotalItemValue(item.item.index, false));
+                    amountNeeded += (item.count * otherPlayer.playerInventory.GetTotalItemValue(item.item.index, false));
                 }
             }
-            amountNeeded -= player2.playerInventory.TradeMoneyCount();
+            amountNeeded -= otherPlayer.playerInventory.TradeMoneyCount();
 
-            amountNeeded = Mathf.Min(amountNeeded, player2.playerInventory.MyMoneyCount());
+            amountNeeded = Mathf.Min(amountNeeded, otherPlayer.playerInventory.MyMoneyCount());
             if (amountNeeded > 0)
             {
-                player2.playerInventory.TransferMoney(DeltaInv.MeToTrade, amountNeeded, true);
+                otherPlayer.playerInventory.TransferMoney(DeltaInv.MeToTrade, amountNeeded, true);
             }
             else if (amountNeeded < 0)
             {
-                player2.playerInventory.TransferMoney(DeltaInv.TradeToMe, -amountNeeded, true);
+                otherPlayer.playerInventory.TransferMoney(DeltaInv.TradeToMe, -amountNeeded, true);
             }
         }
     }
@@ -905,30 +902,30 @@ public class SvPlayer : SvMovable
 
     public void SvStopInventory ()
     {
-        ShPlayer player2 = player.otherEntity as ShPlayer;
-        if (player2)
+        ShPlayer otherPlayer = player.otherEntity as ShPlayer;
+        if (otherPlayer)
         {
             if (IsTrading())
             {
-                player2.svPlayer.SendToSelf(Channel.Reliable, ClPacket.FinishTrade, new object[]{false});
-                player2.FinishTrade(false);
+                otherPlayer.svPlayer.SendToSelf(Channel.Reliable, ClPacket.FinishTrade, new object[]{false});
+                otherPlayer.FinishTrade(false);
                 player.FinishTrade(false);
             }
             else
             {
-                player2.playerInventory.RemoveViewer(player);
-                if (player2.playerInventory.viewers.Count == 0)
+                otherPlayer.playerInventory.RemoveViewer(player);
+                if (otherPlayer.playerInventory.viewers.Count == 0)
                 {
-                    player2.svPlayer.SendToSelf(Channel.Reliable, ClPacket.DestroyMenu, new object[0]);
+                    otherPlayer.svPlayer.SendToSelf(Channel.Reliable, ClPacket.DestroyMenu, new object[0]);
                 }
                 player.playerInventory.tradeItems.Clear();
-                player2.playerInventory.tradeItems.Clear();
+                otherPlayer.playerInventory.tradeItems.Clear();
                 player.otherEntity = null;
             }
 
-            if (player2.svPlayer.IsServerside() && player2.playerInventory.viewers.Count == 0)
+            if (otherPlayer.svPlayer.IsServerside() && otherPlayer.playerInventory.viewers.Count == 0)
             {
-                player2.svPlayer.ResetAI();
+                otherPlayer.svPlayer.ResetAI();
             }
         }
         else if (player.otherEntity)
@@ -1103,7 +1100,6 @@ public class SvPlayer : SvMovable
         }
         else
         {
-            byte _;
             float delay = UnityEngine.Networking.NetworkTransport.GetRemoteDelayTimeMS(netMan.host, GetConnection(), timestamp, out _) * 0.001f;
             float time = Time.time - delay - 1f/Network.sendRate;
             Vector3 position;
@@ -1648,12 +1644,12 @@ public class SvPlayer : SvMovable
     {
         if (addItems)
         {
-            ShInventoryItem[] policeItems = new ShInventoryItem[this.policeItems.Length];
-            for (int i=0; i<policeItems.Length; i++)
+            ShInventoryItem[] neededItems = new ShInventoryItem[policeItems.Length];
+            for (int i=0; i<neededItems.Length; i++)
             {
-                policeItems[i] = new ShInventoryItem(this.policeItems[i].item, this.policeItems[i].count);
+                neededItems[i] = new ShInventoryItem(policeItems[i].item, policeItems[i].count);
             }
-            foreach (ShInventoryItem item in policeItems)
+            foreach (ShInventoryItem item in neededItems)
             {
                 item.count -= player.inventory.MyItemCount(item.item.index);
                 item.count = Mathf.Max(0, item.count);
@@ -1662,7 +1658,7 @@ public class SvPlayer : SvMovable
             if (collectCost)
             {
                 int cost = 0;
-                foreach (ShInventoryItem item in policeItems)
+                foreach (ShInventoryItem item in neededItems)
                 {
                     cost += item.count * item.item.value;
                 }
@@ -1678,7 +1674,7 @@ public class SvPlayer : SvMovable
                 }
             }
 
-            foreach (ShInventoryItem item in policeItems)
+            foreach (ShInventoryItem item in neededItems)
             {
                 if (item.count > 0)
                 {
@@ -1978,14 +1974,14 @@ public class SvPlayer : SvMovable
     // Bombs the door
     public void SvBombDoor (short doorID)
     {
-        ShDoor svDoor = netMan.FindByID<ShDoor>(doorID);
-        if (svDoor.doorState != DoorState.Locked ||
+        ShDoor door = netMan.FindByID<ShDoor>(doorID);
+        if (door.doorState != DoorState.Locked ||
             player.playerInventory.MyItemCount(player.gameMan.bomb.index) == 0) return;
 
         player.playerInventory.TransferItem(DeltaInv.RemoveFromMe, player.gameMan.bomb.index, 1, true);
-        SendToSelf(Channel.Reliable, ClPacket.Timer, new object[]{svDoor.serverDoor.bombTimer});
+        SendToSelf(Channel.Reliable, ClPacket.Timer, new object[]{door.serverDoor.bombTimer});
         CommitCrime(CrimeIndex.Demolition);
-        svDoor.serverDoor.SvSetDoor(DoorState.Bombing);
+        door.serverDoor.SvSetDoor(DoorState.Bombing);
     }
 
     public void SvDeposit (int amount)
@@ -2020,12 +2016,12 @@ public class SvPlayer : SvMovable
         }
     }
 
-    public void SvStartVote (byte missionIndox)
+    public void SvStartVote (byte missionIndex)
     {
-        if (player.gameMan.currentMission == null && missionIndox < player.gameMan.missions.Length)
+        if (player.gameMan.currentMission == null && missionIndex < player.gameMan.missions.Length)
         {
-            player.gameMan.currentMission = player.gameMan.missions[missionIndox];
-            SendToAll(Channel.Reliable, ClPacket.StartVote, new object[]{missionIndox});
+            player.gameMan.currentMission = player.gameMan.missions[missionIndex];
+            SendToAll(Channel.Reliable, ClPacket.StartVote, new object[]{missionIndex});
             StartCoroutine(netMan.StartVote());
         }
     }
@@ -2098,20 +2094,20 @@ public class SvPlayer : SvMovable
         }
     }
 
-    public void SvBanPlayer (short kickeeID)
+    public void SvBanPlayer (short banneeID)
     {
         if (player.admin)
         {
-            ShPlayer kickee = netMan.FindByID<ShPlayer>(kickeeID);
-            if (!kickee || kickee.svPlayer.IsServerside())
+            ShPlayer bannee = netMan.FindByID<ShPlayer>(banneeID);
+            if (!bannee || bannee.svPlayer.IsServerside())
             {
                 SendToSelf(Channel.Unsequenced, ClPacket.GameMessage, new object[]{"Cannot ban this player"});
                 return;
             }
             else
             {
-                netMan.AddBannedIP(netMan.GetAddress(kickee.svPlayer.GetConnection()));
-                kickee.Destroy();
+                netMan.AddBannedIP(netMan.GetAddress(bannee.svPlayer.GetConnection()));
+                bannee.Destroy();
             }
         }
     }
