@@ -950,7 +950,7 @@ public class SvNetMan : NetMan
 		}
 	}
 
-	// coroutine (PlayerCountLoop)
+	// coroutine
 	private IEnumerator UpdatePlayerCount()
 	{
 		while(true)

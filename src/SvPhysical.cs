@@ -36,8 +36,7 @@ public class SvPhysical : SvEntity {
 		//If a hard update is submitted, overwrite the oldest buffered state with the current one
 		if(stateBuffer.Count > 0){
 			NetState oldState = stateBuffer.Peek();
-			// NetState fields are assigned through a copy taken from Peek; if NetState is a
-			// struct, these writes do not reach the queued element.
+			// NetState is a class, so these writes change the oldest state in the queue.
 			if(hard){
 				oldState.position = hotState.position;
 				oldState.rotation = hotState.rotation;
