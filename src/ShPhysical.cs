@@ -32,7 +32,7 @@ public class ShPhysical : ShEntity {
 		base.Initialize ();
 	}
 	public virtual byte StanceByte(){
-		return 0;
+		return StanceIndex.Stand;
 	}
 	public override void Reset (Vector3 position, Quaternion rotation) {
 		base.Reset (position, rotation);

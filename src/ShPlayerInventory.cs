@@ -166,7 +166,7 @@ public class ShPlayerInventory : ShInventory
     }
 
     /// <summary>
-    /// Melee weapons need no ammo; a gun needs rounds loaded or ammo items to load.
+    /// Melee weapons need no ammo; a gun needs at least one of its ammo items.
     /// </summary>
     public bool HaveAmmo(ShWeapon weapon)
     {
